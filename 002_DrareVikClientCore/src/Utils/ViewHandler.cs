@@ -1,0 +1,34 @@
+using System;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace DrareVik.Client.Core.Utils
+{
+    public class ViewHandler
+    {
+        public static void CheckNum(object sender, TextChangedEventArgs e, int? min, int? max)
+        {
+            var textBox = sender as TextBox;
+            int i = 0;
+            TextChange[] ttt = new TextChange[e.Changes.Count];
+            e.Changes.CopyTo(ttt, 0);
+            // Only the first change is undone when the text is not a number.
+            int offset = ttt[0].Offset;
+            //验证是否为整数。
+            if (!int.TryParse((sender as TextBox).Text, out i))//判断非数字
+            {
+                textBox.Text = textBox.Text.Remove(offset, ttt[0].AddedLength);
+                textBox.Select(offset, 0);
+            }
+            // If parsing fails, i stays 0, so the min and max checks compare 0.
+            if (min.HasValue && i < min)
+            {
+                textBox.Text = min.Value.ToString();
+            }
+            if (max.HasValue && i > max)
+            {
+                textBox.Text = max.Value.ToString();
+            }
+        }
+    }
+}

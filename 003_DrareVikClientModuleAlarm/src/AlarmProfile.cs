@@ -1,0 +1,15 @@
+using Prism.Ioc;
+using Prism.Modularity;
+using DrareVik.Client.Module.Alarm.ViewModels;
+using DrareVik.Client.Module.Alarm.Views;
+namespace DrareVik.Client.Module.Alarm;
+
+public partial class AlarmProfile : IModule
+{
+	/// <summary>
+	/// Called after all modules are registered; this module does no further setup at that point.
+	/// </summary>
+	public void OnInitialized(IContainerProvider containerProvider)
+	{
+    }
+}

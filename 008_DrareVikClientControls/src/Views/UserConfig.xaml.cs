@@ -1,0 +1,36 @@
+using Prism.Common;
+using Prism.Services.Dialogs;
+
+using DrareVik.Client.Core.Controls;
+using DrareVik.Client.Core.Utils;
+using DrareVik.Client.Database;
+using DrareVik.Client.Database.Models;
+using DrareVik.Client.Database.Utils;
+
+using System.Windows;
+using System.Windows.Controls;
+using UserModel = DrareVik.Client.Database.Models.User;
+
+namespace DrareVik.Client.Controls.Views;
+
+/// <summary>
+/// UserConfig.xaml 的交互逻辑
+/// </summary>
+public partial class UserConfig : UserControl
+{
+    /// <summary>
+    /// Password change layout. Its logic lives in a view model.
+    /// </summary>
+    public UserConfig()
+    {
+        InitializeComponent();
+        // Focus starts on the old password, not the account box, so the operator begins by typing
+        // the current password.
+        OldPass.Focus();
+    }
+
+    private void BtnClose_Click(object sender, RoutedEventArgs e)
+    {
+
+    }
+}

@@ -1,0 +1,136 @@
+#pragma warning disable CS0436 // Type conflicts with imported type
+using System.Windows;
+using Prism.Ioc;
+using DrareVik.Client.Core.BaseControl;
+using System.Reflection;
+using DrareVik.Client.Core.Config;
+using Prism.Regions;
+using DrareVik.Client.Core;
+using DrareVik.Client.Database;
+
+namespace IPCasAPP.Views
+{
+    /// <summary>
+    /// Login.xaml 的交互逻辑
+    /// </summary>
+    public partial class Login : Window
+    {
+        private readonly IContainerProvider containerProvider;
+
+
+        public Login(IContainerProvider containerProvider)
+        {
+            string? t = Assembly.GetExecutingAssembly().GetName().Version.ToString();
+
+            InitializeComponent();
+
+            
+            // The drag handler is hooked once the window is loaded so the whole background can
+            // move this borderless window.
+            this.Loaded += (s, e) =>
+            {
+                _backgroud.MouseDown += (x, y) =>
+                {
+                    // DragMove throws unless the left button is pressed, hence the check.
+                    if (y.LeftButton == System.Windows.Input.MouseButtonState.Pressed)
+                    {
+                        this.DragMove();
+                    }
+                };
+            };
+            
+            this.containerProvider = containerProvider;
+        }
+
+        private void btnExit_Click(object sender, RoutedEventArgs e)
+        {
+            // Closes the whole application only when the user confirms; cancelling or closing the
+            // dialog keeps the login open.
+            var r = DrareVik.Client.Core.BaseControl.ConfirmDialog.Confirm(dialogType: DrareVik.Client.Core.BaseControl.ConfirmDialog.DialogType.Confirm);
+            if (r != true) return;
+
+            Application.Current.Shutdown();
+        }
+
+        private void BtnConf_Click(object sender, RoutedEventArgs e)
+        {
+        }
+
+        private void btnOK_Click(object sender, RoutedEventArgs e)
+        {
+
+        }
+
+        private void btnCancel_Click(object sender, RoutedEventArgs e)
+        {
+            
+
+        }
+
+        private void TextBoxPassWord_PreviewKeyUp(object sender, System.Windows.Input.KeyEventArgs e)
+        {
+            
+
+
+        }
+
+        /// <summary>
+        /// Can be called from a non-UI thread; Invoke marshals onto the dispatcher so windows are
+        /// created there.
+        /// </summary>
+        public void LoginOK()
+        {
+            Application.Current.Dispatcher.Invoke(() =>
+            {
+                MainWindow login = containerProvider.Resolve<MainWindow>();
+                // The main window is set before closing the login so the application does not shut
+                // down on losing its last main window.
+                Application.Current.MainWindow = login;
+                login.Show();
+                Close();
+            });
+        }
+
+        /// <summary>
+        /// Returns whatever text the server combo box holds, possibly empty.
+        /// </summary>
+        public string GetServerIp()
+        {
+            return ServerIP.Text;
+        }
+
+        public void IsNoServerSense()
+        {
+            ConfirmDialog.Confirm(Visibility.Hidden, Visibility.Visible, Visibility.Hidden, Application.Current.FindResource("DialogTitle") as string
+                , Application.Current.FindResource("NoSerTx") as string, "", Application.Current.FindResource("BtnOK") as string, "", null);
+        }
+
+        /// <summary>
+        /// Known keys "enteruser", "connetfail" and "loginfail" map to localized resources; any
+        /// other text is shown verbatim in the dialog.
+        /// </summary>
+        public void Message(string message)
+        {
+            if(message == "enteruser")
+            {
+                ConfirmDialog.Confirm(Visibility.Hidden, type2: Visibility.Hidden, type3: Visibility.Visible, title: Application.Current.FindResource("DialogTitle") as string
+               , content1: Application.Current.FindResource("EnterUser") as string, btnOKContent: Application.Current.FindResource("BtnOK") as string);
+
+            }else if (message == "connetfail")
+            {
+                ConfirmDialog.Confirm(Visibility.Hidden, type2: Visibility.Hidden, type3: Visibility.Visible, title: Application.Current.FindResource("DialogTitle") as string
+               , content1: Application.Current.FindResource("ConnetFail") as string, btnOKContent: Application.Current.FindResource("BtnOK") as string);
+
+            }else if (message == "loginfail")
+            {
+                ConfirmDialog.Confirm(Visibility.Hidden, type2: Visibility.Hidden, type3: Visibility.Visible, title: Application.Current.FindResource("DialogTitle") as string
+                 , content1: Application.Current.FindResource("LoginFail") as string, btnOKContent: Application.Current.FindResource("BtnOK") as string);
+            }
+            else
+            {
+                ConfirmDialog.Confirm(Visibility.Hidden, type2: Visibility.Hidden, type3: Visibility.Visible, title: Application.Current.FindResource("DialogTitle") as string
+                , content1: message, btnOKContent: Application.Current.FindResource("BtnOK") as string);
+            }
+        }
+    }
+}

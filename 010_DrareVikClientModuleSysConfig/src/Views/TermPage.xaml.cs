@@ -1,0 +1,18 @@
+using System.Windows.Controls;
+
+namespace DrareVik.Client.Module.SysConfig.Views
+{
+    /// <summary>
+    /// TermPage.xaml 的交互逻辑
+    /// </summary>
+    public partial class TermPage : UserControl
+    {
+        /// <summary>
+        /// Code-behind only loads the XAML; filtering and listing come from bindings.
+        /// </summary>
+        public TermPage()
+        {
+            InitializeComponent();
+        }
+    }
+}
