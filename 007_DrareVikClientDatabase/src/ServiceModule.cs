@@ -56,5 +56,7 @@ public class ServiceModule : IModule
             options.UseSqlite(connectionString),
             ServiceLifetime.Scoped,
             ServiceLifetime.Scoped);
+        // Context and ClientContext are one shared instance: the services taking either see the same data.
+        services.AddScoped<Context>(provider => provider.GetRequiredService<ClientContext>());
     }
 }

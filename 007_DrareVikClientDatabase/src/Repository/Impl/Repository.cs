@@ -155,6 +155,10 @@ namespace DrareVik.Client.Database.Repository.Impl
                 // entity that is already tracked keeps its current state.
                 if (odEntity.State == EntityState.Detached)
                 {
+                    // Another instance with the same key still tracked (e.g. since its Add) would refuse this one.
+                    var tracked = _dbSet.Local.FindEntryUntyped(odEntity.Metadata.FindPrimaryKey().Properties.Select(p => odEntity.Property(p.Name).CurrentValue));
+                    if (tracked != null)
+                        tracked.State = EntityState.Detached;
                     odEntity.State = EntityState.Modified;
                 }
                 if (isSave)

@@ -27,6 +27,6 @@ public class FilePlayFileService : BaseService, IFilePlayFileService
 
     public IEnumerable<MediaPlayFile> GetByTaskId(int id)
     {
-        return filePlayFileDao.Where(t => t.Id == id);
+        return filePlayFileDao.Where(t => t.MediaPlayId == id);
     }
 }

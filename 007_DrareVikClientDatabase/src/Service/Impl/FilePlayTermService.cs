@@ -27,6 +27,6 @@ public class FilePlayTermService : BaseService, IFilePlayTermService
 
     public IEnumerable<MediaPlayTerm> GetByTaskId(int id)
     {
-        return filePlayTermDao.Where(t => t.Id == id);
+        return filePlayTermDao.Where(t => t.MediaPlayId == id);
     }
 }

@@ -1,0 +1,8 @@
+using DrareVik.Client.Database.Repository;
+
+namespace DrareVik.Client.Database.Service;
+
+public interface IBaseService
+{
+    IRepository<T> CreateService<T>() where T : class, new();
+}

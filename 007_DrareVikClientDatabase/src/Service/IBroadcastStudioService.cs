@@ -1,0 +1,5 @@
+namespace DrareVik.Client.Database.Service;
+
+public interface IBroadcastStudioService
+{
+}

@@ -1,0 +1,8 @@
+using DrareVik.Client.Database.Entity;
+
+namespace DrareVik.Client.Database.Service;
+
+public interface IFilePlayTermService
+{
+    IEnumerable<MediaPlayTerm> GetByTaskId(int id);
+}
