@@ -158,7 +158,7 @@ public partial class BroadCastPageViewModel : ObservableObject
         {
             RecorderStop(m.Value);
         });
-        if (loginInfoService.User.UserType == UserType.Administrator || Debugger.IsAttached)
+        if (loginInfoService.User.UserType == UserType.Admin || Debugger.IsAttached)
         {
             IsTestMode = true;
         }
@@ -288,7 +288,7 @@ public partial class BroadCastPageViewModel : ObservableObject
                     }
                 }
             }
-            else if (targetType == TargetType.Terminal)
+            else if (targetType == TargetType.Term)
             {
                 foreach (var item in DataService.CheckedTreeNodes)
                 {

@@ -77,9 +77,9 @@ public partial class MediaPlayPageRemoteViewModel : ObservableObject
     {
         ServiceLocator.GetService<IDialogService>().ShowDialog("UploadFileDialog", result =>
         {
-            if (result.Result == ButtonResult.Yes)
+            if (result.Result == ButtonResult.OK)
             {
-                // A media change is announced only when the dialog answers Yes and returns a
+                // A media change is announced only when the dialog answers OK and returns a
                 // non-null Medias list.
                 if (result.Parameters.TryGetValue<List<MediaData>>("Medias", out var medias) && medias != null)
                 {

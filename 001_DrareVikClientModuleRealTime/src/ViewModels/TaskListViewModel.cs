@@ -30,11 +30,11 @@ internal partial class TaskListViewModel : ObservableObject
     private CancellationTokenSource RemoteCts;
     private readonly MemoryDataService dataService;
 
-    public IEnumerable<PlayTaskNodeRemote> AllPlayTask => RemotePlayTaskNodes.Where(n => n.TargetType == TargetType.Host);
+    public IEnumerable<PlayTaskNodeRemote> AllPlayTask => RemotePlayTaskNodes.Where(n => n.TargetType == TargetType.All);
 
     public IEnumerable<PlayTaskNodeRemote> GroupPlayTask => RemotePlayTaskNodes.Where(n => n.TargetType == TargetType.Group);
 
-    public IEnumerable<PlayTaskNodeRemote> TermPlayTask => RemotePlayTaskNodes.Where(n => n.TargetType == TargetType.Person);
+    public IEnumerable<PlayTaskNodeRemote> TermPlayTask => RemotePlayTaskNodes.Where(n => n.TargetType == TargetType.Term);
 
     public TaskListViewModel(IEventAggregator eventAggregator, MemoryDataService dataService)
     {
@@ -55,7 +55,7 @@ internal partial class TaskListViewModel : ObservableObject
     [ObservableProperty]
     private bool termIsChecked = true;
     [ObservableProperty]
-    private TargetType targetType = TargetType.Host;
+    private TargetType targetType = TargetType.All;
 
     public void StartUpdateRemotePlayInfo()
     {
@@ -142,11 +142,11 @@ internal partial class TaskListViewModel : ObservableObject
     private void TargetTypeChangeHandler(TargetType targetType)
     {
         TargetType = targetType;
-        if (TargetType == TargetType.Host)
+        if (TargetType == TargetType.All)
             AllIsChecked = true;
         if (TargetType == TargetType.Group)
             GroupIsChecked = true;
-        if (TargetType == TargetType.Person)
+        if (TargetType == TargetType.Term)
             TermIsChecked = true;
     }
 

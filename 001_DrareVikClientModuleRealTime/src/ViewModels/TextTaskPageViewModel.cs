@@ -122,7 +122,7 @@ internal partial class TextTaskPageViewModel : ObservableObject
                 PlayRequestInfo = new PlayRequestInfo
                 {
                     UsePCM = usePCM,
-                    PlayMode = PlayMode.List,
+                    PlayMode = PlayMode.InOrder,
                     Index = 0,
                     WaveFormat = waveFormat
                 }
@@ -177,7 +177,7 @@ internal partial class TextTaskPageViewModel : ObservableObject
             }
             remoteTaskInfo.Terms.AddRange(memoryDataService.CheckedTreeNodes.Select(t => t.TermInfo));
             configName = ConfigName.PriorityRealTimePlaybackToSelectedTerm;
-            remoteTaskInfo.TargetType = TargetType.Terminal;
+            remoteTaskInfo.TargetType = TargetType.Term;
         }
         else
         {

@@ -4,13 +4,11 @@ using Google.Protobuf.WellKnownTypes;
 using Prism.Events;
 using DrareVik.Client.Core.BindableObject;
 using DrareVik.Client.Core.Events;
-using DrareVik.Client.Core.FuncGroup;
 using DrareVik.Client.Core.Message;
 using DrareVik.Client.Core.Utils;
 using DrareVik.Client.Database.Entity;
 using DrareVik.Client.Database.Service;
 using DrareVik.Client.GRPC;
-using DrareVik.DataBase.DBEntity;
 using DrareVik.Protobuf;
 using DrareVik.Server.Core.Objects;
 using DrareVik.Server.Core.Utils;
@@ -28,7 +26,7 @@ namespace DrareVik.Client.Core.BackGroupDatas
     /// status stream. Tree collections are changed on the UI dispatcher, and the counters and
     /// selection state are bound from here.
     /// </summary>
-    public class MemoryDataService : ObservableObject
+    public partial class MemoryDataService : ObservableObject
     {
         [ObservableProperty]
         private int maxVolume;
@@ -209,7 +207,7 @@ namespace DrareVik.Client.Core.BackGroupDatas
                 Switch(reply);
             });
             TermCount = TreeTermNodes.Count;
-            OnlineTerm = TreeTermNodes.Where(t => t.OnlineStatus == OnlineStatus.ONLINE).Count();
+            OnlineTerm = TreeTermNodes.Where(t => t.OnlineStatus == OnlineStatus.Online).Count();
         }
 
         /// <summary>
@@ -510,7 +508,7 @@ namespace DrareVik.Client.Core.BackGroupDatas
                 Rebuild();
             });
             TermCount = TreeTermNodes.Count;
-            OnlineTerm = TreeTermNodes.Where(t => t.OnlineStatus == OnlineStatus.ONLINE).Count();
+            OnlineTerm = TreeTermNodes.Where(t => t.OnlineStatus == OnlineStatus.Online).Count();
             // Sorted by name only after the rebuild, so newly added top-level nodes are included.
             TreeNodes.CustomSort("Name");
             OnPropertyChanged("TreeTermNodesNoGroup");

@@ -15,7 +15,6 @@ using Prism.Services.Dialogs;
 using Prism.Ioc;
 using DrareVik.Client.Core.BackGroupDatas;
 using DrareVik.Client.Core.BaseControl;
-using DrareVik.Client.Core.CustomEventArgs;
 using DrareVik.Client.Core.Events;
 using DrareVik.Client.Core.Message;
 using DrareVik.Client.Core.Utils;
@@ -29,7 +28,6 @@ using TreeViewItem = System.Windows.Controls.TreeViewItem;
 using Image = System.Drawing.Image;
 using System.Threading;
 using CommunityToolkit.Mvvm.Messaging;
-using DrareVik.Client.GRPC.Grpcs.SpkGRPC;
 using System.Drawing;
 using System.Threading.Tasks;
 
@@ -51,7 +49,7 @@ public partial class GroupOrTermTreeNode : ObservableObject, IComparable<GroupOr
     public GroupOrTermTreeNode(GroupData group)
     {
         Children = new ObservableCollection<GroupOrTermTreeNode>();
-        ItemType = TargetType.TtGroup;
+        ItemType = TargetType.Group;
         GroupData = group;
         Icon = "Group";
         memoryDataService = ServiceLocator.GetService<MemoryDataService>();
@@ -70,7 +68,7 @@ public partial class GroupOrTermTreeNode : ObservableObject, IComparable<GroupOr
     public GroupOrTermTreeNode(TermInfo term)
     {
         Children = new ObservableCollection<GroupOrTermTreeNode>();
-        ItemType = TargetType.TtTerm;
+        ItemType = TargetType.Term;
         TermInfo = term;
         memoryDataService = ServiceLocator.GetService<MemoryDataService>();
         GetMaxVolume();
@@ -103,14 +101,14 @@ public partial class GroupOrTermTreeNode : ObservableObject, IComparable<GroupOr
 
     public bool IsDebug => Debugger.IsAttached;
 
-    public int Id => ItemType == TargetType.TtGroup ? GroupData.Id : TermInfo.Id;
+    public int Id => ItemType == TargetType.Group ? GroupData.Id : TermInfo.Id;
 
-    public int Port => ItemType == TargetType.TtGroup ? GroupData.Port : TermInfo.Port;
+    public int Port => ItemType == TargetType.Group ? GroupData.Port : TermInfo.Port;
 
-    public string Name => ItemType == TargetType.TtGroup ? GroupData.Name : TermInfo.Name;
+    public string Name => ItemType == TargetType.Group ? GroupData.Name : TermInfo.Name;
 
-    public bool IsTerm => ItemType == TargetType.TtTerm;
-    public string TermCount => ItemType == TargetType.TtGroup ? $"终端数量：{Children.Count}" : "";
+    public bool IsTerm => ItemType == TargetType.Term;
+    public string TermCount => ItemType == TargetType.Group ? $"终端数量：{Children.Count}" : "";
 
     /// <summary>
     /// Channel reads GroupData and would throw on a terminal node, because only the group
@@ -118,7 +116,7 @@ public partial class GroupOrTermTreeNode : ObservableObject, IComparable<GroupOr
     /// </summary>
     public int Channel => GroupData.Channel;
 
-    public int IdAddress => ItemType == TargetType.TtGroup ? GroupData.Channel : TermInfo.IdAddress;
+    public int IdAddress => ItemType == TargetType.Group ? GroupData.Channel : TermInfo.IdAddress;
     public string SNCode => TermInfo.SNCode;
 
     public string PowerStatus => TermInfo.PowerStatus;
@@ -282,7 +280,7 @@ public partial class GroupOrTermTreeNode : ObservableObject, IComparable<GroupOr
 
     public void CheckChildren()
     {
-        if (ItemType == TargetType.TtGroup)
+        if (ItemType == TargetType.Group)
         {
             // A terminal child is dropped once its TermInfo no longer points at this group, which
             // covers terminals moved to another group or left with no group.
@@ -306,7 +304,7 @@ public partial class GroupOrTermTreeNode : ObservableObject, IComparable<GroupOr
 
     public void AddChild(GroupOrTermTreeNode termTreeNode)
     {
-        if (ItemType == TargetType.TtTerm) return;
+        if (ItemType == TargetType.Term) return;
         if (termTreeNode == null) return;
         // A child whose Id is already present is ignored, so adding the same terminal twice has no
         // effect.
@@ -319,7 +317,7 @@ public partial class GroupOrTermTreeNode : ObservableObject, IComparable<GroupOr
 
     public void RemoveChild(GroupOrTermTreeNode termTreeNode)
     {
-        if (ItemType == TargetType.TtTerm) return;
+        if (ItemType == TargetType.Term) return;
         Children.Remove(termTreeNode);
         OnPropertyChanged(nameof(Children));
         OnPropertyChanged(nameof(TermCount));
@@ -352,7 +350,7 @@ public partial class GroupOrTermTreeNode : ObservableObject, IComparable<GroupOr
 
     public void SetStatus()
     {
-        if (ItemType == TargetType.TtTerm && TermInfo != null)
+        if (ItemType == TargetType.Term && TermInfo != null)
         {
             // A terminal counts as online only if its last OnlineTime is within 10 seconds of now;
             // a node whose OnlineTime was never set holds DateTime.MinValue and shows offline.
@@ -371,14 +369,14 @@ public partial class GroupOrTermTreeNode : ObservableObject, IComparable<GroupOr
     {
         Icon = "Online";
         Status = "Online";
-        OnlineStatus = OnlineStatus.OsOnline;
+        OnlineStatus = OnlineStatus.Online;
     }
 
     private void Offline()
     {
         Icon = "Offline";
         Status = "Offline";
-        OnlineStatus = OnlineStatus.OsOffline;
+        OnlineStatus = OnlineStatus.Offline;
     }
 
     [ObservableProperty]
@@ -412,7 +410,7 @@ public partial class GroupOrTermTreeNode : ObservableObject, IComparable<GroupOr
     public GroupOrTermTreeNode Clone()
     {
         // A group clone also gets no terminal count and no OnlineTime from the source node.
-        if (ItemType == TargetType.TtGroup)
+        if (ItemType == TargetType.Group)
         {
             GroupOrTermTreeNode groupOrTerm = new GroupOrTermTreeNode(GroupData);
             return groupOrTerm;
@@ -430,19 +428,19 @@ public partial class GroupOrTermTreeNode : ObservableObject, IComparable<GroupOr
     /// </summary>
     public int CompareTo(GroupOrTermTreeNode other)
     {
-        if (ItemType == other.ItemType && ItemType == TargetType.TtGroup)
+        if (ItemType == other.ItemType && ItemType == TargetType.Group)
         {
             // Subtracting ids gives the sign of the comparison; very large ids of opposite sign
             // could overflow int.
             return GroupData.Id - other.GroupData.Id;
         }
-        else if (ItemType == other.ItemType && ItemType == TargetType.TtTerm)
+        else if (ItemType == other.ItemType && ItemType == TargetType.Term)
         {
             if (TermInfo.OnlineStatus == other.TermInfo.OnlineStatus)
             {
                 return TermInfo.IdAddress - other.TermInfo.IdAddress;
             }
-            else if (TermInfo.OnlineStatus == OnlineStatus.OsOnline)
+            else if (TermInfo.OnlineStatus == OnlineStatus.Online)
             {
                 return -1;
             }
@@ -453,7 +451,7 @@ public partial class GroupOrTermTreeNode : ObservableObject, IComparable<GroupOr
         }
         else
         {
-            if (ItemType == TargetType.TtGroup)
+            if (ItemType == TargetType.Group)
                 return -1;
             return 1;
         }
@@ -479,7 +477,7 @@ public partial class GroupOrTermTreeNode : ObservableObject, IComparable<GroupOr
     {
         get
         {
-            if (ItemType == TargetType.TtGroup)
+            if (ItemType == TargetType.Group)
             {
                 return GroupData.Volume;
             }
@@ -490,7 +488,7 @@ public partial class GroupOrTermTreeNode : ObservableObject, IComparable<GroupOr
         }
         set
         {
-            if (ItemType == TargetType.TtGroup)
+            if (ItemType == TargetType.Group)
             {
                 GroupData.Volume = value;
                 // Setting a group's volume also overwrites the volume of each TermInfo in the
@@ -546,7 +544,7 @@ public partial class GroupOrTermTreeNode : ObservableObject, IComparable<GroupOr
 
     private void SetVolume()
     {
-        if (ItemType == TargetType.TtGroup)
+        if (ItemType == TargetType.Group)
         {
             IGroupGRPC grpc = ServiceLocator.GetService<IGroupGRPC>();
             // The RPC call is not awaited, so the Volume notification below fires before the
@@ -566,7 +564,7 @@ public partial class GroupOrTermTreeNode : ObservableObject, IComparable<GroupOr
     private async Task Delete()
     {
         bool? res;
-        if (ItemType == TargetType.TtGroup)
+        if (ItemType == TargetType.Group)
         {
             res = ConfirmDialog.Confirm(Visibility.Visible, Visibility.Hidden, Visibility.Visible,
                 Application.Current.FindResource("NoticeTx") as string,
@@ -583,7 +581,7 @@ public partial class GroupOrTermTreeNode : ObservableObject, IComparable<GroupOr
             }
         }
 
-        if (ItemType == TargetType.TtTerm)
+        if (ItemType == TargetType.Term)
         {
             res = ConfirmDialog.Confirm(Visibility.Visible, Visibility.Hidden, Visibility.Visible,
                 Application.Current.FindResource("NoticeTx") as string,

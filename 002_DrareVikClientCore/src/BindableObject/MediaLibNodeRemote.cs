@@ -211,11 +211,11 @@ namespace DrareVik.Client.Core.BindableObject
                 }
                 remoteTaskInfo.Terms.AddRange(memoryDataService.CheckedTreeNodes.Select(t => t.TermInfo));
                 configName = ConfigName.PriorityRealTimePlaybackToSelectedTerm;
-                remoteTaskInfo.TargetType = TargetType.Terminal;
+                remoteTaskInfo.TargetType = TargetType.Term;
             }
             else
             {
-                remoteTaskInfo.TargetType = TargetType.Broadcast;
+                remoteTaskInfo.TargetType = TargetType.All;
             }
             // A missing priority config gives priority 0. A non-numeric value makes int.Parse
             // throw.

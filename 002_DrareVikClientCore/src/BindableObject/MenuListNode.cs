@@ -2,7 +2,6 @@ using Prism.Commands;
 using Prism.Events;
 using DrareVik.Client.Core.BaseControl;
 using DrareVik.Client.Core.Events;
-using DrareVik.Client.Core.Player;
 using DrareVik.Client.Core.Utils;
 using DrareVik.Client.Database.Entity;
 using System;

@@ -6,7 +6,6 @@ using DrareVik.Protobuf;
 using System;
 using System.Collections.Generic;
 using System.Windows;
-using static Prism.DryIoc.Extensions.Xaml.IocRegionManager;
 
 namespace DrareVik.Client.Core.BindableObject
 {

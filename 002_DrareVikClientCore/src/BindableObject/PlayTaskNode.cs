@@ -6,7 +6,6 @@ using NAudio.Wave.SampleProviders;
 using Prism.Commands;
 using DrareVik.Audio;
 using DrareVik.Client.Core.BackGroupDatas;
-using DrareVik.Client.Core.Extensions;
 using DrareVik.Client.Core.Utils;
 using DrareVik.Client.Database.Entity;
 using DrareVik.Client.Database.Service;
@@ -393,9 +392,9 @@ namespace DrareVik.Client.Core.BindableObject
             {
                 playHistory.Push(Files[PlayingIndex]);
             }
-            // In list loop, a natural end returns false and stops; only a skip advances, wrapping
+            // In single play, a natural end returns false and stops; only a skip advances, wrapping
             // at the end.
-            if (selectedPlayMode.PlayMode == PlayMode.ListLoop)//顺序播放
+            if (selectedPlayMode.PlayMode == PlayMode.SingleTx)//单曲播放
             {
                 if (ExecuteNext)
                 {
@@ -408,7 +407,7 @@ namespace DrareVik.Client.Core.BindableObject
                     return false;
                 }
             }
-            else if (selectedPlayMode.PlayMode == PlayMode.SingleLoop)//单曲循环
+            else if (selectedPlayMode.PlayMode == PlayMode.SingleCycle)//单曲循环
             {
                 // In single loop, a natural end keeps the same index so the file repeats; a
                 // negative index is reset to 0.
@@ -423,7 +422,7 @@ namespace DrareVik.Client.Core.BindableObject
                     PlayingIndex = 0;
                 }
             }
-            else if (selectedPlayMode.PlayMode == PlayMode.Order)//顺序不循环
+            else if (selectedPlayMode.PlayMode == PlayMode.InOrder)//顺序不循环
             {
                 // In order mode the index always advances; only a skip wraps it, so running past
                 // the last file returns false below and playback stops.
@@ -434,13 +433,13 @@ namespace DrareVik.Client.Core.BindableObject
                         PlayingIndex = 0;
                 }
             }
-            else if (selectedPlayMode.PlayMode == PlayMode.ListRandom)//列表随机
+            else if (selectedPlayMode.PlayMode == PlayMode.CycleTx)//列表循环
             {
                 PlayingIndex++;
                 if (PlayingIndex >= Files.Count)
                     PlayingIndex = 0;
             }
-            else if (selectedPlayMode.PlayMode == PlayMode.AllRandom)//全部随机
+            else if (selectedPlayMode.PlayMode == PlayMode.RanPlayTx)//全部随机
             {
                 // Picks a random index different from the current one when there is more than one
                 // file; with one file it repeats that file.
@@ -766,7 +765,7 @@ namespace DrareVik.Client.Core.BindableObject
             // One second of audio in bytes; for 44100 Hz, 16-bit, 2 channels this is 16 * 44100 *
             // 2 / 8 = 176400.
             firstSecondCount = waveFormat.BitsPerSample * waveFormat.SampleRate * waveFormat.Channels / 8;
-            audioPlayer = new WaveOut();//初始换播放器
+            audioPlayer = new WaveOutEvent();//初始换播放器
             if (dataMode == AudioMode.Mp3)
             {
                 audioPlayer.Init(audioFileReader);

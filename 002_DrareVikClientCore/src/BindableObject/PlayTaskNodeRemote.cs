@@ -101,7 +101,7 @@ namespace DrareVik.Client.Core.BindableObject
                 }
                 IsNotBroadcast = true;
             }
-            else if (Info.TargetType == TargetType.Terminal)
+            else if (Info.TargetType == TargetType.Term)
             {
                 foreach (var term in Info.Terms)
                 {
@@ -157,7 +157,7 @@ namespace DrareVik.Client.Core.BindableObject
                 // empty string.
                 TargetName = string.Join(',',names) ?? "";
             }
-            else if (Info.TargetType == TargetType.Terminal)
+            else if (Info.TargetType == TargetType.Term)
             {
                 TargetTypeText = termTx;
                 TargetTitle = Application.Current.FindResource("TargetTermText") as string + ":";

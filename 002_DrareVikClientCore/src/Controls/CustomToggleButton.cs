@@ -27,10 +27,10 @@ namespace DrareVik.Client.Core.Controls
                 new PropertyMetadata(new Thickness(0, 0, 0, 0)));
 
         public static readonly DependencyProperty HeaderWidthProperty = DependencyProperty.Register("HeaderWidth",
-            typeof(double), typeof(CustomToggleButton), new PropertyMetadata(null));
+            typeof(double), typeof(CustomToggleButton), new PropertyMetadata(0.0));
 
         public static readonly DependencyProperty HeaderHeightProperty = DependencyProperty.Register("HeaderHeight",
-            typeof(double), typeof(CustomToggleButton), new PropertyMetadata(null));
+            typeof(double), typeof(CustomToggleButton), new PropertyMetadata(0.0));
 
         public static readonly DependencyProperty HeaderMarginProperty = DependencyProperty.Register("HeaderMargin",
             typeof(Thickness), typeof(CustomToggleButton),
@@ -40,12 +40,12 @@ namespace DrareVik.Client.Core.Controls
             DependencyProperty.Register("HeaderVerticalAlignment",
                 typeof(VerticalAlignment),
                 typeof(CustomToggleButton),
-                new PropertyMetadata(null));
+                new PropertyMetadata(VerticalAlignment.Stretch));
 
         public static readonly DependencyProperty HeaderHorizontalAlignmentProperty =
             DependencyProperty.Register("HeaderHorizontalAlignment",
                 typeof(HorizontalAlignment), typeof(CustomToggleButton),
-                new PropertyMetadata(null));
+                new PropertyMetadata(HorizontalAlignment.Stretch));
 
         public static readonly DependencyProperty HeaderCursorProperty =
             DependencyProperty.Register("HeaderCursor", typeof(Cursor),
@@ -67,7 +67,7 @@ namespace DrareVik.Client.Core.Controls
                 new PropertyMetadata(new Thickness(0, 0, 0, 0)));
 
         public static readonly DependencyProperty CornerRadiusProperty = DependencyProperty.Register("CornerRadius",
-            typeof(CornerRadius), typeof(CustomToggleButton), new PropertyMetadata(null));
+            typeof(CornerRadius), typeof(CustomToggleButton), new PropertyMetadata(new CornerRadius(0)));
 
         /// <summary>
         /// Defaults to Vertical unless the caller sets it.

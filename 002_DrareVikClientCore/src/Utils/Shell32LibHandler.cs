@@ -9,11 +9,10 @@ namespace DrareVik.Client.Core.Utils
     {
         public static List<string> FileInfoTitle()
         {
-            // The order must match the GetFileInfo list. The name title appears twice, for the
-            // name and the type columns.
+            // The order must match the GetFileInfo list.
             List<string> FileInfoTitles = new List<string>() { ((string)Application.Current.FindResource("FilePath2Tx")),
               ((string)Application.Current.FindResource("StatusFileName2Tx")),
-              ((string)Application.Current.FindResource("StatusFileName2Tx")),
+              ((string)Application.Current.FindResource("FileType2Tx")),
               ((string)Application.Current.FindResource("ArtistTx")),
               ((string)Application.Current.FindResource("FileSize2Tx")),
               ((string)Application.Current.FindResource("PlayTimeTx")),
@@ -36,8 +35,8 @@ namespace DrareVik.Client.Core.Utils
             FileInfos.Add(folder.GetDetailsOf(folderItem, 20) ?? "");
             FileInfos.Add(folder.GetDetailsOf(folderItem, 1) ?? "");
             FileInfos.Add(folder.GetDetailsOf(folderItem, 27) ?? "");
-            FileInfos.Add(folder.GetDetailsOf(folderItem, 3) ?? "");
             FileInfos.Add(folder.GetDetailsOf(folderItem, 4) ?? "");
+            FileInfos.Add(folder.GetDetailsOf(folderItem, 3) ?? "");
             return FileInfos;
         }
     }

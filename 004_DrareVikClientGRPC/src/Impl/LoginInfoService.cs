@@ -84,9 +84,9 @@ namespace DrareVik.Client.GRPC.Impl
                     _expiration = reply.Expiration.ToDateTime();
                     User = reply.User;
                     isTestMode = reply.IsTestMode;
-                    if (User.UserType == UserType.SubAdmin || User.UserType == UserType.SuperAdmin)
+                    if (User.UserType == UserType.System || User.UserType == UserType.Admin)
                     {
-                        if (User.UserType == UserType.SuperAdmin)
+                        if (User.UserType == UserType.Admin)
                         {
                             
                             var dongleService = new IPCAS.Server.Core.Service.DongleService();

@@ -105,12 +105,12 @@ namespace DrareVik.Client.GRPC.Impl
             try
             {
                 var config = await GetSysConfigs(ConfigName.PlayMode);
-                // Falls back to Normal on an empty list, an unknown name or any RPC failure.
+                // Falls back to InOrder on an empty list, an unknown name or any RPC failure.
                 return Enum.Parse<PlayMode>(config[0].Value);
             }
             catch
             {
-                return PlayMode.Normal;
+                return PlayMode.InOrder;
             }
         }
         public async Task<bool> SaveMediaPathAsync(SysConfig sysConfig)

@@ -212,9 +212,9 @@ namespace DrareVik.Client.Controls.ViewModels
         {
             List<GroupOrTermTreeNode> addTerms = dataService.TreeTermNodes.Except(Nodes).ToList();
             List<GroupOrTermTreeNode> removeTerms = Nodes.Except(dataService.TreeTermNodes).ToList();
-            // OnlineStatusNone means no filtering: every new terminal from the data service is
+            // All means no filtering: every new terminal from the data service is
             // added.
-            if (SelectedFilter == null ||SelectedFilter.Status == OnlineStatus.OnlineStatusNone)
+            if (SelectedFilter == null ||SelectedFilter.Status == OnlineStatus.All)
             {
                 Nodes.AddRange(addTerms);
             }
@@ -254,7 +254,7 @@ namespace DrareVik.Client.Controls.ViewModels
                 Filters.Add(obj);
             }
             if (Filters.Count > 0)
-                SelectedFilter = Filters.FirstOrDefault(f => f.Status == OnlineStatus.OnlineStatusNone);
+                SelectedFilter = Filters.FirstOrDefault(f => f.Status == OnlineStatus.All);
         }
 
     }

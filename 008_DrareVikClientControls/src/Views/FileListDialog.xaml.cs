@@ -1,5 +1,6 @@
 using System.Windows;
 using System.Windows.Input;
+using DrareVik.Client.Controls.ViewModels;
 
 namespace DrareVik.Client.Controls.Views
 {
@@ -27,6 +28,14 @@ namespace DrareVik.Client.Controls.Views
                     }
                 };
             };
+        }
+
+        /// <summary>
+        /// Hands the tree to the view model, which lists the files of the selected folder.
+        /// </summary>
+        private void FolderTree_SelectedItemChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
+        {
+            (DataContext as FileListDialogViewModel)?.SelectedChangedCommand.Execute(_folderTree);
         }
 
         private void Cancel_Click(object sender, RoutedEventArgs e)

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Windows;
-using DrareVik.Client.Controls.Dialog;
+using DrareVik.Client.Controls.ViewModels;
 using System.Windows.Controls;
 using DrareVik.Client.Database.Entity.ValueObject;
 using System.Windows.Input;
@@ -59,6 +59,9 @@ namespace DrareVik.Client.Controls.Views
             // a left-button press starts DragMove, which throws for other buttons.
             Loaded += (s, r) =>
             {
+                // IsCreate and FilePlayTask are set by the caller after construction, so the view
+                // model reads them once the window loads.
+                (DataContext as FilePlayNewViewModel)?.LoadedCommand.Execute(this);
                 MenuBar.MouseDown += (x, y) =>
                 {
                     if (y.LeftButton == MouseButtonState.Pressed)

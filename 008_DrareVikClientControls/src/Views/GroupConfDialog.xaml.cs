@@ -9,6 +9,7 @@ using DrareVik.Client.Core.Utils;
 using Prism.Services.Dialogs;
 using DrareVik.Protobuf;
 using System.Text.RegularExpressions;
+using DrareVik.Client.Controls.ViewModels;
 
 namespace DrareVik.Client.Controls.Views
 {
@@ -44,6 +45,13 @@ namespace DrareVik.Client.Controls.Views
         void BtnMin_Click(object sender, RoutedEventArgs e)
         {
 
+        }
+        /// <summary>
+        /// Runs the view model's channel rules once the channel box loses focus.
+        /// </summary>
+        private void ChannelTB_LostFocus(object sender, RoutedEventArgs e)
+        {
+            (DataContext as GroupConfDialogViewModel)?.LostFocusCommand.Execute(null);
         }
         /// <summary>
         /// Drops typed input that contains any non-digit; pasted text does not pass through here.

@@ -21,11 +21,11 @@ namespace DrareVik.Client.Controls.Views
         /// <summary>
         /// Returns an empty list when cancelled, otherwise the media selected in the list.
         /// </summary>
-        public static IEnumerable<MediaData> SelectMedia()
+        public static List<MediaData> SelectMedia()
         {
             var dlg = new RemoteMediaListDialog();
             if (dlg.ShowDialog() != true) return new List<MediaData>();
-            return dlg.GetSelectedMedias();
+            return dlg.GetSelectedMedias().ToList();
         }
         public RemoteMediaListDialog()
         {

@@ -1,6 +1,8 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using DrareVik.Client.Controls.ViewModels;
+using DrareVik.Client.Core.Utils;
 
 namespace DrareVik.Client.Controls.Views
 {
@@ -12,6 +14,8 @@ namespace DrareVik.Client.Controls.Views
         public TermList()
         {
             InitializeComponent();
+            // The list keeps its own view model, whatever page hosts it.
+            DataContext = ServiceLocator.GetService<TermListViewModel>();
         }
         /// <summary>
         /// Re-raises the wheel event as a bubbling MouseWheel from the sender so an outer scroll

@@ -85,7 +85,8 @@ namespace DrareVik.Client.Controls.Views
 
         private void BtnClose_Click(object sender, RoutedEventArgs e)
         {
-
+            // Closing the host window ends the dialog with no result.
+            Window.GetWindow(this)?.Close();
         }
 
 
@@ -95,7 +96,8 @@ namespace DrareVik.Client.Controls.Views
 
         private void CancelBtn_Click(object sender, RoutedEventArgs e)
         {
-
+            // Closing the host window ends the dialog with no result.
+            Window.GetWindow(this)?.Close();
         }
 
         private void ConfirmBtn_Click(object sender, RoutedEventArgs e)

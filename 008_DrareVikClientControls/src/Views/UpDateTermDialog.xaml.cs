@@ -25,7 +25,8 @@ namespace DrareVik.Client.Controls.Views
 
         private void BtnClose_Click(object sender, RoutedEventArgs e)
         {
-
+            // Closing the host window ends the dialog with no result.
+            Window.GetWindow(this)?.Close();
         }
     }
 }

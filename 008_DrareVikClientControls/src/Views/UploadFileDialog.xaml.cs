@@ -38,6 +38,7 @@ public partial class UploadFileDialog : UserControl
 
     private void Cancel_Click(object sender, RoutedEventArgs e)
     {
-
+        // Closing the host window ends the dialog with no result.
+        Window.GetWindow(this)?.Close();
     }
 }

@@ -31,6 +31,7 @@ public partial class UserConfig : UserControl
 
     private void BtnClose_Click(object sender, RoutedEventArgs e)
     {
-
+        // Closing the host window ends the dialog with no result.
+        Window.GetWindow(this)?.Close();
     }
 }

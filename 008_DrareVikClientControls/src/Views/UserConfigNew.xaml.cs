@@ -35,7 +35,8 @@ public partial class UserConfigNew : UserControl
 
     private void BtnClose_Click(object sender, RoutedEventArgs e)
     {
-
+        // Closing the host window ends the dialog with no result.
+        Window.GetWindow(this)?.Close();
     }
 
     /// <summary>

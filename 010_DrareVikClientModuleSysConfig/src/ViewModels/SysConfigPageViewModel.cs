@@ -57,7 +57,7 @@ internal partial class SysConfigPageViewModel
 
             // Superuser-only settings are shown to non-administrators only while a debugger is
             // attached; otherwise they are skipped and get no event subscription or save handlers.
-            if (node.Super is true && loginInfoService.User.UserType != UserType.Administrator)
+            if (node.Super is true && loginInfoService.User.UserType != UserType.Admin)
             {
                 // 非管理员且不是超级用户可以看到的配置是 Debug 界面使用
                 if (!Debugger.IsAttached)

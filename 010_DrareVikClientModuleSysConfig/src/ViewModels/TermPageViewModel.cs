@@ -79,9 +79,9 @@ public partial class TermPageViewModel : ObservableObject
 
     private void OnlineStateHandler(GroupOrTermTreeNode term)
     {
-        // With no filter or the Unknown filter every terminal is listed regardless of status, so
+        // With no filter or the All filter every terminal is listed regardless of status, so
         // status changes never alter the page set.
-        if (SelectedFilter is null || SelectedFilter.Status == OnlineStatus.Unknown)
+        if (SelectedFilter is null || SelectedFilter.Status == OnlineStatus.All)
         {
             return;
         }
@@ -110,7 +110,7 @@ public partial class TermPageViewModel : ObservableObject
     private async void EditTermHandler(GroupOrTermTreeNode groupOrTerm)
     {
         // 排除会话设备
-        if (groupOrTerm.ItemType != NodeItemType.Device)
+        if (groupOrTerm.ItemType != TargetType.Term)
             return;
         IDialogService dialog = ServiceLocator.GetService<IDialogService>();
 
@@ -130,7 +130,7 @@ public partial class TermPageViewModel : ObservableObject
         // 根据搜索结果做分页
         Pages.Clear();
         var searchResultsTerms = Match(DataService.TreeTermNodes, SearchKey).ToList();
-        if (SelectedFilter is not null && SelectedFilter.Status is not OnlineStatus.Unknown)
+        if (SelectedFilter is not null && SelectedFilter.Status is not OnlineStatus.All)
         {
             searchResultsTerms =
                 searchResultsTerms.Where(t => t.OnlineStatus == SelectedFilter.Status).ToList();
@@ -241,7 +241,7 @@ public partial class TermPageViewModel : ObservableObject
     {
         ServiceLocator.GetService<IDialogService>().ShowDialog("UpDateTermDialog", new DialogParameters()
         {
-            { "terms", term }
+            { "terms", new[] { term } }
         }, null);
     }
 

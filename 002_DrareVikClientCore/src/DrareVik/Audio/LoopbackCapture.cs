@@ -14,6 +14,8 @@ namespace DrareVik.Audio
         private int sampleCount;
         private StreamVolumeEventArgs args;
         private WasapiLoopbackCapture capture;
+        private BufferedWaveProvider captured;
+        private MyWaveFormatConversionProvider converter;
 
         private int channels => WaveFormat.Channels;
         /// <summary>
@@ -35,12 +37,14 @@ namespace DrareVik.Audio
         }
 
         /// <summary>
-        /// ctor
+        /// ctor. Loopback capture takes the sound output's own mix format (mostly 32-bit float) and cannot be given
+        /// another, so each captured buffer is converted to the wanted format before it is handed out.
         /// </summary>
         public LoopbackCapture(WaveFormat waveFormat)
         {
             capture = new WasapiLoopbackCapture();
-            capture.WaveFormat = waveFormat;
+            captured = new BufferedWaveProvider(capture.WaveFormat) { ReadFully = false, DiscardOnBufferOverflow = true };
+            converter = new MyWaveFormatConversionProvider(waveFormat, captured);
             capture.DataAvailable += OnAudioCaptured;
 
             try
@@ -64,18 +68,12 @@ namespace DrareVik.Audio
         /// <summary>
         /// WaveFormat
         /// </summary>
-        public WaveFormat WaveFormat => capture.WaveFormat;
+        public WaveFormat WaveFormat => converter.WaveFormat;
 
         /// <summary>
         /// Data Available Event
         /// </summary>
-        public event EventHandler<WaveInEventArgs> DataAvailable
-        {
-            // Subscribers attach straight to the capture and get its raw buffer alongside
-            // OnAudioCaptured.
-            add { capture.DataAvailable += value; }
-            remove { capture.DataAvailable -= value; }
-        }
+        public event EventHandler<WaveInEventArgs> DataAvailable;
 
         /// <summary>
         /// Recording Stopped Event
@@ -101,8 +99,10 @@ namespace DrareVik.Audio
         /// </summary>
         public event EventHandler<WaveInEventArgs> PCMDataAvailable;
 
-        private void OnAudioCaptured(object sender, WaveInEventArgs e)
+        private void OnAudioCaptured(object sender, WaveInEventArgs captureArgs)
         {
+            var e = Convert(captureArgs);
+            DataAvailable?.Invoke(sender, e);
             byte[] buffer = e.Buffer;
 
             PCMDataAvailable?.Invoke(sender, e);
@@ -112,6 +112,19 @@ namespace DrareVik.Audio
 
             WaveFormCalculator(sampleBuffer, 0, sampleBuffer.Length);
             SampleDataAvailable?.Invoke(sender, sampleBuffer);
+        }
+
+        /// <summary>A captured buffer in the wanted format: all the converter gives once the buffer is added.</summary>
+        private WaveInEventArgs Convert(WaveInEventArgs e)
+        {
+            captured.AddSamples(e.Buffer, 0, e.BytesRecorded);
+            var target = converter.WaveFormat;
+            var buffer = new byte[(e.BytesRecorded * (long)target.AverageBytesPerSecond / captured.WaveFormat.AverageBytesPerSecond
+                / target.BlockAlign + 64) * target.BlockAlign];
+            int count = 0, read;
+            while (count < buffer.Length && (read = converter.Read(buffer, count, buffer.Length - count)) > 0)
+                count += read;
+            return new WaveInEventArgs(buffer, count);
         }
 
         private float[] ToSample(byte[] sourceBuffer, int sourceBufferCount)
