@@ -12,4 +12,14 @@ public partial class AlarmProfile : IModule
 	public void OnInitialized(IContainerProvider containerProvider)
 	{
     }
+
+	/// <summary>
+	/// One AlarmDatas is shared by every page and node; the trigger task dialog is registered
+	/// under the name its callers show it by, nameof(TiggerTaskCreate).
+	/// </summary>
+	public void RegisterTypes(IContainerRegistry containerRegistry)
+	{
+		containerRegistry.RegisterSingleton<AlarmDatas>();
+		containerRegistry.RegisterDialog<TiggerTaskCreate>();
+	}
 }

@@ -54,8 +54,8 @@ namespace IPCasAPP
 
         /// <summary>
         /// A second launch hands its arguments to the first instance, which restores and focuses
-        /// its current main window; if LaunchOrReturn returns false this process shuts down, but
-        /// base startup still runs afterward.
+        /// its current main window; if LaunchOrReturn returns false this process shuts down without
+        /// starting.
         /// </summary>
         protected override void OnStartup(StartupEventArgs e)
         {
@@ -71,6 +71,7 @@ namespace IPCasAPP
             if (r == false)
             {
                 Shutdown();
+                return;
             }
 
             base.OnStartup(e);

@@ -91,12 +91,8 @@ namespace Prism.Services.Dialogs
     public interface IDialogService
     {
         void ShowDialog(string name, IDialogParameters parameters, Action<IDialogResult> callback);
-    }
 
-    public static class IDialogServiceExtensions
-    {
-        public static void ShowDialog(this IDialogService dialogService, string name, Action<IDialogResult> callback)
-            => dialogService.ShowDialog(name, new DialogParameters(), callback);
+        void ShowDialog(string name, Action<IDialogResult> callback) => ShowDialog(name, new DialogParameters(), callback);
     }
 
     /// <summary>The window a dialog is shown in; a <see cref="Window"/> provides all but <see cref="Result"/>.</summary>

@@ -8,11 +8,8 @@ using DrareVik.Audio;
 using DrareVik.Client.Core.BackGroupDatas;
 using DrareVik.Client.Core.BaseControl;
 using DrareVik.Client.Core.BindableObject;
-using DrareVik.Client.Core.Enums;
-using DrareVik.Client.Core.Helpers;
 using DrareVik.Client.Core.Message;
 using DrareVik.Client.Core.Utils;
-using DrareVik.Client.Core.ViewModels;
 using DrareVik.Client.Database.Entity;
 using DrareVik.Client.Database.Service;
 using DrareVik.Client.GRPC;
@@ -21,7 +18,6 @@ using System.Collections.ObjectModel;
 using System.Diagnostics;
 using System.IO;
 using System.Windows;
-using DrareVik.Client.Core.ModalDialog;
 
 namespace DrareVik.Client.Module.RealTime.ViewModels;
 
@@ -214,7 +210,7 @@ public partial class BroadCastPageViewModel : ObservableObject
         }
         // A capture that is already running is stopped first, so a second Start restarts capture
         // with the current direction.
-        if (Recorder.Recording)
+        if (IsCapture)
         {
             Stop();
         }
@@ -246,10 +242,10 @@ public partial class BroadCastPageViewModel : ObservableObject
     void AudioRecorder_StreamVolume(object sender, StreamVolumeEventArgs e)
     {
 
-        // The peak sample values are scaled to 0–100 for the meters. Index 1 assumes the stream
-        // has at least two channels.
+        // The peak sample values are scaled to 0–100 for the meters. A mono stream shows its one
+        // channel on both.
         LeftVolume = e.MaxSampleValues[0] * 100;
-        RightVolume = e.MaxSampleValues[1] * 100;
+        RightVolume = e.MaxSampleValues[^1] * 100;
     }
     [RelayCommand]
     private void Stop()
@@ -272,9 +268,9 @@ public partial class BroadCastPageViewModel : ObservableObject
 
     public void RecorderStop(TargetType targetType)
     {
-        // Recorder is used without a null check. A stop message that arrives before the first
-        // Start would throw.
-        if (Recorder.TargetType == targetType)
+        // Only a running capture is stopped; a recorder that has stopped keeps its old task id,
+        // which a newer task may be using.
+        if (IsCapture && Recorder.TargetType == targetType)
         {
             if (targetType == TargetType.Group)
             {

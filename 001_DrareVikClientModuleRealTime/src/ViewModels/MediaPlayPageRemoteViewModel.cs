@@ -8,7 +8,6 @@ using DrareVik.Client.Core.Events;
 using DrareVik.Client.Core.Utils;
 using DrareVik.Client.Database;
 using DrareVik.Client.GRPC;
-using DrareVik.Client.GRPC.Observers;
 using DrareVik.Protobuf;
 using System.Collections.ObjectModel;
 using System.Diagnostics.CodeAnalysis;

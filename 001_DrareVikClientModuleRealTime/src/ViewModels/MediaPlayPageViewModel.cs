@@ -109,7 +109,7 @@ namespace DrareVik.Client.Module.RealTime.ViewModels
                 return;
             }
 
-            if (GroupConfDialog.EditOrCreateGroup())
+            if (GroupConfDialog.EditOrCreateGroup(null))
             {
                 //等待db顺利更新完
                 DataService.RefreshTerm();
@@ -552,8 +552,9 @@ namespace DrareVik.Client.Module.RealTime.ViewModels
 
             if (SelectedMenu == null)
             {
-                // With no selection the first playlist is used; this throws if MenuList is empty
-                // or not yet loaded.
+                // With no selection the first playlist is used; with no playlist loaded there is
+                // nothing to play.
+                if (MenuList == null || MenuList.Count == 0) return;
                 SelectedMenu = MenuList[0];
             }
             fileList = SelectedMenu.MediaPlayList.Files.ToList();

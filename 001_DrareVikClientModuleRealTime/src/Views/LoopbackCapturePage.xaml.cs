@@ -7,7 +7,6 @@ using DrareVik.Audio;
 using System.Windows.Media.Media3D;
 using Color = System.Windows.Media.Color;
 using Timer = System.Threading.Timer;
-using DrareVik.Client.Core.BaseTypes;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using NAudio.Wave;

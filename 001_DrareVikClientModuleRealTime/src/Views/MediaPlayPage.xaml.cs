@@ -4,6 +4,8 @@ using DrareVik.Client.Core.BindableObject;
 using DrareVik.Client.Core.BaseControl;
 using DrareVik.Client.Database.Entity;
 using DrareVik.Client.Controls.Views;
+using DrareVik.Client.Core.Utils;
+using DrareVik.Client.Module.RealTime.ViewModels;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
@@ -20,7 +22,9 @@ public partial class MediaPlayPage : UserControl
     public MediaPlayPage()
     {
         InitializeComponent();
-
+        DataContext = ServiceLocator.GetService<MediaPlayPageViewModel>();
+        // The view model takes this page's MenuList panel when the page loads.
+        Loaded += (s, e) => (DataContext as MediaPlayPageViewModel)?.LoadedCommand.Execute(this);
     }
 
     public void AutoWidth(GridView gv)

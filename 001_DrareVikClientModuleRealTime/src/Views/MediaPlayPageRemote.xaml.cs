@@ -1,4 +1,6 @@
 using DrareVik.Client.Core.BindableObject;
+using DrareVik.Client.Core.Utils;
+using DrareVik.Client.Module.RealTime.ViewModels;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -10,7 +12,7 @@ public partial class MediaPlayPageRemote : UserControl
     public MediaPlayPageRemote()
     {
         InitializeComponent();
-
+        DataContext = ServiceLocator.GetService<MediaPlayPageRemoteViewModel>();
     }
 
     public void AutoWidth(GridView gv)

@@ -1,6 +1,8 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
+using DrareVik.Client.Core.Utils;
+using DrareVik.Client.Module.RealTime.ViewModels;
 
 namespace DrareVik.Client.Module.RealTime.Views
 {
@@ -10,11 +12,12 @@ namespace DrareVik.Client.Module.RealTime.Views
     public partial class TextTaskPage : UserControl
     {
         /// <summary>
-        /// Holds no logic beyond loading its markup, which is an empty grid.
+        /// Holds no logic beyond loading its markup and taking its view model.
         /// </summary>
         public TextTaskPage()
         {
             InitializeComponent();
+            DataContext = ServiceLocator.GetService<TextTaskPageViewModel>();
         }
     }
 }

@@ -638,11 +638,11 @@ namespace DrareVik.Client.Core.BindableObject
         /// </summary>
         public void Stop(bool stop = false)
         {
+            PlaybackState = PlaybackState.Stopped;
             if (AutoPlay)
             {
                 audioPlayer?.Stop();
             }
-            else PlaybackState = PlaybackState.Stopped;
             if (stop)
             {
                 SendPlayControlCommand(PlayControlCommand.Stop, 0);
@@ -722,7 +722,7 @@ namespace DrareVik.Client.Core.BindableObject
         private void Pause()
         {
             if (AutoPlay) audioPlayer?.Pause();
-            else PlaybackState = PlaybackState.Paused;
+            PlaybackState = PlaybackState.Paused;
             SendPlayControlCommand(PlayControlCommand.Pause, 0);
         }
 
@@ -780,6 +780,7 @@ namespace DrareVik.Client.Core.BindableObject
             // 0.5.
             audioPlayer.Volume = Volume * 0.01f;
             ProgressUpdate();
+            PlaybackState = PlaybackState.Playing;
             audioPlayer?.Play();
         }
 

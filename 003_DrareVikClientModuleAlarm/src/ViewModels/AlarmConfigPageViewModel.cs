@@ -5,7 +5,6 @@ using DrareVik.Client.Core.BindableObject;
 using DrareVik.Client.Core.Utils;
 using DrareVik.Client.GRPC;
 using DrareVik.Protobuf;
-using DrareVik.Server.Core.Core.Utils;
 using DrareVik.Server.Core.Objects;
 using System;
 using System.CodeDom.Compiler;
@@ -13,7 +12,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows;
-using static DrareVik.Client.Controls.Docker.Docker;
 
 namespace DrareVik.Client.Module.Alarm.ViewModels
 {

@@ -107,7 +107,7 @@ namespace DrareVik.Client.Module.Media.ViewModels
         {
             // Folders and files each ask for confirmation first; anything other than OK leaves the
             // item untouched.
-            if (folderTreeItem.type == PathType.Folder)
+            if (folderTreeItem.type == PathType.Directory)
             {
                 DirectoryInfo directoryInfo = new DirectoryInfo(folderTreeItem.Path);
 

@@ -229,7 +229,7 @@ namespace DrareVik.Client.Module.TimeTask.ViewModels
         {
             if (SelectedTask == null) 
                 return;
-            var confirmResult = ConfirmDialog.Confirm(DrareVik.Client.Core.BaseControl.ConfirmDialog.DialogType.SureDelTask, null);
+            var confirmResult = ConfirmDialog.Confirm(DrareVik.Client.Core.BaseControl.ConfirmDialog.DialogType.DelTask, null);
             if (confirmResult != true) return;
             // The list reloads only when the server reports the delete succeeded.
             if (await ringGRPC!.DeleteTaskById(SelectedTask.TimeTask.Id))

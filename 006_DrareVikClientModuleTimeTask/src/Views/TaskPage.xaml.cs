@@ -86,11 +86,11 @@ namespace DrareVik.Client.Module.TimeTask.Views
         public bool isConfirmDel()
         {
             var win = Window.GetWindow(this);
-            return ConfirmDialog.Confirm(ConfirmDialog.DialogType.delConfirm) == true;
+            return ConfirmDialog.Confirm(ConfirmDialog.DialogType.DelTask) == true;
         }
         public bool Confirm(string message)
         {
-            return ConfirmDialog.Confirm(ConfirmDialog.DialogType.deleteCusTask, message) == true;
+            return ConfirmDialog.Confirm(ConfirmDialog.DialogType.Message, message) == true;
         }
 
         /// <summary>

@@ -4,14 +4,9 @@ using Prism.Services.Dialogs;
 
 using DrareVik.Client.Core.BindableObject;
 using DrareVik.Client.Core.ControlInterFace.BaseConf;
-using DrareVik.Client.Core.Enums;
 using DrareVik.Client.Core.Utils;
-using DrareVik.Client.Core.Utils.Log4Net;
 using DrareVik.Client.Database;
-using DrareVik.Client.Database.Models;
-using DrareVik.Client.Database.Utils;
 using DrareVik.Client.GRPC;
-using DrareVik.Client.GRPC.Exceptions;
 using DrareVik.Protobuf;
 
 using System.Windows.Controls;

@@ -3,7 +3,6 @@ using Prism.Mvvm;
 using Prism.Services.Dialogs;
 
 using DrareVik.Client.GRPC;
-using DrareVik.Client.GRPC.Protos;
 using DrareVik.Protobuf;
 
 

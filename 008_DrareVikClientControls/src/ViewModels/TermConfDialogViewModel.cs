@@ -1,13 +1,7 @@
 using DrareVik.Client.Core.BackGroupDatas;
-using DrareVik.Client.Core.BackGroupDatas.ResponseExtend;
 using DrareVik.Client.Core.BindableObject;
-using DrareVik.Client.Core.BindableObject.MapObject;
-using DrareVik.Client.Core.BindableObject.MapObjectExtend;
-using DrareVik.Client.Core.Cache;
-using DrareVik.Client.Core.Messages;
 using DrareVik.Client.Core.Utils;
 using DrareVik.Client.GRPC;
-using DrareVik.Client.GRPC.GRPCImpl;
 using DrareVik.Protobuf;
 using System;
 using System.Collections.Generic;
@@ -20,11 +14,9 @@ using Prism.Regions;
 using Prism.Services.Dialogs;
 using DrareVik.Client.Core.BaseControl;
 using System.Windows;
-using DrareVik.Client.Core.Input;
 using Prism.Common;
 using System.Diagnostics;
 using System.Text;
-using DrareVik.Client.Core.SerialPortExtend.FilterScan;
 using System.Reflection;
 
 namespace DrareVik.Client.Controls.ViewModels

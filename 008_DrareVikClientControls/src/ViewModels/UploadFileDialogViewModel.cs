@@ -151,7 +151,7 @@ namespace DrareVik.Client.Controls.ViewModels
                             {
                                 // The fixed indices 2 to 7 depend on the order of the array
                                 // returned by GetFileInfo.
-                                var infos = Shell32LibHandler.GetFileInfo(mp3path);
+                                var infos = Shell32LibHandler.GetFileInfo(file.FullName);
                                 mediaData.Type = infos[2];
                                 mediaData.Artist = infos[3];
                                 mediaData.Size = infos[4];

@@ -258,6 +258,8 @@ namespace DrareVik.Client.Controls.Views
             editFileDialog.BtnOFD.Visibility = Visibility.Collapsed;
             editFileDialog.mediaLibPointLable.Visibility = Visibility.Collapsed;
             editFileDialog.mediaLibPoint.Visibility = Visibility.Collapsed;
+            // This window is never shown; closing it keeps it from holding the application open.
+            editFileDialog.Close();
             bool flag;
             if (folderTreeItem.type == PathType.File)
             {

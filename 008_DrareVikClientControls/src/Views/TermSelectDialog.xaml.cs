@@ -1,15 +1,11 @@
 using Prism.Common;
 using Prism.Services.Dialogs;
 
-using DrareVik.Client.Controls.Utils;
 using DrareVik.Client.Core.BackGroupDatas;
 using DrareVik.Client.Core.BindableObject;
 using DrareVik.Client.Core.Controls;
-using DrareVik.Client.Core.Extentions;
 using DrareVik.Client.Core.Utils;
 using DrareVik.Client.Database;
-using DrareVik.Client.Database.Models;
-using DrareVik.Client.Database.Utils;
 using DrareVik.Client.GRPC;
 
 using System.Collections.Generic;

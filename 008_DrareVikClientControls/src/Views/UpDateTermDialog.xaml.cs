@@ -1,4 +1,3 @@
-using DrareVik.Client.Controls.Utils;
 using DrareVik.Client.Database;
 
 using System.Net.NetworkInformation;

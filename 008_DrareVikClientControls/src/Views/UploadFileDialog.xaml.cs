@@ -1,7 +1,5 @@
-using DrareVik.Client.Controls.Utils;
 using DrareVik.Client.Core.BackGroupDatas;
 using DrareVik.Client.Core.Controls;
-using DrareVik.Client.Core.Extentions;
 using DrareVik.Client.Core.Utils;
 using DrareVik.Client.GRPC;
 using DrareVik.Protobuf;

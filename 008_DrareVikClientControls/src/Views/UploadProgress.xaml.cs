@@ -1,6 +1,5 @@
 using Prism.Services.Dialogs;
 
-using DrareVik.Client.Controls.Utils;
 using DrareVik.Client.GRPC;
 using DrareVik.Protobuf;
 

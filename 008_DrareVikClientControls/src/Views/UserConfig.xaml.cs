@@ -4,12 +4,9 @@ using Prism.Services.Dialogs;
 using DrareVik.Client.Core.Controls;
 using DrareVik.Client.Core.Utils;
 using DrareVik.Client.Database;
-using DrareVik.Client.Database.Models;
-using DrareVik.Client.Database.Utils;
 
 using System.Windows;
 using System.Windows.Controls;
-using UserModel = DrareVik.Client.Database.Models.User;
 
 namespace DrareVik.Client.Controls.Views;
 

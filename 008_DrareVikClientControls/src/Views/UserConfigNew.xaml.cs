@@ -2,14 +2,11 @@ using Prism.Common;
 using Prism.Services.Dialogs;
 
 using DrareVik.Client.Core.Controls;
-using DrareVik.Client.Core.Extentions;
 using DrareVik.Client.Core.Utils;
 using DrareVik.Client.Database;
-using DrareVik.Client.Database.Utils;
 
 using System.Windows;
 using System.Windows.Controls;
-using UserModel = DrareVik.Client.Database.Models.User;
 
 namespace DrareVik.Client.Controls.Views;
 

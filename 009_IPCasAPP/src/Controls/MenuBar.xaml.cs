@@ -23,7 +23,7 @@ public partial class MenuBar : UserControl
     private void Logout_Click(object sender, RoutedEventArgs e)
     {
         var win = Window.GetWindow(this);
-        var result = ConfirmDialog.Confirm(ConfirmDialog.DialogType.Logout);
+        var result = ConfirmDialog.Confirm(ConfirmDialog.DialogType.LogOut);
         if (result != true) return;
         // The login window is shown before this window and its owner close, so the application
         // still has an open window and does not end.

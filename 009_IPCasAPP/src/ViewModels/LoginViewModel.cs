@@ -361,7 +361,12 @@ namespace IPCasAPP.ViewModels {
             _addrChangeCmd ?? (_addrChangeCmd = new DelegateCommand(ExecuteAddrChangeCmd));
 
         void ExecuteAddrChangeCmd() {
-            if (SelectedAddr == null) return;
+            if (SelectedAddr == null) {
+                // 手动输入的地址, 使用配置的GRPC端口
+                BaseGRPC.SetIP(IpAddress);
+                BaseGRPC.SetPort(ConfigHelper.ReadKey("GRPCPort"));
+                return;
+            }
             BaseGRPC.SetIP(SelectedAddr.IpAddress);
             BaseGRPC.SetPort(SelectedAddr.Port.ToString());
         }
@@ -406,7 +411,7 @@ namespace IPCasAPP.ViewModels {
 
         void ExecuteLoginCommand() {
             LoadingUi = Visibility.Visible;
-            if (IpAddress == null) {
+            if (string.IsNullOrWhiteSpace(IpAddress)) {
                 LoadingUi = Visibility.Hidden;
                 Message("请选择或者输入服务器IP地址。");
             }
@@ -445,7 +450,7 @@ namespace IPCasAPP.ViewModels {
                     }
 
                     Window LoginView = null;
-                    Application.Current.Dispatcher.Invoke(async () => {
+                    await Application.Current.Dispatcher.Invoke(async () => {
                         await ServiceLocator.GetService<MemoryDataService>().Login();
                         LoginView = Application.Current.MainWindow;
                         MainWindow mainWindow = ServiceLocator.GetService<MainWindow>();
@@ -456,6 +461,7 @@ namespace IPCasAPP.ViewModels {
 
                     // 停止接受数据
                     cts.Cancel();
+                    udpClient?.Close();
                     while (IsLoading) {
                         await Task.Delay(1);
                     }

@@ -1,5 +1,4 @@
 using CommunityToolkit.Mvvm.ComponentModel;
-using DryIoc;
 using IPCasAPP.Views;
 using Prism.Commands;
 using Prism.Ioc;
@@ -7,9 +6,7 @@ using Prism.Services.Dialogs;
 using DrareVik.Client.Core.BackGroupDatas;
 using DrareVik.Client.Core.BaseControl;
 using DrareVik.Client.Core.BindableObject;
-using DrareVik.Client.Core.Event;
 using DrareVik.Client.Core.Utils;
-using DrareVik.Client.Core.Utils.AOP;
 using DrareVik.Client.GRPC;
 using DrareVik.Command;
 using System.Collections.ObjectModel;
@@ -106,6 +103,14 @@ public partial class MainWindowViewModel : ObservableObject
         // Assumes a user is logged in by the time the window loads; a null User throws here.
         CurrentUser = logininfoservice.User.Name;
         IsDebugEnv = System.Diagnostics.Debugger.IsAttached;
+        // The clock on the main window, ticking each second.
+        var clock = new System.Windows.Threading.DispatcherTimer { Interval = TimeSpan.FromSeconds(1) };
+        clock.Tick += (s, e) =>
+        {
+            Date = DateTime.Now.ToString("yyyy-MM-dd");
+            Time = DateTime.Now.ToString("HH:mm:ss");
+        };
+        clock.Start();
     }
     /// <summary>
     ///  窗体关闭事件命令
@@ -128,7 +133,7 @@ public partial class MainWindowViewModel : ObservableObject
 
     void ExecuteLogoutCommand()
     { 
-        var dr = ConfirmDialog.Confirm(DialogType.Logout);
+        var dr = ConfirmDialog.Confirm(DialogType.LogOut);
         // Anything other than an explicit confirmation, including a dismissed dialog, cancels
         // logout.
         if (dr != true) return;

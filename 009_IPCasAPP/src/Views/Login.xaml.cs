@@ -3,10 +3,10 @@ using System.Windows;
 using Prism.Ioc;
 using DrareVik.Client.Core.BaseControl;
 using System.Reflection;
-using DrareVik.Client.Core.Config;
 using Prism.Regions;
 using DrareVik.Client.Core;
 using DrareVik.Client.Database;
+using IPCasAPP.ViewModels;
 
 namespace IPCasAPP.Views
 {
@@ -24,7 +24,14 @@ namespace IPCasAPP.Views
 
             InitializeComponent();
 
-            
+            // The window's view model, and the events its commands answer (no behaviours library here).
+            var viewModel = containerProvider.Resolve<LoginViewModel>();
+            DataContext = viewModel;
+            Loaded += (s, e) => viewModel.LoadedCommand.Execute(passwordBox);
+            Unloaded += (s, e) => viewModel.UnloadedCommand.Execute();
+            ComboBoxUserName.SelectionChanged += (s, e) => viewModel.SelectChangeCmd.Execute(ComboBoxUserName);
+            ServerIP.SelectionChanged += (s, e) => viewModel.AddrChangeCmd.Execute();
+
             // The drag handler is hooked once the window is loaded so the whole background can
             // move this borderless window.
             this.Loaded += (s, e) =>
@@ -46,7 +53,7 @@ namespace IPCasAPP.Views
         {
             // Closes the whole application only when the user confirms; cancelling or closing the
             // dialog keeps the login open.
-            var r = DrareVik.Client.Core.BaseControl.ConfirmDialog.Confirm(dialogType: DrareVik.Client.Core.BaseControl.ConfirmDialog.DialogType.Confirm);
+            var r = DrareVik.Client.Core.BaseControl.ConfirmDialog.Confirm(type: DrareVik.Client.Core.BaseControl.ConfirmDialog.DialogType.Exit);
             if (r != true) return;
 
             Application.Current.Shutdown();
@@ -113,23 +120,23 @@ namespace IPCasAPP.Views
         {
             if(message == "enteruser")
             {
-                ConfirmDialog.Confirm(Visibility.Hidden, type2: Visibility.Hidden, type3: Visibility.Visible, title: Application.Current.FindResource("DialogTitle") as string
-               , content1: Application.Current.FindResource("EnterUser") as string, btnOKContent: Application.Current.FindResource("BtnOK") as string);
+                ConfirmDialog.Confirm(Visibility.Hidden, cancelBtn1Visibility: Visibility.Hidden, cancelBtn2Visibility: Visibility.Visible, title: Application.Current.FindResource("DialogTitle") as string
+               , message: Application.Current.FindResource("EnterUser") as string, cancelBtn2: Application.Current.FindResource("BtnOK") as string);
 
             }else if (message == "connetfail")
             {
-                ConfirmDialog.Confirm(Visibility.Hidden, type2: Visibility.Hidden, type3: Visibility.Visible, title: Application.Current.FindResource("DialogTitle") as string
-               , content1: Application.Current.FindResource("ConnetFail") as string, btnOKContent: Application.Current.FindResource("BtnOK") as string);
+                ConfirmDialog.Confirm(Visibility.Hidden, cancelBtn1Visibility: Visibility.Hidden, cancelBtn2Visibility: Visibility.Visible, title: Application.Current.FindResource("DialogTitle") as string
+               , message: Application.Current.FindResource("ConnetFail") as string, cancelBtn2: Application.Current.FindResource("BtnOK") as string);
 
             }else if (message == "loginfail")
             {
-                ConfirmDialog.Confirm(Visibility.Hidden, type2: Visibility.Hidden, type3: Visibility.Visible, title: Application.Current.FindResource("DialogTitle") as string
-                 , content1: Application.Current.FindResource("LoginFail") as string, btnOKContent: Application.Current.FindResource("BtnOK") as string);
+                ConfirmDialog.Confirm(Visibility.Hidden, cancelBtn1Visibility: Visibility.Hidden, cancelBtn2Visibility: Visibility.Visible, title: Application.Current.FindResource("DialogTitle") as string
+                 , message: Application.Current.FindResource("LoginFail") as string, cancelBtn2: Application.Current.FindResource("BtnOK") as string);
             }
             else
             {
-                ConfirmDialog.Confirm(Visibility.Hidden, type2: Visibility.Hidden, type3: Visibility.Visible, title: Application.Current.FindResource("DialogTitle") as string
-                , content1: message, btnOKContent: Application.Current.FindResource("BtnOK") as string);
+                ConfirmDialog.Confirm(Visibility.Hidden, cancelBtn1Visibility: Visibility.Hidden, cancelBtn2Visibility: Visibility.Visible, title: Application.Current.FindResource("DialogTitle") as string
+                , message: message, cancelBtn2: Application.Current.FindResource("BtnOK") as string);
             }
         }
     }

@@ -49,6 +49,7 @@ namespace DrareVik.Client.Module.SysConfig.ViewModels
 
             // 监听修改QM组信息
             eventAggregator.GetEvent<EditGroupOrTermEvent>().Subscribe(EditGroupHandler);
+            LoadPage();
         }
 
         private void TermChangeHandler()

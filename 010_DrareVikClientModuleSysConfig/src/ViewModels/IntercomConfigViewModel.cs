@@ -54,6 +54,7 @@ namespace DrareVik.Client.Module.SysConfig.ViewModels
 
         public void OnDialogClosed()
         {
+            Unloaded();
         }
 
         public void OnDialogOpened(IDialogParameters parameters)

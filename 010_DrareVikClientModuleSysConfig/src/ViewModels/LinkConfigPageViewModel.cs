@@ -60,6 +60,7 @@ namespace DrareVik.Client.Module.SysConfig.ViewModels
             eventAggregator.GetEvent<TermChangeEvent>().Subscribe(LoadPages);
 
             this.dialogService = dialogService;
+            LoadPages();
         }
 
         private void SetIntercomHandler(GroupOrTermTreeNode obj)

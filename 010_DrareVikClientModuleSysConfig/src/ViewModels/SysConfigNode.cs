@@ -107,6 +107,7 @@ namespace DrareVik.Client.Module.SysConfig.ViewModels
 
         private async void SaveValue()
         {
+            oldValue = SysConfig.Value;
             SysConfig.Value = Value;
             // A false result or no delegate restores the old value.
             if (SaveDelegate != null && await SaveDelegate?.Invoke(this)) return;
@@ -165,9 +166,8 @@ namespace DrareVik.Client.Module.SysConfig.ViewModels
 
         private async Task SaveList()
         {
-            // Max is parsed as a string, so every member needs a numeric Max; values must lie in
-            // 0..max or the array index throws.
-            int max = int.Parse(ConfigGroup.Select(c => c.Max).Max());
+            // Every member needs a numeric Max; values must lie in 0..max or the array index throws.
+            int max = ConfigGroup.Select(c => int.Parse(c.Max)).Max();
             int[] values = new int[max + 1];
             foreach (var item in ConfigGroup)
             {

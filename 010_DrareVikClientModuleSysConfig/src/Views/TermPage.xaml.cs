@@ -8,11 +8,13 @@ namespace DrareVik.Client.Module.SysConfig.Views
     public partial class TermPage : UserControl
     {
         /// <summary>
-        /// Code-behind only loads the XAML; filtering and listing come from bindings.
+        /// Code-behind only loads the XAML and tells the view model it is shown; filtering and listing come from
+        /// bindings.
         /// </summary>
         public TermPage()
         {
             InitializeComponent();
+            Loaded += (s, e) => (DataContext as ViewModels.TermPageViewModel)?.LoadedCommand.Execute(null);
         }
     }
 }

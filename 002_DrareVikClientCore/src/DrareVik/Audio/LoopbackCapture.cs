@@ -14,8 +14,7 @@ namespace DrareVik.Audio
         private int sampleCount;
         private StreamVolumeEventArgs args;
         private WasapiLoopbackCapture capture;
-        private BufferedWaveProvider captured;
-        private MyWaveFormatConversionProvider converter;
+        private CaptureConverter converter;
 
         private int channels => WaveFormat.Channels;
         /// <summary>
@@ -43,8 +42,7 @@ namespace DrareVik.Audio
         public LoopbackCapture(WaveFormat waveFormat)
         {
             capture = new WasapiLoopbackCapture();
-            captured = new BufferedWaveProvider(capture.WaveFormat) { ReadFully = false, DiscardOnBufferOverflow = true };
-            converter = new MyWaveFormatConversionProvider(waveFormat, captured);
+            converter = new CaptureConverter(capture.WaveFormat, waveFormat);
             capture.DataAvailable += OnAudioCaptured;
 
             try
@@ -101,7 +99,7 @@ namespace DrareVik.Audio
 
         private void OnAudioCaptured(object sender, WaveInEventArgs captureArgs)
         {
-            var e = Convert(captureArgs);
+            var e = converter.Convert(captureArgs);
             DataAvailable?.Invoke(sender, e);
             byte[] buffer = e.Buffer;
 
@@ -112,19 +110,6 @@ namespace DrareVik.Audio
 
             WaveFormCalculator(sampleBuffer, 0, sampleBuffer.Length);
             SampleDataAvailable?.Invoke(sender, sampleBuffer);
-        }
-
-        /// <summary>A captured buffer in the wanted format: all the converter gives once the buffer is added.</summary>
-        private WaveInEventArgs Convert(WaveInEventArgs e)
-        {
-            captured.AddSamples(e.Buffer, 0, e.BytesRecorded);
-            var target = converter.WaveFormat;
-            var buffer = new byte[(e.BytesRecorded * (long)target.AverageBytesPerSecond / captured.WaveFormat.AverageBytesPerSecond
-                / target.BlockAlign + 64) * target.BlockAlign];
-            int count = 0, read;
-            while (count < buffer.Length && (read = converter.Read(buffer, count, buffer.Length - count)) > 0)
-                count += read;
-            return new WaveInEventArgs(buffer, count);
         }
 
         private float[] ToSample(byte[] sourceBuffer, int sourceBufferCount)

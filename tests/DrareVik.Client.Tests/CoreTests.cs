@@ -1,0 +1,85 @@
+using DrareVik.Audio;
+using DrareVik.Command;
+using DrareVik.Server.Core.Utils;
+using NAudio.Wave;
+using NAudio.Wave.SampleProviders;
+using Xunit;
+
+namespace DrareVik.Client.Tests;
+
+/// <summary>
+/// The core's jobs that run without WPF and without a device. MemoryDataService, the tree nodes and the play and
+/// record task nodes hold WPF values (Visibility, the dispatcher), so they cannot be built here.
+/// </summary>
+public class CoreTests
+{
+    [Fact]
+    public void SavedPasswordsRoundTripAndOldPlainOnesAreRefused()
+    {
+        var saved = PasswordEncoder.AesEncrypt("p@ss 密码");
+        Assert.NotEqual("p@ss 密码", saved);
+        Assert.Equal("p@ss 密码", PasswordEncoder.AesDecrypt(saved));
+        // a password remembered as plain text: decrypting fails, and the login screen keeps it as it is
+        Assert.ThrowsAny<Exception>(() => PasswordEncoder.AesDecrypt("admin123"));
+    }
+
+    [Fact]
+    public void ReadsTheServersDiscoveryPacketAsTheLoginScreenDoes()
+    {
+        byte[] packet = [.. "HPBCP"u8, 0x01, 0x00, 0x03, 0x01, 0xC3, 0x53];
+        Assert.True(CommandHandler.IsHPBCP(packet));
+        Assert.Equal(3, CommandHandler.GetDataLen(packet));
+        Assert.Equal(50003, CommandHandler.Convert2bitBack(CommandHandler.GetData(packet)[1..3]));
+
+        Assert.False(CommandHandler.IsHPBCP("M-SEARCH * HTTP/1.1"u8.ToArray()));
+        Assert.False(CommandHandler.IsHPBCP(packet[..9]));   // cut short of its data
+    }
+
+    [Fact]
+    public void LoopbackBuffersAreTurnedIntoTheServersFormat()
+    {
+        // the sound output's own format: 48 kHz 32-bit float stereo; the server's: 16 kHz 16-bit mono
+        var converter = new CaptureConverter(WaveFormat.CreateIeeeFloatWaveFormat(48000, 2), new WaveFormat(16000, 16, 1));
+        var captured = new byte[4800 * 2 * 4];   // 100 ms of samples at half scale
+        for (int i = 0; i < captured.Length; i += 4)
+            BitConverter.TryWriteBytes(captured.AsSpan(i), 0.5f);
+
+        int sent = 0;
+        WaveInEventArgs last = null;
+        for (int n = 0; n < 10; n++)
+        {
+            last = converter.Convert(new WaveInEventArgs(captured, captured.Length));
+            sent += last.BytesRecorded;
+        }
+        Assert.Equal(new WaveFormat(16000, 16, 1), converter.WaveFormat);
+        Assert.InRange(sent, 30000, 32000);   // one second of 16 kHz 16-bit mono, less what the resampler holds back
+        Assert.InRange(BitConverter.ToInt16(last.Buffer, last.BytesRecorded - 2), 16000, 16500);
+    }
+
+    [Fact]
+    public void LocalFileAudioIsHandedOutInTheSendFormatFromWhereItIsSet()
+    {
+        var path = Path.Combine(Path.GetTempPath(), $"core-{Guid.NewGuid():N}.wav");
+        using (var writer = new WaveFileWriter(path, new WaveFormat(44100, 16, 2)))
+            writer.Write(new byte[44100 * 4], 0, 44100 * 4);   // one second of silence
+        try
+        {
+            // as PlayTaskNode streams a file that is not sent as MP3
+            using var reader = new SwanAudioFileReader(path);
+            var conversion = new MyWaveFormatConversionProvider(new WaveFormat(16000, 16, 1),
+                new SampleToWaveProvider16(new SampleChannel(reader, true)));
+            int handedOut = 0;
+            conversion.OnAudioBufferReaded += (buffer, count) => handedOut += count;
+            Assert.Equal(1.0, reader.TotalTime.TotalSeconds, 2);
+
+            reader.CurrentTime = TimeSpan.FromSeconds(0.5);   // the progress slider
+            var buffer = new byte[3200];
+            while (conversion.Read(buffer, 0, buffer.Length) > 0) { }
+            Assert.InRange(handedOut, 15000, 16000);          // the second half, at 16 kHz 16-bit mono
+        }
+        finally
+        {
+            File.Delete(path);
+        }
+    }
+}
