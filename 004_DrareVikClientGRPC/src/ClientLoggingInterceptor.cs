@@ -60,7 +60,9 @@ public class ClientLoggingInterceptor : Interceptor
         // Resolved per call rather than in the constructor, so the current login service instance
         // is always used.
         ILoginInfoService loginInfoService = containerProvider.Resolve<ILoginInfoService>();
-        loginInfoService?.GetToken(metadata);
+        // Waited for, so that a renewed token is in the headers before the call goes out; run off the
+        // caller's context, so that waiting cannot block the renewal's own continuation.
+        Task.Run(() => loginInfoService?.GetToken(metadata)).Wait();
         // The context is immutable, so a new one is built carrying the updated headers.
         context = new ClientInterceptorContext<TRequest, TResponse>(context.Method, context.Host, context.Options.WithHeaders(metadata));
         return context;

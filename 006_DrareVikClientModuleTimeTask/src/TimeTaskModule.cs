@@ -17,5 +17,15 @@ namespace DrareVik.Client.Module.TimeTask
         public void OnInitialized(IContainerProvider containerProvider)
         {
         }
+
+        /// <summary>
+        /// The task list, the task editor and each task row share one TimeTaskData, so the task chosen
+        /// for editing is the one the editor opens; the time dialog is opened by its class name.
+        /// </summary>
+        public void RegisterTypes(IContainerRegistry containerRegistry)
+        {
+            containerRegistry.RegisterSingleton<TimeTaskData>();
+            containerRegistry.RegisterDialog<TimeSettingDialog>();
+        }
     }
 }

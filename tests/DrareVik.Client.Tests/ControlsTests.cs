@@ -1,10 +1,12 @@
 using DrareVik.Client.Controls.ViewModels;
+using DrareVik.Client.GRPC;
 using DrareVik.Client.Core.ControlInterFace;
 using DrareVik.Client.Core.Utils;
 using DrareVik.Client.Database.Entity;
 using DrareVik.Client.Database.Service;
 using DrareVik.Protobuf;
 using Prism.Ioc;
+using Prism.Services.Dialogs;
 using Xunit;
 
 namespace DrareVik.Client.Tests;
@@ -111,5 +113,54 @@ public class ControlsTests
         node.BwCommand.Execute(null);
         node.BwCommand.Execute(null);
         Assert.Equal(BandWidth.Normal, bands[0].BandWidth);
+    }
+    /// <summary>The program's registrations, logged in to the stand-in server as the sub-admin, as ServiceLocator's.</summary>
+    private static IContainerProvider Connected()
+    {
+        var container = ServerFixture.Instance.Container;
+        ServiceLocator.SetServices(container);
+        return container;
+    }
+
+    /// <summary>Opens a dialog's view model as the dialog service does; the returned function gives the close result.</summary>
+    private static Func<IDialogResult> Open(IDialogAware vm, IDialogParameters parameters = null)
+    {
+        IDialogResult result = null;
+        vm.RequestClose += r => result = r;
+        vm.OnDialogOpened(parameters ?? new DialogParameters());
+        return () => result;
+    }
+
+    [Fact]
+    public async Task AdminCheckGivesBackTheCheckedNameAndPassword()
+    {
+        var vm = Connected().Resolve<UserCheckViewModel>();
+        var result = Open(vm);
+        vm.AdminName = ServerFixture.SubAdmin;
+        Assert.False(vm.AdminCheckCommand.CanExecute(null));   // both fields are needed
+        vm.Password = ServerFixture.SubAdminPassword;
+
+        await vm.AdminCheckCommand.ExecuteAsync(null);
+        Assert.Equal(ButtonResult.Yes, result().Result);
+        Assert.Equal(ServerFixture.SubAdmin, result().Parameters.GetValue<string>("AdminName"));
+        Assert.Equal(ServerFixture.SubAdminPassword, result().Parameters.GetValue<string>("Password"));
+    }
+
+    [Fact]
+    public async Task NewUserIsAddedOnTheServer()
+    {
+        var container = Connected();
+        var vm = container.Resolve<UserConfigNewViewModel>();
+        var result = Open(vm);
+        var account = "guard-" + Guid.NewGuid().ToString("N")[..8];
+        vm.UserAccount = account;
+        vm.UserPassword = "guard123";
+        Assert.False(vm.ConfirmCommand.CanExecute(null));     // the name is needed too
+        vm.UserName = "Night guard";
+
+        await vm.ConfirmCommand.ExecuteAsync(null);
+        Assert.Equal(ButtonResult.OK, result().Result);
+        var added = Assert.Single(await container.Resolve<IUserGRPC>().All(), u => u.Account == account);
+        Assert.Equal("Night guard", added.Name);
     }
 }

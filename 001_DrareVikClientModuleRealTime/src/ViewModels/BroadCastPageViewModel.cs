@@ -188,6 +188,7 @@ public partial class BroadCastPageViewModel : ObservableObject
             // change rebuilds the list, selects index 0 and stops any running capture.
             if (mMDeviceEnumerator.HasDefaultAudioEndpoint(dataFlow, Role.Console))
                 WaveInDeviceList.Add(mMDeviceEnumerator.GetDefaultAudioEndpoint(dataFlow, Role.Console));
+            SelectedDevice = WaveInDeviceList.FirstOrDefault();
         });
         SelectedDeviceId = 0;
         Stop();

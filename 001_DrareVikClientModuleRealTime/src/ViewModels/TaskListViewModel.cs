@@ -173,7 +173,8 @@ internal partial class TaskListViewModel : ObservableObject
             }
 
             // A task id should map to one node. With duplicates, or on an Error reply, every node
-            // for that id is removed, and an Update then adds a single fresh one.
+            // for that id is removed, and an Update then adds a single fresh one; an Update for
+            // the one node already there updates it.
             var res = RemotePlayTaskNodes.Where(p => p.TaskId == state.TaskId).ToList();
             if (res.Count > 1 || state.RemoteTaskReplyType == RemoteTaskReplyType.Error)
                 foreach (var err in res)
@@ -182,7 +183,7 @@ internal partial class TaskListViewModel : ObservableObject
                     CallView();
                 }
 
-            if (state.RemoteTaskReplyType == RemoteTaskReplyType.Update)
+            if (state.RemoteTaskReplyType == RemoteTaskReplyType.Update && res.Count != 1)
             {
                 if (state.RemoteTaskInfo is null)
                 {

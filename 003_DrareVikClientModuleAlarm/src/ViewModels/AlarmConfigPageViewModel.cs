@@ -1,5 +1,7 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using Prism.Commands;
+using Prism.Events;
+using DrareVik.Client.Core.Events;
 using DrareVik.Client.Core.BackGroupDatas;
 using DrareVik.Client.Core.BindableObject;
 using DrareVik.Client.Core.Utils;
@@ -76,6 +78,8 @@ namespace DrareVik.Client.Module.Alarm.ViewModels
                     GetAlarmLogs();
                 });
             };
+            // The alarm-capable list follows the terminals as they are added, changed or deleted.
+            ServiceLocator.GetService<IEventAggregator>().GetEvent<TermChangeEvent>().Subscribe(LoadTerms);
 
 
         }
@@ -122,9 +126,14 @@ namespace DrareVik.Client.Module.Alarm.ViewModels
 
         void ExecuteLoaded()
         {
+            LoadTerms();
+            GetAlarmLogs();
+        }
+
+        void LoadTerms()
+        {
             // Only MCS1020 and MCS1010 devices are listed as alarm-capable.
             Terms = DataService.TreeTermNodes.Where(x => x.TermInfo.DeviceType == DeviceType.MCS1020 || x.TermInfo.DeviceType == DeviceType.MCS1010).ToList();
-            GetAlarmLogs();
         }
 
         private DelegateCommand<string> _controlCmd;

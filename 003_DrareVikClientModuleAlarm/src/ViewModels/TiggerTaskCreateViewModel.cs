@@ -115,6 +115,7 @@ namespace DrareVik.Client.Module.Alarm.ViewModels
                 // Otherwise DelayTime wins, e.g. stored 6/4 loads as 4/4.
                 PowerOnTime = TriggerTask.PowerOnTime;
                 OnlyControlPower = TriggerTask.OnlyControlPower;
+                Alarm = TriggerTask.Alarm;
                 DelayTime = TriggerTask.DelayTime;
                 StopTime = TriggerTask.StopTime;
                 Freeze = TriggerTask.Freeze;
@@ -360,6 +361,10 @@ namespace DrareVik.Client.Module.Alarm.ViewModels
             TriggerTask.PowerOffTime = PowerOffTime;
             TriggerTask.PowerOnTime = PowerOnTime;
             TriggerTask.Name = Name;
+            // An edited task gets its targets and media anew, not added to the stored ones.
+            TriggerTask.TaskTerms.Clear();
+            TriggerTask.TaskGroups.Clear();
+            TriggerTask.TaskMedias.Clear();
 
             if (DataService.IsTerm)
             {

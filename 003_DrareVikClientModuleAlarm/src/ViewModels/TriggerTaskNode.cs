@@ -92,7 +92,7 @@ public class TriggerTaskNode : BindableBase, IComparable<TriggerTaskNode>
             $"{ClientUtils.GetResource("FreezeOrNotTx")}:  {(TriggerTask.Freeze ? ClientUtils.GetResource("YES") : ClientUtils.GetResource("NO"))}\n" +
             $"{ClientUtils.GetResource("OnlyPowerTx")}:  {(TriggerTask.OnlyControlPower ? ClientUtils.GetResource("YES") : ClientUtils.GetResource("NO"))}\n" +
             $"{ClientUtils.GetResource("AlarmTx")}:   {(TriggerTask.Alarm ? ClientUtils.GetResource("YES") : ClientUtils.GetResource("NO"))}\n" +
-            $"{ClientUtils.GetResource("PlayOrder")}:  {(TriggerTask.Ramdon ? ClientUtils.GetResource("PlayInOrder") : ClientUtils.GetResource("RanPlayTx"))}\n" +
+            $"{ClientUtils.GetResource("PlayOrder")}:  {(TriggerTask.Ramdon ? ClientUtils.GetResource("RanPlayTx") : ClientUtils.GetResource("PlayInOrder"))}\n" +
             $"{ClientUtils.GetResource("MainMonTimeTx")}:  {TriggerTask.PowerOnTime}({ClientUtils.GetResource("SecondTx")})\n" +
             $"{ClientUtils.GetResource("PowerOffTx")}:  {TriggerTask.PowerOffTime}({ClientUtils.GetResource("SecondTx")})\n";
     }

@@ -1,5 +1,7 @@
 using System.Windows;
 using System.Windows.Input;
+using DrareVik.Client.Core.Utils;
+using DrareVik.Client.Module.Alarm.ViewModels;
 
 namespace DrareVik.Client.Module.Alarm.Views;
 
@@ -11,6 +13,8 @@ public partial class AlarmChannel
 	public AlarmChannel()
 	{
 		InitializeComponent();
+		DataContext = ServiceLocator.GetService<AlarmChannelViewModel>();
+		Loaded += (s, e) => (DataContext as AlarmChannelViewModel)?.Loaded.Execute();
 	}
 
 	private void StackPanel_PreviewMouseWheel(object sender, MouseWheelEventArgs e)

@@ -1,5 +1,7 @@
 using System.Windows;
 using System.Windows.Input;
+using DrareVik.Client.Core.Utils;
+using DrareVik.Client.Module.Alarm.ViewModels;
 
 namespace DrareVik.Client.Module.Alarm.Views;
 
@@ -11,6 +13,8 @@ public partial class AlarmConfigPage
 	public AlarmConfigPage()
 	{
 		InitializeComponent();
+		DataContext = ServiceLocator.GetService<AlarmConfigPageViewModel>();
+		Loaded += (s, e) => (DataContext as AlarmConfigPageViewModel)?.Loaded.Execute();
 	}
 
     private void StackPanel_PreviewMouseWheel(object sender, MouseWheelEventArgs e)

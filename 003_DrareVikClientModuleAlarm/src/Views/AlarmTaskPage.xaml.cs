@@ -1,5 +1,7 @@
 using System.Windows;
 using System.Windows.Input;
+using DrareVik.Client.Core.Utils;
+using DrareVik.Client.Module.Alarm.ViewModels;
 
 namespace DrareVik.Client.Module.Alarm.Views;
 
@@ -11,6 +13,8 @@ public partial class AlarmTaskPage
 	public AlarmTaskPage()
 	{
 		InitializeComponent();
+		DataContext = ServiceLocator.GetService<AlarmTaskPageViewModel>();
+		Loaded += (s, e) => (DataContext as AlarmTaskPageViewModel)?.LoadedCommand.Execute(null);
 	}
 
 	private void StackPanel_PreviewMouseWheel(object sender, MouseWheelEventArgs e)

@@ -17,8 +17,8 @@ public partial class TiggerTaskCreate : UserControl
 
 		bool result = false;
 
-		// The task, null included, reaches the dialog under the key "Task".
-		var dp = new DialogParameters { { "Task", triggerTaskInfo } };
+		// The task, null included, reaches the dialog under the key "TriggerTask".
+		var dp = new DialogParameters { { "TriggerTask", triggerTaskInfo } };
 		// ShowDialog is modal, so the callback sets result before the method returns; anything
 		// other than OK leaves it false.
 		dialog.ShowDialog(nameof(TiggerTaskCreate), dp, p =>

@@ -1,7 +1,5 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using DrareVik.Client.Core.Enums;
-using DrareVik.Client.Core.Extensions;
 using DrareVik.Client.Core.Utils;
 using DrareVik.Client.GRPC;
 using DrareVik.Protobuf;

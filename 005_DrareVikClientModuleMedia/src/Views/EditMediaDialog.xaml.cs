@@ -8,7 +8,7 @@ namespace DrareVik.Client.Module.Media.Views
     public partial class EditMediaDialog : UserControl
     {
         /// <summary>
-        /// This panel holds only the confirm button; it has no handler or binding.
+        /// The name box and the confirm button bind to EditMediaDialogViewModel, which the dialog service sets.
         /// </summary>
         public EditMediaDialog() {
             InitializeComponent();

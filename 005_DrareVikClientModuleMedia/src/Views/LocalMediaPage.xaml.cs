@@ -1,5 +1,6 @@
 using DrareVik.Client.Core.BindableObject;
 using DrareVik.Client.Core.Utils;
+using DrareVik.Client.Module.Media.ViewModels;
 using System.Windows;
 using System.Windows.Controls;
 
@@ -12,6 +13,7 @@ namespace DrareVik.Client.Module.Media.Views
         public LocalMediaPage()
         {
             InitializeComponent();
+            DataContext = ServiceLocator.GetService<LocalMediaPageViewModel>();
         }
 
         private void OnLoaded(object sender, RoutedEventArgs e) => window = Window.GetWindow(this);

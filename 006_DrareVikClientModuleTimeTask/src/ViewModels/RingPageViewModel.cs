@@ -3,8 +3,6 @@ using Prism.Events;
 using Prism.Ioc;
 using Prism.Mvvm;
 using DrareVik.Client.Core.BackGroupDatas;
-using DrareVik.Client.Core.EventAggregators;
-using DrareVik.Client.Core.EventAggregators.RingPage;
 using DrareVik.Client.Core.Utils;
 using DrareVik.Protobuf;
 using DrareVik.Client.GRPC;

@@ -9,17 +9,16 @@ using DrareVik.Client.Core.BaseControl;
 using DrareVik.Client.Core.Utils;
 using DrareVik.Client.Database.Entity.ValueObject;
 using DrareVik.Client.GRPC;
+using DrareVik.Client.Module.TimeTask.Models;
 using DrareVik.Client.Module.TimeTask.Views;
 using DrareVik.Protobuf;
 using DrareVik.Client.Controls;
-using DrareVik.Server.Core.DefinedException;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Diagnostics;
 using System.Linq;
 using System.Windows;
-using DrareVik.Client.Database.DBService;
 
 namespace DrareVik.Client.Module.TimeTask.ViewModels
 {

@@ -12,7 +12,6 @@ using DrareVik.Client.Module.TimeTask.Views;
 using DrareVik.Protobuf;
 using DrareVik.Server.Core.Utils;
 
-using Group = DrareVik.Client.Database.DataModel.Group;
 
 namespace DrareVik.Client.Module.TimeTask.ViewModels;
 

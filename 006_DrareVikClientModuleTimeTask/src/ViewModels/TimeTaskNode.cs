@@ -12,7 +12,6 @@ using DrareVik.Client.GRPC;
 using DrareVik.Client.Module.TimeTask.Views;
 using DrareVik.Protobuf;
 
-using Group = DrareVik.Client.Database.DataModel.Group;
 
 namespace DrareVik.Client.Module.TimeTask.ViewModels;
 

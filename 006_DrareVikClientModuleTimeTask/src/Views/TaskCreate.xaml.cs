@@ -1,6 +1,5 @@
 using Prism.Ioc;
 using DrareVik.Client.Core.BackGroupDatas;
-using DrareVik.Client.Core.Mvvm;
 using DrareVik.Client.Core.Utils;
 using DrareVik.Protobuf;
 using DrareVik.Client.GRPC;
@@ -34,6 +33,7 @@ namespace DrareVik.Client.Module.TimeTask.Views
             // while the left button is down, otherwise it throws.
             Loaded += delegate
             {
+                (DataContext as ViewModels.TaskCreateViewModel)?.LoadedCommand.Execute(this);
                 MenuBar.MouseDown += delegate (object? sender, MouseButtonEventArgs e)
                 {
                     if (e.LeftButton == MouseButtonState.Pressed)

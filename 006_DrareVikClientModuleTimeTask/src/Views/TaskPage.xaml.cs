@@ -11,7 +11,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using DrareVik.Client.Core.Mvvm;
+using DrareVik.Client.Module.TimeTask.ViewModels;
 
 namespace DrareVik.Client.Module.TimeTask.Views
 {
@@ -20,6 +20,8 @@ namespace DrareVik.Client.Module.TimeTask.Views
         public TaskPage()
         {
             InitializeComponent();
+            DataContext = ServiceLocator.GetService<TaskPageViewModel>();
+            Loaded += (s, e) => (DataContext as TaskPageViewModel)?.LoadedCommand.Execute();
         }
         /// <summary>
         /// Owner is set to the hosting window so the dialog centers on it; GetWindow may return
@@ -43,7 +45,7 @@ namespace DrareVik.Client.Module.TimeTask.Views
         }
         private void TaskLists_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-
+            (DataContext as TaskPageViewModel)?.OnSelectionChanged.Execute();
         }
         /// <summary>
         /// Order is Monday to Sunday and must match how callers index the selected days; a missing

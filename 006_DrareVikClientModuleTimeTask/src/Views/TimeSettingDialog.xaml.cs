@@ -2,7 +2,6 @@ using Prism.Commands;
 using Prism.Ioc;
 using DrareVik.Client.Core.BackGroupDatas;
 using DrareVik.Client.Core.BaseControl;
-using DrareVik.Client.Core.State;
 using DrareVik.Client.Core.Utils;
 using System;
 using System.Linq;

@@ -66,10 +66,18 @@ namespace DrareVik.Client.Controls.ViewModels
             {
                 // The failure message is shown before closing with No, so a rejected check ends
                 // the dialog rather than allowing another attempt in place.
-                ConfirmDialog.Confirm(Application.Current.FindResource("CheckFail") as string ?? "");
+                CheckFail();
                 RequestClose?.Invoke(new DialogResult(ButtonResult.No));
             }
 
+        }
+
+        /// <summary>
+        /// Tells the operator the check failed; kept apart so that the check itself needs no window.
+        /// </summary>
+        private static void CheckFail()
+        {
+            ConfirmDialog.Confirm(Application.Current.FindResource("CheckFail") as string ?? "");
         }
 
         public bool CanCloseDialog()

@@ -135,15 +135,15 @@ namespace DrareVik.Client.Controls.ViewModels
                     // without showing one.
                     if (res.Error == AddUserReply.Types.UserError.AccountExist)
                     {
-                        ShowMessage((string)Application.Current.FindResource("ExistUserName"));
+                        TipSomething("ExistUserName");
                     }
                     else if (res.Error == AddUserReply.Types.UserError.PasswordError)
                     {
-                        ShowMessage((string)Application.Current.FindResource("PasswordShort"));
+                        TipSomething("PasswordShort");
                     }
                     else if (res.Error == AddUserReply.Types.UserError.CountMax)
                     {
-                        ShowMessage((string)Application.Current.FindResource("IsMaxUser"));
+                        TipSomething("IsMaxUser");
                     }
                     RequestClose.Invoke(new DialogResult(ButtonResult.No));
                 }

@@ -10,7 +10,6 @@ using Prism.Services.Dialogs;
 using DrareVik.Client.Core.BackGroupDatas;
 using DrareVik.Client.Core.BindableObject;
 using DrareVik.Client.Core.Events;
-using DrareVik.Client.GRPC.DataServices;
 
 namespace DrareVik.Client.Module.SysConfig.ViewModels
 {

@@ -1,0 +1,62 @@
+// Stands in for the system's server (not rebuilt): trigger (alarm) tasks.
+using DrareVik.Protobuf;
+using Google.Protobuf.WellKnownTypes;
+using Grpc.Core;
+
+namespace StubServer.Services;
+
+public class TaskService(ServerState state) : TaskRpc.TaskRpcBase
+{
+    /// <summary>Stores a new task (Id 0, owned by the caller) or replaces a stored one; a name is needed.
+    /// Data holds the saved task.</summary>
+    public override Task<ResultDto> InsertTask(TriggerTaskInfo request, ServerCallContext context)
+    {
+        var caller = state.Caller(context);
+        lock (state.Lock)
+        {
+            int index = state.TriggerTasks.FindIndex(t => t.Id == request.Id);
+            if (string.IsNullOrEmpty(request.Name) || request.Id != 0 && index < 0)
+                return Task.FromResult(new ResultDto());
+            var task = request.Clone();
+            if (task.Id == 0)
+            {
+                task.Id = state.NextId();
+                state.TriggerOwners[task.Id] = caller.Id;
+                state.TriggerTasks.Add(task);
+            }
+            else
+                state.TriggerTasks[index] = task;
+            foreach (var item in task.TaskTerms) item.TaskId = task.Id;
+            foreach (var item in task.TaskGroups) item.TaskId = task.Id;
+            foreach (var item in task.TaskMedias) item.TaskId = task.Id;
+            return Task.FromResult(new ResultDto { Succeeded = true, Data = Any.Pack(task) });
+        }
+    }
+
+    /// <summary>One page (counted from 1); items are packed TriggerTaskInfo.</summary>
+    public override Task<PagedListDto> GetTaskPages(PageRequest request, ServerCallContext context)
+    {
+        int size = Math.Max(1, request.PageSize), index = Math.Max(1, request.PageIndex);
+        lock (state.Lock)
+        {
+            var reply = new PagedListDto
+            {
+                PageIndex = index,
+                TotalCount = state.TriggerTasks.Count,
+                TotalPages = Math.Max(1, (state.TriggerTasks.Count + size - 1) / size)
+            };
+            reply.Items.AddRange(state.TriggerTasks.Skip((index - 1) * size).Take(size).Select(t => Any.Pack(t)));
+            return Task.FromResult(reply);
+        }
+    }
+
+    public override Task<ResultDto> DeleteTask(TriggerTaskInfo request, ServerCallContext context)
+    {
+        lock (state.Lock)
+        {
+            bool removed = state.TriggerTasks.RemoveAll(t => t.Id == request.Id) > 0;
+            state.TriggerOwners.Remove(request.Id);
+            return Task.FromResult(new ResultDto { Succeeded = removed });
+        }
+    }
+}

@@ -1,0 +1,158 @@
+// Stands in for the system's server (not rebuilt): the terminals (IP speakers) it knows, the scan that finds
+// devices on the network, firmware updates, intercom links, volume, images and alarms.
+using DrareVik.Protobuf;
+using Google.Protobuf.WellKnownTypes;
+using Grpc.Core;
+
+namespace StubServer.Services;
+
+public class TermService(ServerState state) : TermRpc.TermRpcBase
+{
+    /// <summary>Replaces the stored terminal; a Group with an unknown Id (the client's empty placeholder) means no group.</summary>
+    public override Task<SuccessReply> UpdateTermInfo(TermInfo request, ServerCallContext context)
+    {
+        lock (state.Lock)
+        {
+            int index = state.Terms.FindIndex(t => t.Id == request.Id);
+            if (index < 0)
+                return Task.FromResult(new SuccessReply());
+            var term = request.Clone();
+            term.Group = state.Groups.Any(g => g.Id == request.Group?.Id) ? new GroupData { Id = request.Group.Id } : null;
+            state.Terms[index] = term;
+            state.Push(ReplyType.TermChange, state.TermView(term));
+            return Task.FromResult(new SuccessReply { IsSuccess = true });
+        }
+    }
+
+    public override Task<SuccessReply> DelTermInfo(TermInfo request, ServerCallContext context)
+    {
+        lock (state.Lock)
+        {
+            var term = state.Terms.FirstOrDefault(t => t.Id == request.Id);
+            if (term == null)
+                return Task.FromResult(new SuccessReply());
+            var view = state.TermView(term);
+            state.Terms.Remove(term);
+            foreach (var user in state.Users)
+                foreach (var item in user.Terms.Where(t => t.TermId == term.Id).ToList())
+                    user.Terms.Remove(item);
+            state.Push(ReplyType.DeleteTerm, view);
+            return Task.FromResult(new SuccessReply { IsSuccess = true });
+        }
+    }
+
+    /// <summary>Adds the devices of the network not known yet, one reply each, then a reply with IsEnd.</summary>
+    public override async Task ScanStream(GetRequest request, IServerStreamWriter<ScanReply> responseStream, ServerCallContext context)
+    {
+        int found = 0;
+        lock (state.Lock)
+        {
+            foreach (var device in state.Network.Where(d => !state.Terms.Any(t => t.SNCode == d.SNCode)).ToList())
+            {
+                var term = device.Clone();
+                term.Id = state.NextId();
+                term.Group = null;
+                term.OnlineStatus = OnlineStatus.Online;
+                term.OnlineTime = Timestamp.FromDateTime(DateTime.UtcNow);
+                state.Terms.Add(term);
+                state.Push(ReplyType.NewTerm, state.TermView(term));
+                found++;
+            }
+        }
+        for (int i = 0; i < found; i++)
+            await responseStream.WriteAsync(new ScanReply());
+        await responseStream.WriteAsync(new ScanReply { IsEnd = true });
+    }
+
+    /// <summary>Sends the image to each known target terminal in 64 KiB steps, replying with the bytes sent so far.</summary>
+    public override async Task UpdateSoftwave(UpdateSoftwaveRequest request, IServerStreamWriter<UpdateSoftwaveReply> responseStream, ServerCallContext context)
+    {
+        List<int> targets;
+        lock (state.Lock)
+            targets = state.Terms.Where(t => request.TermInfos.Any(r => r.Id == t.Id)).Select(t => t.Id).ToList();
+        long total = (long)request.Data.Length * targets.Count, current = 0;
+        foreach (int id in targets)
+        {
+            for (int offset = 0; offset < request.Data.Length; offset += 65536)
+            {
+                current += Math.Min(65536, request.Data.Length - offset);
+                await responseStream.WriteAsync(new UpdateSoftwaveReply { Current = current, Total = total });
+            }
+            lock (state.Lock)
+                state.Firmware[id] = request.Data.Length;
+        }
+        await responseStream.WriteAsync(new UpdateSoftwaveReply { IsEnd = true, Current = current, Total = total });
+    }
+
+    /// <summary>Replaces the intercom links of the source terminal.</summary>
+    public override Task<SuccessReply> SetIntercom(SetIntercomInfoRequest request, ServerCallContext context)
+    {
+        lock (state.Lock)
+        {
+            var term = state.Terms.FirstOrDefault(t => t.Id == request.SourceId);
+            if (term == null)
+                return Task.FromResult(new SuccessReply());
+            term.Intercom.Clear();
+            term.Intercom.AddRange(request.IntercomInfos);
+            state.Push(ReplyType.SetIntercom, state.TermView(term));
+            return Task.FromResult(new SuccessReply { IsSuccess = true });
+        }
+    }
+
+    /// <summary>One page (counted from 1) of the alarm log.</summary>
+    public override Task<PagedListDto> GetLog(GetLogRequest request, ServerCallContext context)
+    {
+        int size = Math.Max(1, request.PageSize), index = Math.Max(1, request.PageIndex);
+        lock (state.Lock)
+        {
+            var reply = new PagedListDto
+            {
+                PageIndex = index,
+                TotalCount = state.AlarmLogs.Count,
+                TotalPages = Math.Max(1, (state.AlarmLogs.Count + size - 1) / size)
+            };
+            reply.Items.AddRange(state.AlarmLogs.Skip((index - 1) * size).Take(size).Select(Any.Pack));
+            return Task.FromResult(reply);
+        }
+    }
+
+    /// <summary>Ends the terminal's alarm and logs it.</summary>
+    public override Task<SuccessReply> StopAlarm(AlarmRequest request, ServerCallContext context)
+    {
+        lock (state.Lock)
+        {
+            var term = state.Terms.FirstOrDefault(t => t.Id == request.TermInfo?.Id);
+            if (term == null)
+                return Task.FromResult(new SuccessReply());
+            term.IsAlarm = false;
+            state.AlarmLogs.Add(new AlarmLogDto());
+            state.Push(ReplyType.TermAlarm, state.TermView(term));
+            return Task.FromResult(new SuccessReply { IsSuccess = true });
+        }
+    }
+
+    public override Task<SuccessReply> SetVolume(TermInfo request, ServerCallContext context)
+    {
+        lock (state.Lock)
+        {
+            var term = state.Terms.FirstOrDefault(t => t.Id == request.Id);
+            if (term == null)
+                return Task.FromResult(new SuccessReply());
+            term.Volume = request.Volume;
+            state.Push(ReplyType.SetVolume, state.TermView(term));
+            return Task.FromResult(new SuccessReply { IsSuccess = true });
+        }
+    }
+
+    /// <summary>Keeps the image for the display terminal at the IdAddress.</summary>
+    public override Task<SuccessReply> SetImage(SetImageRequest request, ServerCallContext context)
+    {
+        lock (state.Lock)
+        {
+            bool known = state.Terms.Any(t => t.IdAddress == request.IdAddress);
+            if (known)
+                state.Images[request.IdAddress] = request;
+            return Task.FromResult(new SuccessReply { IsSuccess = known });
+        }
+    }
+}
