@@ -227,11 +227,11 @@ public class GrpcTests
         Assert.True(await terms.SetImageAsync(new byte[] { 1, 2, 3 }, 1, 3, 101));
         Assert.False(await terms.SetImageAsync(new byte[] { 1 }, 1, 1, 999));   // no terminal there
 
-        int logs = (await terms.GetAlarmLogs(1, 10)).TotalCount;
+        var page = await terms.GetAlarmLogs(1, 1);   // the seeded alarming terminal logged one at least
+        Assert.True(page.TotalCount >= 1 && page.TotalPages == page.TotalCount);
+        Assert.IsType<AlarmLogDto>(Assert.Single(page.Items).Unpack<AlarmLogDto>());
         Assert.True(await terms.StopAlarm(new TermInfo { Id = 3 }));
-        var page = await terms.GetAlarmLogs(1, 10);
-        Assert.True(page.TotalCount > logs);
-        Assert.All(page.Items, item => item.Unpack<AlarmLogDto>());
+        Assert.False((await GroupsAndTerms(Get<IGroupGRPC>())).Terms.Single(t => t.Id == 3).IsAlarm);
         Assert.False(await terms.StopAlarm(new TermInfo { Id = 999 }));
     }
 

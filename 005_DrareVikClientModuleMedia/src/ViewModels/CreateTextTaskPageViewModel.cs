@@ -131,7 +131,8 @@ namespace DrareVik.Client.Module.Media.ViewModels
         private async Task Save()
         {
 
-            if (string.IsNullOrEmpty(Name) || string.IsNullOrEmpty(Text)) return;
+            // No voice (none installed here, or the task's voice is not) leaves nothing to speak with.
+            if (string.IsNullOrEmpty(Name) || string.IsNullOrEmpty(Text) || SelectedVoice == null) return;
 
             IsSaving = true;
 
@@ -220,12 +221,14 @@ namespace DrareVik.Client.Module.Media.ViewModels
             }
             else
             {
-                ConfirmDialog.Confirm(reply.Message);
+                Tip(reply.Message);
                 // On failure the dialog still closes, as Cancel, after the message is shown.
                 RequestClose.Invoke(new DialogResult(ButtonResult.Cancel));
             }
 
         }
+
+        private static void Tip(string message) => ConfirmDialog.Confirm(message);
 
         [RelayCommand]
         private async Task LoadText()

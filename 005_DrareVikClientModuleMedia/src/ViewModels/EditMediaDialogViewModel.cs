@@ -46,7 +46,7 @@ namespace DrareVik.Client.Module.Media.ViewModels
                 MediaName = parameters.GetValue<string>("MediaName");
             }
             // The title comes from an application resource and throws if the key is missing.
-            Title = Application.Current.FindResource("DirPathTx").ToString();
+            Title = Application.Current.FindResource("EditMediaTx").ToString();
         }
 
         [RelayCommand]

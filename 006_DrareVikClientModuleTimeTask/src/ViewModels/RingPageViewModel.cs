@@ -13,8 +13,8 @@ using System.Windows;
 namespace DrareVik.Client.Module.TimeTask.ViewModels
 {
     /// <summary>
-    /// Holds terminal, media and task lists for the ring page; the collections start null until
-    /// assigned.
+    /// Holds terminal, media and task lists for the ring page; the terminal and media lists start
+    /// null until assigned, the task list is read from the server.
     /// </summary>
     public class RingPageViewModel : BindableBase
     {
@@ -23,7 +23,7 @@ namespace DrareVik.Client.Module.TimeTask.ViewModels
 
         private ObservableCollection<TermStatus> _termList;
         private ObservableCollection<MediaData> _mediaList;
-        private ObservableCollection<TimeTaskInfo> _taskList;
+        private ObservableCollection<TimeTaskInfo> _taskList = new ObservableCollection<TimeTaskInfo>();
         private TimeTaskInfo _selectedTask;
 
         private DelegateCommand _createRingCmd;
@@ -37,7 +37,7 @@ namespace DrareVik.Client.Module.TimeTask.ViewModels
             // Resolved once at construction; the service must be registered before this view model
             // is created.
             this.ringGRPC = ServiceLocator.GetService<IRingGRPC>();
-
+            LoadTasks();
 
         }
 
@@ -117,6 +117,8 @@ namespace DrareVik.Client.Module.TimeTask.ViewModels
         /// </summary>
         void ExecuteTaskCreateCmd()
         {
+            // A task last opened for editing elsewhere must not open here: the editor starts blank.
+            ServiceLocator.GetService<TimeTaskData>().EdittingTimeTask = null;
             var taskwin = new TaskCreate();
             var dr = taskwin.ShowDialog();
             if (dr != true) return;
@@ -134,7 +136,7 @@ namespace DrareVik.Client.Module.TimeTask.ViewModels
 
         /// <summary>
         /// Clearing runs on the UI dispatcher because ObservableCollection changes must happen on
-        /// its owning thread; TaskList must be assigned first or this throws.
+        /// its owning thread; the list is then read again from the server.
         /// </summary>
         private void UpdateView()
         {
@@ -143,6 +145,15 @@ namespace DrareVik.Client.Module.TimeTask.ViewModels
             {
                 TaskList.Clear();
             });
+            LoadTasks();
+        }
+
+        /// <summary>
+        /// Adds the server's timed tasks to TaskList.
+        /// </summary>
+        private async void LoadTasks()
+        {
+            TaskList.AddRange(await ringGRPC.GetAllTask());
         }
         #endregion
     }

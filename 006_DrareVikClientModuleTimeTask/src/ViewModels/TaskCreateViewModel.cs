@@ -395,7 +395,7 @@ namespace DrareVik.Client.Module.TimeTask.ViewModels
             // hh:mm:ss], repeat: Mon,Wed". The stop date shows only when NotContinue is set and at
             // least one weekday is chosen. StopTime holds seconds, so 5400 prints as 01:30:00.
             TimeSettingDisc = $"{settingDisc.startDate}：{RingTask.StartDate}，{(RingTask.NotContinue&&RingTask.RepeadWeekDays!=0?settingDisc.stopDate + "："+RingTask.StopDate+",":"")}" +
-                $"{settingDisc.startTime}：{RingTask.StartTime}，{(RingTask.TimeLimit ? $"{settingDisc.stopTime}：{tsStr}":"")}，" +
+                $"{settingDisc.startTime}：{RingTask.StartTime}，{(RingTask.TimeLimit ? $"{settingDisc.stopTime}：{tsStr}，":"")}" +
                 $"{settingDisc.repeated}：{(RingTask.RepeadWeekDays == 0 ? settingDisc.notRepeated : string.Join(',',selectedDays)) ?? ""}";
         }
 

@@ -66,61 +66,65 @@ public class TimeTaskData : BindableBase
     private void UpdateStatusHandler(TimeTaskControlReply obj)
     {
         // UI线程调用
-        Application.Current.Dispatcher.Invoke(
-            () =>
+        Application.Current.Dispatcher.Invoke(() => MergeStatus(obj));
+    }
+
+    /// <summary>
+    /// Merges a status reply into TimeTaskNodes (on the UI thread): tasks gone from the reply are
+    /// removed, known ones updated in place, new ones of this user added; then the list is sorted.
+    /// </summary>
+    internal void MergeStatus(TimeTaskControlReply obj)
+    {
+        // 删除TimeTaskNodes中不存在于TimeTaskStatus中的任务
+        // Matched by task Id, so a task whose status changed stays the same node (and stays selected).
+        var removedStatus = TimeTaskNodes.Select(ttn => ttn.TimeTaskStatus).Where(s => !obj.Status.Any(o => o.TimeTask.Id == s.TimeTask.Id)).ToList();
+        foreach (var item in removedStatus)
+        {
+            // A missing match yields null, and removing null from the collection removes
+            // nothing.
+            TimeTaskNodes.Remove(TimeTaskNodes
+                .Where(ttn => ttn.TimeTask.Id == item.TimeTask.Id) .FirstOrDefault());
+        }
+
+        //更新TimeTaskNodes中已存在于TimeTaskStatus中的任务的Status
+        foreach (var item in obj.Status)
+        {
+            var TTN = TimeTaskNodes
+                .FirstOrDefault(TTN => TTN.TimeTask.Id == item.TimeTask.Id);
+            // Existing nodes are updated in place so bindings and open file lists survive
+            // the refresh.
+            if (TTN != null)
             {
-                // 删除TimeTaskNodes中不存在于TimeTaskStatus中的任务
-                var removedStatus = TimeTaskNodes.Select(ttn => ttn.TimeTaskStatus).Except(obj.Status).ToList();
-                // The removal compares whole status objects, so a node whose status changed in any
-                // field is also removed here and re-created by the loop below.
-                foreach (var item in removedStatus)
-                {
-                    // A missing match yields null, and removing null from the collection removes
-                    // nothing.
-                    TimeTaskNodes.Remove(TimeTaskNodes
-                        .Where(ttn => ttn.TimeTask.Id == item.TimeTask.Id) .FirstOrDefault());
-                }
+                // 更新TimeTaskNodes中已存在于TimeTaskStatus中的任务的Status
+                TTN.TimeTaskStatus = item;
 
-                //更新TimeTaskNodes中已存在于TimeTaskStatus中的任务的Status
-                foreach (var item in obj.Status)
+            }
+            else
+            {
+                // 创建TimeTaskNodes中不存在于TimeTaskStatus中的任务
+                if (item.TimeTask.UserId == loginInfoService.User.Id)
                 {
-                    var TTN = TimeTaskNodes
-                        .FirstOrDefault(TTN => TTN.TimeTask.Id == item.TimeTask.Id);
-                    // Existing nodes are updated in place so bindings and open file lists survive
-                    // the refresh.
-                    if (TTN != null)
+                    // A node whose constructor or resource lookup throws is skipped
+                    // silently, so one bad task does not stop the rest of the list.
+                    try
                     {
-                        // 更新TimeTaskNodes中已存在于TimeTaskStatus中的任务的Status
-                        TTN.TimeTaskStatus = item;
-
-                    }
-                    else
-                    {
-                        // 创建TimeTaskNodes中不存在于TimeTaskStatus中的任务
-                        if (item.TimeTask.UserId == loginInfoService.User.Id)
+                        // Each new node refreshes through this instance, so edits and
+                        // deletes trigger a fresh status pull.
+                        var newTTN = new TimeTaskNode(item, CommandDelgate)
                         {
-                            // A node whose constructor or resource lookup throws is skipped
-                            // silently, so one bad task does not stop the rest of the list.
-                            try
-                            {
-                                // Each new node refreshes through this instance, so edits and
-                                // deletes trigger a fresh status pull.
-                                var newTTN = new TimeTaskNode(item, CommandDelgate)
-                                {
-                                    RefreshAction = UpdateTaskStatusOnce
-                                };
-                                TimeTaskNodes.Add(newTTN);
-                            }
-                            catch (Exception)
-                            {
-                            }
-
-                        }
+                            RefreshAction = UpdateTaskStatusOnce
+                        };
+                        TimeTaskNodes.Add(newTTN);
                     }
+                    catch (Exception)
+                    {
+                    }
+
                 }
-                // 排序
-                TimeTaskNodes.CustomSort();
-            });
+            }
+        }
+        // 排序
+        TimeTaskNodes.CustomSort();
     }
 
     #endregion

@@ -33,10 +33,10 @@ public class TimeTaskNode : BindableBase, IComparable<TimeTaskNode>
             // A null delegate keeps the property null rather than overwriting it.
             if (CommandDelgate != null)
                 this.CommandDelgate = CommandDelgate;
+            taskData = ServiceLocator.GetService<TimeTaskData>();
             // Assigning through the property runs SetStatus, which fills the localized run state
             // and target text.
             TimeTask = TimeTaskStatus.TimeTask;
-            taskData = ServiceLocator.GetService<TimeTaskData>();
         }
         catch (Exception)
         {

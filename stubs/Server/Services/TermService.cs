@@ -99,7 +99,7 @@ public class TermService(ServerState state) : TermRpc.TermRpcBase
         }
     }
 
-    /// <summary>One page (counted from 1) of the alarm log.</summary>
+    /// <summary>One page (counted from 1) of the alarm log: the alarms the terminals raised.</summary>
     public override Task<PagedListDto> GetLog(GetLogRequest request, ServerCallContext context)
     {
         int size = Math.Max(1, request.PageSize), index = Math.Max(1, request.PageIndex);
@@ -116,7 +116,7 @@ public class TermService(ServerState state) : TermRpc.TermRpcBase
         }
     }
 
-    /// <summary>Ends the terminal's alarm and logs it.</summary>
+    /// <summary>Ends the terminal's alarm.</summary>
     public override Task<SuccessReply> StopAlarm(AlarmRequest request, ServerCallContext context)
     {
         lock (state.Lock)
@@ -125,7 +125,6 @@ public class TermService(ServerState state) : TermRpc.TermRpcBase
             if (term == null)
                 return Task.FromResult(new SuccessReply());
             term.IsAlarm = false;
-            state.AlarmLogs.Add(new AlarmLogDto());
             state.Push(ReplyType.TermAlarm, state.TermView(term));
             return Task.FromResult(new SuccessReply { IsSuccess = true });
         }
