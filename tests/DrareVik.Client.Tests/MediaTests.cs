@@ -1,0 +1,122 @@
+extern alias server;
+using DrareVik.Client.Core.BindableObject;
+using DrareVik.Client.Core.Events;
+using DrareVik.Client.Core.Utils;
+using DrareVik.Client.Database.Entity;
+using DrareVik.Client.Database.Service;
+using DrareVik.Client.GRPC;
+using DrareVik.Client.Module.Media.ViewModels;
+using DrareVik.Protobuf;
+using Prism.Events;
+using Prism.Ioc;
+using Prism.Services.Dialogs;
+using Xunit;
+
+namespace DrareVik.Client.Tests;
+
+/// <summary>
+/// The Media pages' view models as the program creates them, against the stand-in server and the database. The
+/// library dialogs (new/edit library, edit its list, local library and file dialogs) and every confirmation are WPF
+/// windows: their paths are left to be read; what the pages do around them runs here.
+/// </summary>
+[Collection("Database")]   // ServiceLocator is process-wide: the classes that set it run one at a time
+public class MediaTests
+{
+    [Fact]
+    public void LocalMediaPageShowsTheDatabasesLibrariesAsFolderTrees()
+    {
+        var root = Directory.CreateTempSubdirectory("media-").FullName;
+        Directory.CreateDirectory(Path.Combine(root, "songs"));
+        File.WriteAllText(Path.Combine(root, "songs", "b.mp3"), "b");
+        File.WriteAllText(Path.Combine(root, "a.mp3"), "a");
+        try
+        {
+            var container = TestDatabase.Create();
+            container.RegisterSingleton(typeof(IEventAggregator), typeof(EventAggregator));
+            ServiceLocator.SetServices(container);
+            container.Resolve<IMediaLibService>().Add(new MediaLib { Name = "Music", Path = root, UserId = 2 });
+
+            var page = container.Resolve<LocalMediaPageViewModel>();
+            var lib = Assert.Single(page.MediaLibs);
+            Assert.Equal("Music", lib.Name);
+            // folders first, then files, each folder with its own tree
+            Assert.Equal(new[] { "songs", "a.mp3" }, lib.FolderTreeItems.Select(i => i.Name));
+            Assert.Equal("b.mp3", Assert.Single(lib.FolderTreeItems[0].Children).Name);
+        }
+        finally
+        {
+            Directory.Delete(root, true);
+        }
+    }
+
+    [Fact]
+    public async Task ProgramPageRenamesDeletesAndUploadsMediaOfTheServersLibraries()
+    {
+        var dialogs = new AnsweringDialogs();
+        var container = ModulePrograms.Create(dialogs);
+        var name = "pg-" + Guid.NewGuid().ToString("N")[..8];
+        var state = ServerFixture.Instance.State;
+        int a, b;
+        lock (state.Lock)
+        {
+            (a, b) = (state.NextId(), state.NextId());
+            state.Medias.Add(new server::DrareVik.Protobuf.MediaData { Id = a, MediaName = "a.mp3" });
+            state.Medias.Add(new server::DrareVik.Protobuf.MediaData { Id = b, MediaName = "b.mp3" });
+        }
+        await container.Resolve<IMediaGRPC>().AddMediaLib(new MediaLibInfo
+        {
+            Name = name,
+            MediaList = { new MediaLibMediaDto { MediaId = a, Index = 0 }, new MediaLibMediaDto { MediaId = b, Index = 1 } }
+        });
+        var page = container.Resolve<ProgramPageViewModel>();
+        MediaLibNodeRemote Lib() => page.MediaLibs.FirstOrDefault(l => l.Name == name);
+        await ModulePrograms.Until(() => Lib()?.Medias.Count == 2);
+
+        // rename: a row opens "EditMediaDialog", whose view model answers with the name typed
+        dialogs.Answer = (dialog, parameters) =>
+        {
+            var edit = container.Resolve<EditMediaDialogViewModel>();
+            IDialogResult result = null;
+            edit.RequestClose += r => result = r;
+            edit.MediaName = parameters.GetValue<string>("MediaName") + " (new)";
+            edit.SaveCommand.Execute(null);
+            return result;
+        };
+        Lib().Medias[0].EditCommand.Execute(null);
+        await ModulePrograms.Until(() => Lib()?.Medias.Count == 2 && Lib().Medias[0].MediaName == "a.mp3 (new)");
+
+        // delete: a row's delete, once confirmed, sends EditMediaEvent("delete"): gone from the server and the page
+        container.Resolve<IEventAggregator>().GetEvent<EditMediaEvent>().Publish(new("delete", new[] { Lib().Medias[1].MediaListItem }));
+        await ModulePrograms.Until(() => { lock (state.Lock) return !state.Medias.Any(m => m.Id == b); });
+        await ModulePrograms.Until(() => Lib()?.Medias.Select(m => m.MediaName).SequenceEqual(new[] { "a.mp3 (new)" }) == true);
+
+        // upload: "UploadFileDialog" stores the files and answers OK with them: the libraries are read again
+        dialogs.Answer = (dialog, _) =>
+        {
+            container.Resolve<IMediaGRPC>().AddMediaLib(new MediaLibInfo { Name = name + "-up" }).Wait();
+            return new DialogResult(ButtonResult.OK, new DialogParameters { { "Medias", new List<MediaData>() } });
+        };
+        page.UploadCommand.Execute(null);
+        await ModulePrograms.Until(() => page.MediaLibs.Any(l => l.Name == name + "-up"));
+        Assert.Equal(new[] { "EditMediaDialog", "UploadFileDialog" }, dialogs.Shown);
+    }
+
+    [Fact]
+    public async Task TextTaskIsNotSavedWithoutTextOrVoice()
+    {
+        var container = ModulePrograms.Create(new AnsweringDialogs());
+        var name = "tts-" + Guid.NewGuid().ToString("N")[..8];
+        // opening the dialog lists this machine's voices (System.Speech, Windows only) and reads WPF resources
+        var dialog = container.Resolve<CreateTextTaskPageViewModel>();
+        bool closed = false;
+        dialog.RequestClose += r => closed = true;
+
+        dialog.Name = name;
+        await dialog.SaveCommand.ExecuteAsync(null);     // no text
+        dialog.Text = "Fire drill at ten.";
+        await dialog.SaveCommand.ExecuteAsync(null);     // no voice
+        Assert.False(closed);
+        var tasks = await container.Resolve<IMediaGRPC>().TextControlAsync(new TextRequest { Request = "get" });
+        Assert.DoesNotContain(tasks.TextTasks, t => t.Name == name);
+    }
+}
