@@ -45,6 +45,7 @@ namespace HandyControl.Controls
                     RaiseEvent(new RoutedEventArgs(ClickEvent, this));
                 else if (e.Button == Forms.MouseButtons.Right && ContextMenu != null)
                 {
+                    ContextMenu.DataContext ??= DataContext;
                     ContextMenu.PlacementTarget = this;
                     ContextMenu.Placement = PlacementMode.MousePoint;
                     ContextMenu.IsOpen = true;

@@ -1,16 +1,27 @@
+extern alias server;
+using System.Reflection;
+using System.Runtime.CompilerServices;
 using DrareVik.Audio;
+using DrareVik.Client.Core.BackGroupDatas;
+using DrareVik.Client.Core.BindableObject;
+using DrareVik.Client.Core.Utils;
+using DrareVik.Client.GRPC;
 using DrareVik.Command;
+using DrareVik.Protobuf;
 using DrareVik.Server.Core.Utils;
 using NAudio.Wave;
 using NAudio.Wave.SampleProviders;
+using Prism.Ioc;
 using Xunit;
 
 namespace DrareVik.Client.Tests;
 
 /// <summary>
 /// The core's jobs that run without WPF and without a device. MemoryDataService, the tree nodes and the play and
-/// record task nodes hold WPF values (Visibility, the dispatcher), so they cannot be built here.
+/// remote play task nodes hold WPF values (Visibility, the dispatcher), so they cannot be built here; the live task
+/// node can, short of the WPF dialog its Init asks.
 /// </summary>
+[Collection("Database")]   // ServiceLocator is process-wide: the classes that set it run one at a time
 public class CoreTests
 {
     [Fact]
@@ -81,5 +92,75 @@ public class CoreTests
         {
             File.Delete(path);
         }
+    }
+
+    [Fact]
+    public async Task CapturedBuffersGoToTheServerAsAudioPackagesOfTheLiveTask()
+    {
+        // a fresh client, whose audio stream is opened by the live task itself
+        var container = ServerFixture.Instance.NewContainer();
+        container.RegisterInstance(typeof(MemoryDataService), RuntimeHelpers.GetUninitializedObject(typeof(MemoryDataService)));
+        Assert.True(await container.Resolve<ILoginInfoService>().Login(ServerFixture.SubAdmin, ServerFixture.SubAdminPassword));
+        ServiceLocator.SetServices(container);
+        var realTime = container.Resolve<IRealTimeGRPC>();
+
+        // RecordTaskNode.Start as far as the device, with what its Init (a WPF dialog) fixes: one terminal, a priority, the format
+        var recorder = new CapturedBuffers();
+        var node = new RecordTaskNode { TargetType = TargetType.Term, AudioRecorder = recorder };
+        void Set(string field, object value) => typeof(RecordTaskNode).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(node, value);
+        void Call(string method) => typeof(RecordTaskNode).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(node, null);
+        typeof(RecordTaskNode).GetProperty(nameof(RecordTaskNode.Id)).SetValue(node, realTime.GetNewTaskId());
+        Set("targetIds", new List<int> { 101 });
+        Set("priority", 3);
+        Set("audioFomat", new WaveFormatInfo { SampleRate = 16000, BitDepth = 16, Channel = 1 });
+        realTime.CreateAudioStream();
+        Call("CreatePackage");
+        // the stream opens in the background, and what is written before is dropped: the device starts once it is open
+        for (var end = DateTime.Now.AddSeconds(10); !ServerHas(t => t.TaskId == 0); await Task.Delay(20))
+        {
+            Assert.True(DateTime.Now < end, "the audio stream did not open");
+            await realTime.WritePackage(new AudioPackageRequest());
+        }
+        Call("CreateSender");
+
+        for (int i = 0; i < 2; i++)
+        {
+            await Task.Delay(100);   // a device hands out a buffer every 100 ms
+            recorder.Capture(new byte[3200]);
+        }
+        bool Playing(server::StubServer.AudioTask t) => t.TaskId == node.Id && t.Playing && t.Bytes == 6400 && t.Priority == 3
+            && (int)t.TargetType == (int)TargetType.Term && t.TargetIds.SequenceEqual(new[] { 101 });
+        await Until(() => ServerHas(Playing));
+
+        node.Stop();
+        Assert.True(recorder.Disposed);
+        await Until(() => !ServerHas(Playing));
+        realTime.AudioStreamCts.Cancel();
+    }
+
+    private static bool ServerHas(Func<server::StubServer.AudioTask, bool> match)
+    {
+        lock (ServerFixture.Instance.State.Lock)
+            return ServerFixture.Instance.State.AudioTasks.Any(match);
+    }
+
+    private static async Task Until(Func<bool> done)
+    {
+        for (var end = DateTime.Now.AddSeconds(10); !done(); await Task.Delay(20))
+            Assert.True(DateTime.Now < end, "timed out");
+    }
+
+    /// <summary>A capture device that hands out the buffers given to it.</summary>
+    private class CapturedBuffers : IAudioRecorder
+    {
+        public bool Disposed;
+        public WaveFormat WaveFormat { get; } = new WaveFormat(16000, 16, 1);
+        public event EventHandler<WaveInEventArgs> DataAvailable;
+        public event EventHandler<StoppedEventArgs> RecordingStopped { add { } remove { } }
+        public event EventHandler<StreamVolumeEventArgs> StreamVolume { add { } remove { } }
+        public event EventHandler<float[]> SampleDataAvailable { add { } remove { } }
+        public event EventHandler<WaveInEventArgs> PCMDataAvailable { add { } remove { } }
+        public void Capture(byte[] buffer) => DataAvailable?.Invoke(this, new WaveInEventArgs(buffer, buffer.Length));
+        public void Dispose() => Disposed = true;
     }
 }

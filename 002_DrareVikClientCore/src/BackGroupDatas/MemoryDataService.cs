@@ -426,7 +426,7 @@ namespace DrareVik.Client.Core.BackGroupDatas
         }
 
         /// <summary>
-        /// Only records the group in the user's list. No tree node is created here.
+        /// Records the group in the user's list and reloads the tree, which builds its node.
         /// </summary>
         private void newGroup(UpdateStatusReply reply)
         {
@@ -435,13 +435,14 @@ namespace DrareVik.Client.Core.BackGroupDatas
                 if (loginInfoService.IsAdmin || groupData.UserId == loginInfoService.User.Id)
                 {
                     userGroup.Add(groupData);
+                    RefreshTerm();
                 }
             }
         }
 
         /// <summary>
         /// Unlinks the deleted group's terminals by clearing Group on the stored TermInfo, matched
-        /// by Id. This changes userTerm only, not the tree nodes.
+        /// by Id, and reloads the tree, which drops the group's node.
         /// </summary>
         private void deleteGroup(UpdateStatusReply reply)
         {
@@ -459,6 +460,7 @@ namespace DrareVik.Client.Core.BackGroupDatas
                             termItem.Group = null;
                         }
                     }
+                    RefreshTerm();
                 }
             }
         }
@@ -531,6 +533,8 @@ namespace DrareVik.Client.Core.BackGroupDatas
                 else
                 {
                     groupNode.GroupData = item;
+                    // The selection was cleared with the reload, so a kept group node is unchecked too.
+                    groupNode.IsChecked = false;
                 }
             }
             // Group nodes whose GroupData is not in the new list are removed. This relies on
@@ -685,7 +689,7 @@ namespace DrareVik.Client.Core.BackGroupDatas
         private void Rebuild()
         {
             IEnumerable<GroupOrTermTreeNode> f = TreeGroupNodes.Except(TreeNodes);
-            List<GroupOrTermTreeNode> deleteGroup = TreeNodes.Where(t => t.ItemType == TargetType.Group).Except(TreeTermNodes).ToList();//将已删除的从TreeNodes中删除
+            List<GroupOrTermTreeNode> deleteGroup = TreeNodes.Where(t => t.ItemType == TargetType.Group).Except(TreeGroupNodes).ToList();//将已删除的从TreeNodes中删除
             TreeNodes.AddRange(f);//先将未包含的group加入到TreeNodes
 
             foreach (var item in deleteGroup)

@@ -53,6 +53,7 @@ public partial class GroupOrTermTreeNode : ObservableObject, IComparable<GroupOr
         GroupData = group;
         Icon = "Group";
         memoryDataService = ServiceLocator.GetService<MemoryDataService>();
+        GetMaxVolume();
     }
 
     [ObservableProperty]

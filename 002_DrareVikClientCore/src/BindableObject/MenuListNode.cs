@@ -102,8 +102,8 @@ namespace DrareVik.Client.Core.BindableObject
 
         void ExecuteEditGroupCmd()
         {
-            // Only fetches the event; nothing is published here.
-            ServiceLocator.GetService<IEventAggregator>().GetEvent<EditPlayListEvent>();
+            // The page that owns the lists opens the edit dialog for this one.
+            ServiceLocator.GetService<IEventAggregator>().GetEvent<EditPlayListEvent>().Publish(MediaPlayList);
         }
 
         public DelegateCommand DeleteCommand

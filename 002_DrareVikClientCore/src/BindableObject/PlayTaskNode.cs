@@ -548,10 +548,10 @@ namespace DrareVik.Client.Core.BindableObject
                 {
                     SendPlayControlCommand(PlayControlCommand.Pass, 0);
                 }
-                // Cleared before SetNextFile, which has already read it through the playback mode
-                // branches only after this point; a later skip sets it again.
-                ExecuteNext = false;
+                // Cleared once SetNextFile has read it through the playback mode branches; a later
+                // skip sets it again.
                 bool ok = SetNextFile();
+                ExecuteNext = false;
                 if (!ok)
                 {
                     Stop(true);
@@ -668,6 +668,7 @@ namespace DrareVik.Client.Core.BindableObject
         void ExecuteCloseCmd()
         {
             Stop(true);
+            realTimeGRPC.PlayingCallback -= CallBack;
             CloseAction?.Invoke(this);
         }
 
@@ -1083,10 +1084,11 @@ namespace DrareVik.Client.Core.BindableObject
         private Visibility errorVis = Visibility.Hidden;
 
         /// <summary>
-        /// A server reply pauses playback and shows its message, or the default one, for 2 seconds.
+        /// A server reply for this task pauses playback and shows its message, or the default one, for 2 seconds.
         /// </summary>
         private async void CallBack(PlayingReply reply)
         {
+            if (reply.TaskId != Id) return;
             ErrorVis = Visibility.Visible;
             if (!string.IsNullOrWhiteSpace(reply.Message))
                 ErrorMessage = reply.Message;

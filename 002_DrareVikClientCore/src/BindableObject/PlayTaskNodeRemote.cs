@@ -199,8 +199,7 @@ namespace DrareVik.Client.Core.BindableObject
         private RemoteTaskInfo info;
 
         /// <summary>
-        /// Sends SetUsePcm on every set. The value sent comes from the system setting read in
-        /// commandHandler.
+        /// Sends SetUsePcm with the value set, on every set.
         /// </summary>
         public bool UsePCM
         {
@@ -523,7 +522,7 @@ namespace DrareVik.Client.Core.BindableObject
                     message.PlayRequestInfo.WaveFormat = waveFormat;
                     break;
                 case PlayControlCommand.SetUsePcm:
-                    message.PlayRequestInfo.UsePCM = usePCM;
+                    message.PlayRequestInfo.UsePCM = this.usePCM;
                     break;
                 default:
                     break;
@@ -558,13 +557,14 @@ namespace DrareVik.Client.Core.BindableObject
             }
             // This throws if the reported index is outside Files.
             PlayingFile = Files[State.Index];
-            // If no mode matches, the previous selection stays. Only the matched item's IsSelected
-            // is set here. The other items' visuals are not refreshed.
+            // If no mode matches, the previous selection stays; otherwise the matched item is
+            // shown selected and the others not.
             var data = PlayModeData.FirstOrDefault(pm => pm.PlayMode == State.PlayMode);
             if (data is not null)
             {
                 data.IsSelected = true;
                 this.SelectedPlayMode = data;
+                PlayModeViewChange();
             }
             // While the user drags the progress slider, server updates do not move it. This keeps
             // the drag from jumping back.

@@ -131,7 +131,7 @@ namespace DrareVik.Client.Core.BindableObject
         {
             // Target and targetIds are taken from the tree check state at this moment; later
             // changes to the tree do not affect a running task.
-            Target = dataservice.CheckedTreeNodes;
+            Target = dataservice.CheckedTreeNodes.ToList();
             Id = realTimeGRPC.GetNewTaskId();
             targetIds = new List<int>();
             // Resets to All on every call so a reused node does not keep the type from an earlier
@@ -284,8 +284,8 @@ namespace DrareVik.Client.Core.BindableObject
                 }
             }
             // Writes even when nothing was dequeued, then clears Data so each item is sent only
-            // once.
-            realTimeGRPC.WritePackage(audioPackageRequest);
+            // once. A copy is written: on a stream still opening the write is serialized later.
+            realTimeGRPC.WritePackage(audioPackageRequest.Clone());
             audioPackageRequest?.Data?.Clear();
         }
         private void SendPlayControlCommand(PlayControlCommand cmd)
