@@ -1,6 +1,5 @@
 extern alias server;
 using System.Collections.ObjectModel;
-using System.Configuration;
 using System.Reflection;
 using CommunityToolkit.Mvvm.Messaging;
 using DrareVik.Client.Core.Message;
@@ -38,12 +37,6 @@ public class SysConfigTests
     /// <summary>The page's settings once loaded, in the language given (the program's "Language" setting).</summary>
     private static (ObservableCollection<SysConfigNode> Settings, IContainerProvider Container) OpenPage(string language)
     {
-        var config = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
-        if (config.AppSettings.Settings["Language"] == null)
-        {
-            config.AppSettings.Settings.Add("Language", language);
-            config.Save();
-        }
         XamlLanguageConfigHelper.language = language;
 
         var container = Container.Value;
