@@ -131,11 +131,11 @@ public class ServerState
         return view;
     }
 
-    /// <summary>The terminals an audio task reaches: all, those of the groups on the given channels, or those at the given IdAddresses.</summary>
+    /// <summary>The terminals an audio task reaches: all, those of the groups with the given Ids, or those at the given IdAddresses.</summary>
     public List<TermInfo> Targets(TargetType type, IEnumerable<int> ids) => type switch
     {
         TargetType.All => Terms.ToList(),
-        TargetType.Group => Terms.Where(t => t.Group != null && Groups.Any(g => g.Id == t.Group.Id && ids.Contains(g.Channel))).ToList(),
+        TargetType.Group => Terms.Where(t => t.Group != null && ids.Contains(t.Group.Id)).ToList(),
         _ => Terms.Where(t => ids.Contains(t.IdAddress)).ToList(),
     };
 

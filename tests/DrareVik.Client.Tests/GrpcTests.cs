@@ -127,12 +127,15 @@ public class GrpcTests
         Assert.False(await users.EditPassword(new EditPassRequest { User = user, OldPass = "bad", NewPass = "p2" }));
         Assert.True(await users.EditPassword(new EditPassRequest { User = user, OldPass = "p1", NewPass = "p2" }));
         Assert.True(await users.EditPassword(new EditPassRequest { User = user, IsAdmin = true, AdminName = ServerFixture.SubAdmin, AdminPass = ServerFixture.SubAdminPassword, NewPass = "p3" }));
-        Assert.True(await server.NewContainer().Resolve<ILoginInfoService>().Login(account, "p3"));
+        var clerk = server.NewContainer();
+        Assert.True(await clerk.Resolve<ILoginInfoService>().Login(account, "p3"));
 
         var terms = new TermConifgRequset { User = user };
         terms.Terms.AddRange(new[] { 1, 2 });
         Assert.True(await users.TermConfig(terms));
         Assert.Equal(new[] { 1, 2 }, (await users.All()).Single(u => u.Account == account).Terms.Select(t => t.TermId));
+        // the client shows a normal user the terminals whose UserId is theirs: those assigned to them
+        Assert.Equal(new[] { 1, 2 }, (await GroupsAndTerms(clerk.Resolve<IGroupGRPC>())).Terms.Where(t => t.UserId == user.Id).Select(t => t.Id));
 
         Assert.True(await users.AdminCheck(ServerFixture.SubAdmin, ServerFixture.SubAdminPassword));
         Assert.False(await users.AdminCheck(account, "p3"));   // not an administrator
@@ -175,6 +178,12 @@ public class GrpcTests
         await groups.DelGroupData(saved);
         Next(pushed, r => r.Type == ReplyType.DeleteGroup && r.UpdateItem.Unpack<GroupData>().Id == saved.Id);
         Assert.DoesNotContain((await GroupsAndTerms(groups)).Groups, g => g.Id == saved.Id);
+
+        // the online terminals come again well inside the 10 s the client counts a terminal online after each
+        Next(pushed, r => r.Type == ReplyType.TermOnline);
+        var beat = System.Diagnostics.Stopwatch.StartNew();
+        Next(pushed, r => r.Type == ReplyType.TermOnline);
+        Assert.True(beat.Elapsed < TimeSpan.FromSeconds(5));
         cts.Cancel();
     }
 
@@ -324,7 +333,7 @@ public class GrpcTests
         var replies = new BlockingCollection<PlayingReply>();
         realTime.PlayingCallback = replies.Add;
         realTime.CreateAudioStream();
-        int first = realTime.GetNewTaskId(), second = realTime.GetNewTaskId(), third = realTime.GetNewTaskId();
+        int first = realTime.GetNewTaskId(), second = realTime.GetNewTaskId(), third = realTime.GetNewTaskId(), fourth = realTime.GetNewTaskId();
         AudioPackageRequest Package(int taskId, int idAddress, params AudioData[] data)
         {
             var package = new AudioPackageRequest { TaskId = taskId, TargetType = TargetType.Term, Priority = 3 };
@@ -333,10 +342,10 @@ public class GrpcTests
             return package;
         }
         AudioData Command(PlayControlCommand command) => new AudioData { IsControlMessage = true, Command = command };
-        bool Has(int taskId, int idAddress, Func<bool, long, bool> match)
+        bool Has(int taskId, int targetId, Func<bool, long, bool> match)
         {
             lock (server.State.Lock)
-                return server.State.AudioTasks.Any(t => t.TaskId == taskId && t.TargetIds.SequenceEqual(new[] { idAddress }) && match(t.Playing, t.Bytes));
+                return server.State.AudioTasks.Any(t => t.TaskId == taskId && t.TargetIds.SequenceEqual(new[] { targetId }) && match(t.Playing, t.Bytes));
         }
 
         // the stream opens in the background and packages are dropped until then: Start goes until the task plays
@@ -357,9 +366,21 @@ public class GrpcTests
         await realTime.WritePackage(Package(second, 102, Command(PlayControlCommand.Start)));
         await Until(() => Has(second, 102, (playing, _) => playing) && !Has(first, 102, (_, _) => true));
 
-        // an offline terminal: a warning
-        await realTime.WritePackage(Package(third, 103, Command(PlayControlCommand.Start)));
-        Assert.Equal(PlayReplyType.Warning, Next(replies, r => r.TaskId == third).Type);
+        // a group is sent by its Id; one with an offline terminal plays without a reply (the client pauses a task on
+        // any reply): the first reply after its start is that of the next task, refused as 102 is taken
+        var groups = Get<IGroupGRPC>();
+        string yard = Unique("Yard");
+        var group = new GroupData { Name = yard, Channel = 9 };
+        group.TermInfos.Add(new TermInfo { Id = 3 });   // 103, offline
+        await groups.SaveGroupData(group);
+        group = (await GroupsAndTerms(groups)).Groups.Single(g => g.Name == yard);
+        var toGroup = Package(third, group.Id, Command(PlayControlCommand.Start));
+        toGroup.TargetType = TargetType.Group;
+        await realTime.WritePackage(toGroup);
+        await realTime.WritePackage(Package(fourth, 102, Command(PlayControlCommand.Start)));
+        Assert.Equal(fourth, Next(replies, r => r.TaskId == third || r.TaskId == fourth).TaskId);
+        Assert.True(Has(third, group.Id, (playing, _) => playing));
+        await groups.DelGroupData(group);
         realTime.AudioStreamCts.Cancel();
     }
 
@@ -396,6 +417,8 @@ public class GrpcTests
         Assert.Equal((RemoteTaskReplyType.Change, false), (paused.RemoteTaskReplyType, paused.IsPlaying));
         var next = await Send(PlayControlCommand.Next);
         Assert.Equal((0, 180.0), (next.Index, next.TotalTime));
+        // a file is picked by its Index (PlayTaskNodeRemote sends SelectedFile.Index)
+        Assert.Equal(1, (await Send(PlayControlCommand.SelectFile, new PlayRequestInfo { Index = next.RemoteTaskInfo.MediaDatas[1].Index })).Index);
         await Send(PlayControlCommand.SetVolume, new PlayRequestInfo { Volume = 55 });
         lock (server.State.Lock)
             Assert.Equal(55, server.State.RemoteTasks.Single(t => t.State.TaskId == started.TaskId).Volume);

@@ -82,8 +82,11 @@ public class MediaTests
             edit.SaveCommand.Execute(null);
             return result;
         };
+        var before = Lib();
         Lib().Medias[0].EditCommand.Execute(null);
-        await ModulePrograms.Until(() => Lib()?.Medias.Count == 2 && Lib().Medias[0].MediaName == "a.mp3 (new)");
+        // the row renames itself before the server call and the page reloads after it: wait for the reload (a new
+        // node), or it overlaps the delete's reload and a stale copy of the library can stay listed first
+        await ModulePrograms.Until(() => Lib() is { } lib && lib != before && lib.Medias.Count == 2 && lib.Medias[0].MediaName == "a.mp3 (new)");
 
         // delete: a row's delete, once confirmed, sends EditMediaEvent("delete"): gone from the server and the page
         container.Resolve<IEventAggregator>().GetEvent<EditMediaEvent>().Publish(new("delete", new[] { Lib().Medias[1].MediaListItem }));

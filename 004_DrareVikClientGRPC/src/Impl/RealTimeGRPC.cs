@@ -133,10 +133,16 @@ namespace DrareVik.Client.GRPC.Impl
         /// <param name="audioPackage"></param>
         public async Task WritePackage(AudioPackageRequest audioPackage)
         {
-            // Packages are silently dropped until the first stream has been opened.
+            // Packages are silently dropped until the first stream has been opened. A gRPC stream takes one
+            // write at a time, so the writes of play tasks, the recorder and commands wait their turn.
             if (audioStream != null)
-                await audioStream.WriteAsync(audioPackage);
+            {
+                await writeLock.WaitAsync();
+                try { await audioStream.WriteAsync(audioPackage); }
+                finally { writeLock.Release(); }
+            }
         }
+        private readonly SemaphoreSlim writeLock = new SemaphoreSlim(1, 1);
         /// <summary>
         /// 开启通用的播放控制
         /// </summary>

@@ -26,7 +26,8 @@ public class GroupService(ServerState state) : GroupRpc.GroupRpcBase
         }
     }
 
-    /// <summary>Pushes each change until the client cancels, and every 10 s the ids of the online terminals.</summary>
+    /// <summary>Pushes each change until the client cancels, and every 3 s the ids of the online terminals
+    /// (the client counts a terminal online for 10 s after each beat).</summary>
     public override async Task UpdateStatusStream(GetRequest request, IServerStreamWriter<UpdateStatusReply> responseStream, ServerCallContext context)
     {
         var channel = state.SubscribeStatus();
@@ -39,7 +40,7 @@ public class GroupService(ServerState state) : GroupRpc.GroupRpcBase
                 lock (state.Lock)
                     online.UpdateId.AddRange(state.Terms.Where(t => t.OnlineStatus == OnlineStatus.Online).Select(t => t.Id));
                 await responseStream.WriteAsync(online);
-                var beat = DateTime.UtcNow.AddSeconds(10);
+                var beat = DateTime.UtcNow.AddSeconds(3);
                 while (DateTime.UtcNow < beat)
                 {
                     using var wait = CancellationTokenSource.CreateLinkedTokenSource(token);
@@ -66,13 +67,19 @@ public class GroupService(ServerState state) : GroupRpc.GroupRpcBase
         }
     }
 
+    /// <summary>The client shows a normal user only the terminals whose UserId is theirs: to a normal caller, UserId
+    /// says whether the terminal is assigned to them (TermConfig), their Id or 0.</summary>
     public override Task<GetGroupsAndTermsReply> GetAllGroupAndTerm(GetRequest request, ServerCallContext context)
     {
         var reply = new GetGroupsAndTermsReply();
+        var caller = state.Caller(context);
         lock (state.Lock)
         {
             reply.Groups.AddRange(state.Groups.Select(state.GroupView));
             reply.Terms.AddRange(state.Terms.Select(state.TermView));
+            if (caller?.UserType == UserType.Normal)
+                foreach (var term in reply.Terms)
+                    term.UserId = caller.Terms.Any(t => t.TermId == term.Id) ? caller.Id : 0;
         }
         return Task.FromResult(reply);
     }

@@ -8,7 +8,7 @@ public class MediaService(ServerState state) : MediaRpc.MediaRpcBase
 {
     public override Task<Drives> GetDriveInfo(GetRequest request, ServerCallContext context) => Task.FromResult(new Drives());
 
-    /// <summary>Removes the media, their places in the libraries, and bytes no other medium uses.</summary>
+    /// <summary>Removes the media, their places in the libraries (the places left are numbered again), and bytes no other medium uses.</summary>
     public override Task<SuccessReply> Delete(DeleteMediaRequest request, ServerCallContext context)
     {
         lock (state.Lock)
@@ -18,6 +18,9 @@ public class MediaService(ServerState state) : MediaRpc.MediaRpcBase
             foreach (var lib in state.MediaLibs)
                 foreach (var entry in lib.MediaList.Where(e => ids.Contains(e.MediaId)).ToList())
                     lib.MediaList.Remove(entry);
+            foreach (var lib in state.MediaLibs)
+                for (int i = 0; i < lib.MediaList.Count; i++)
+                    lib.MediaList[i].Index = i;
             foreach (var path in state.Files.Keys.Where(p => !state.Medias.Any(m => m.FilePath == p)).ToList())
                 state.Files.Remove(path);
             return Task.FromResult(new SuccessReply { IsSuccess = removed > 0 });
@@ -99,12 +102,13 @@ public class MediaService(ServerState state) : MediaRpc.MediaRpcBase
         }
     }
 
-    /// <summary>Replaces the library's list with the given known media, in Index order.</summary>
+    /// <summary>Replaces the library's list with the given known media, in Index order; each Index becomes the entry's
+    /// place, which the client sends as the file to start a remote task at.</summary>
     private void SetList(MediaLibInfo lib, MediaLibInfo given)
     {
         lib.MediaList.Clear();
         foreach (var entry in given.MediaList.Where(e => state.Medias.Any(m => m.Id == e.MediaId)).OrderBy(e => e.Index))
-            lib.MediaList.Add(new MediaLibMediaDto { Id = entry.Id != 0 ? entry.Id : state.NextId(), MediaLibId = lib.Id, MediaId = entry.MediaId, Index = entry.Index });
+            lib.MediaList.Add(new MediaLibMediaDto { Id = entry.Id != 0 ? entry.Id : state.NextId(), MediaLibId = lib.Id, MediaId = entry.MediaId, Index = lib.MediaList.Count });
     }
 
     /// <summary>Request "get", "insert", "update" or "delete"; tasks are known by Name. Inserting, or an update that

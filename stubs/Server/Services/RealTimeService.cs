@@ -9,7 +9,8 @@ public class RealTimeService(ServerState state) : RealTimeRpc.RealTimeRpcBase
 {
     /// <summary>Takes the audio packages of the client's tasks (control messages start, pause and stop them).
     /// A task that starts while none of its terminals is known, or while another playing task holds one of
-    /// them, is refused with a Fail reply; one that reaches offline terminals gets a Warning.</summary>
+    /// them, is refused with a Fail reply; otherwise nothing is answered, offline terminals included (the client
+    /// pauses a task on any reply for it).</summary>
     public override async Task AudioStream(IAsyncStreamReader<AudioPackageRequest> requestStream, IServerStreamWriter<PlayingReply> responseStream, ServerCallContext context)
     {
         var owner = new object();
@@ -82,9 +83,6 @@ public class RealTimeService(ServerState state) : RealTimeRpc.RealTimeRpcBase
                 Message = targets.Count == 0 ? "None of the target terminals is known." : "The terminals are occupied by another task."
             };
         task.Playing = true;
-        var offline = targets.Where(t => t.OnlineStatus != OnlineStatus.Online).Select(t => t.Name).ToList();
-        if (offline.Count > 0)
-            return new PlayingReply { TaskId = task.TaskId, Type = PlayReplyType.Warning, Message = "Offline: " + string.Join(", ", offline) };
         return null;
     }
 
@@ -167,6 +165,9 @@ public class RealTimeService(ServerState state) : RealTimeRpc.RealTimeRpcBase
                         RemoteTaskReplyType = RemoteTaskReplyType.Update
                     }
                 };
+                // The client picks a file by its Index (SelectFile sends SelectedFile.Index): number them by place.
+                for (int i = 0; i < task.State.RemoteTaskInfo.MediaDatas.Count; i++)
+                    task.State.RemoteTaskInfo.MediaDatas[i].Index = i;
                 task.State.TotalTime = Length(task.State);
                 state.RemoteTasks.Add(task);
                 reply.RemoteTaskStates.Add(task.State.Clone());
