@@ -327,6 +327,7 @@ public partial class BroadCastPageViewModel : ObservableObject
 
             if (!IsSaveRecordFile)
             {
+                preFilePath = currentFilePath;
                 StopSave();
             }
         }
@@ -593,6 +594,9 @@ public partial class BroadCastPageViewModel : ObservableObject
 
     private void StopHandler()
     {
+        // A stop from outside (a new task on these targets) closes and converts the file as Stop
+        // does; Stop itself clears IsCapture before it stops the recorder.
+        if (IsCapture) { preFilePath = currentFilePath; StopSave(); }
         IsCapture = false;
         RecordedTagVis = Visibility.Collapsed;
         IsSaveRecordFile = false;

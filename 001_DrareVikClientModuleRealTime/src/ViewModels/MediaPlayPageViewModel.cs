@@ -561,9 +561,9 @@ namespace DrareVik.Client.Module.RealTime.ViewModels
 
             if (SelectedFile != null)
             {
-                // IndexOf returns -1 when the selected file belongs to another playlist, and that
-                // value is passed unchanged as the start index.
-                index = fileList.IndexOf(SelectedFile);
+                // A selected file of another playlist (IndexOf -1) starts this one from its first
+                // file.
+                index = Math.Max(fileList.IndexOf(SelectedFile), 0);
             }
 
             var playerNode = InitPlayTaskNode(new WaveFormat(sampleRate, bitDepth, channel), fileList, index);
@@ -871,6 +871,9 @@ namespace DrareVik.Client.Module.RealTime.ViewModels
                 // close that does not remove its node would make this loop spin forever.
                 --i;
             }
+            // The tasks not listed (the All task, and those hidden by a target type change) too.
+            foreach (var player in GroupPlayers.Concat(TermPlayers).Append(AllPlayer).Where(p => p != null).ToList())
+                player.CloseCmd.Execute();
         }
         #endregion
 

@@ -265,8 +265,8 @@ namespace DrareVik.Client.Module.Media.ViewModels
             synthesizer.SetOutputToDefaultAudioDevice();
 
             // Stored so the completion handler can move the progress position to the end of the
-            // text.
-            CharacterCount = Text.Length;
+            // text. No text yet counts as none (Speak below then fails quietly).
+            CharacterCount = Text?.Length ?? 0;
 
             await Task.Run(() =>
             {

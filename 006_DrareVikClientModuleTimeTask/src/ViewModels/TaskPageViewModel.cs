@@ -85,7 +85,18 @@ namespace DrareVik.Client.Module.TimeTask.ViewModels
         public TimeTaskNode SelectedTask
         {
             get => _selectedTask;
-            set => SetProperty(ref _selectedTask, value);
+            set
+            {
+                // A refresh keeps the selected row and updates its task in place: the descriptions follow it.
+                if (_selectedTask != null) _selectedTask.PropertyChanged -= SelectedTaskChanged;
+                SetProperty(ref _selectedTask, value);
+                if (_selectedTask != null) _selectedTask.PropertyChanged += SelectedTaskChanged;
+            }
+        }
+
+        private void SelectedTaskChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
+        {
+            if (e.PropertyName == nameof(TimeTaskNode.TimeTask)) ExecuteOnSelectionChanged();
         }
 
         public MediaData SelectedMedia

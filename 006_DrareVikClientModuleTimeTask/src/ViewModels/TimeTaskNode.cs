@@ -66,7 +66,12 @@ public class TimeTaskNode : BindableBase, IComparable<TimeTaskNode>
         get => ringTask;
         set
         {
-            SetProperty(ref ringTask, value);
+            // A refresh updates the row in place: its name and media list follow a changed task.
+            if (SetProperty(ref ringTask, value))
+            {
+                RaisePropertyChanged(nameof(Name));
+                Medias = null;
+            }
             SetStatus();
         }
     }
@@ -125,8 +130,7 @@ public class TimeTaskNode : BindableBase, IComparable<TimeTaskNode>
     {
         get
         {
-            // Filled once from the task's media on first read; later task updates do not rebuild
-            // this list.
+            // Filled from the task's media on first read, and again after the task changes.
             if (medias == null)
             {
                 medias = new ObservableCollection<MediaData>();

@@ -83,7 +83,7 @@ namespace DrareVik.Client.Controls.ViewModels
         [ObservableProperty]
         private EQNode eq5;
         [ObservableProperty]
-        private List<EQNode> eQNodes;
+        private ObservableCollection<EQNode> eQNodes;
         [ObservableProperty]
         private bool isAdmin;
         [ObservableProperty]
@@ -94,7 +94,7 @@ namespace DrareVik.Client.Controls.ViewModels
         {
             TermInfo = new TermInfo();
             Groups = new ObservableCollection<GroupData>();
-            EQNodes = new List<EQNode>();
+            EQNodes = new ObservableCollection<EQNode>();
             termGRPC = ServiceLocator.GetService<ITermGRPC>();
             memoryDataService = ServiceLocator.GetService<MemoryDataService>();
             loginInfoService = ServiceLocator.GetService<ILoginInfoService>();

@@ -111,7 +111,8 @@ public class MediaService(ServerState state) : MediaRpc.MediaRpcBase
             lib.MediaList.Add(new MediaLibMediaDto { Id = entry.Id != 0 ? entry.Id : state.NextId(), MediaLibId = lib.Id, MediaId = entry.MediaId, Index = lib.MediaList.Count });
     }
 
-    /// <summary>Request "get", "insert", "update" or "delete"; tasks are known by Name. Inserting, or an update that
+    /// <summary>Request "get", "insert", "update" or "delete"; tasks are known by Path (the client sets it to the first
+    /// name, and a rename keeps it), or by Name when they have none. Inserting, or an update that
     /// changes the speech, renders the text to a medium (Tag "text").</summary>
     public override Task<TextReply> TextControl(TextRequest request, ServerCallContext context)
     {
@@ -119,7 +120,7 @@ public class MediaService(ServerState state) : MediaRpc.MediaRpcBase
         lock (state.Lock)
         {
             var task = request.TextTask;
-            var stored = state.TextTasks.FirstOrDefault(t => t.Name == task?.Name);
+            var stored = state.TextTasks.FirstOrDefault(t => string.IsNullOrEmpty(task?.Path) ? t.Name == task?.Name : t.Path == task.Path);
             switch (request.Request)
             {
                 case "get":

@@ -52,7 +52,8 @@ public class RingService(ServerState state) : RingRpc.RingRpcBase
     }
 
     /// <summary>Each task's status now: Running inside its time window on a day it repeats, Ended after its stop date
-    /// (or frozen), else Waiting.</summary>
+    /// (or frozen), else Waiting. As the client sets a task: without week days it runs on its start date only; with
+    /// them, the stop date counts only when NotContinue is set.</summary>
     public override Task<TimeTaskControlReply> GetAllTaskStatus(GetRequest request, ServerCallContext context)
     {
         var now = DateTime.Now;
@@ -65,7 +66,8 @@ public class RingService(ServerState state) : RingRpc.RingRpcBase
 
     private static RunStatus Status(TimeTaskInfo task, DateTime now)
     {
-        bool ended = task.Freeze || DateTime.TryParse(task.StopDate, out var stop) && stop.Date < now.Date;
+        bool ended = task.Freeze || (task.RepeadWeekDays == 0 ? DateTime.TryParse(task.StartDate, out var stop)
+            : task.NotContinue && DateTime.TryParse(task.StopDate, out stop)) && stop.Date < now.Date;
         if (ended)
             return RunStatus.Ended;
         bool started = !DateTime.TryParse(task.StartDate, out var start) || start.Date <= now.Date;

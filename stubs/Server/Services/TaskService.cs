@@ -28,7 +28,8 @@ public class TaskService(ServerState state) : TaskRpc.TaskRpcBase
                 state.TriggerTasks[index] = task;
             foreach (var item in task.TaskTerms) item.TaskId = task.Id;
             foreach (var item in task.TaskGroups) item.TaskId = task.Id;
-            foreach (var item in task.TaskMedias) item.TaskId = task.Id;
+            // The client sends each medium by MediaId and reads it back as Media (list, edit dialog).
+            foreach (var item in task.TaskMedias) { item.TaskId = task.Id; item.Media = state.Medias.FirstOrDefault(m => m.Id == item.MediaId)?.Clone(); }
             return Task.FromResult(new ResultDto { Succeeded = true, Data = Any.Pack(task) });
         }
     }
