@@ -14,7 +14,6 @@ using DrareVik.Client.Module.RealTime;
 using DrareVik.Client.Module.SysConfig;
 using DrareVik.Client.Module.TimeTask;
 using DrareVik.Client.Module.TimeTask.ViewModels;
-using Microsoft.Data.Sqlite;
 using Microsoft.Extensions.DependencyInjection;
 using Prism.Events;
 using Prism.Ioc;
@@ -42,20 +41,16 @@ public class StartTests
     /// </summary>
     private static Container Start()
     {
-        SqliteConnection.ClearAllPools();
-        Directory.CreateDirectory(AppDomain.CurrentDomain.BaseDirectory + "Database");
-        File.Delete(TestDatabase.FilePath);
-        var container = new Container();
+        var container = TestDatabase.Create();   // ServiceModule, first in the catalog, over a new database file
         container.RegisterSingleton(typeof(IEventAggregator), typeof(EventAggregator));
         container.RegisterSingleton(typeof(IDialogService), typeof(DialogService));
         container.RegisterServices(services => services.AddMemoryCache());
         container.RegisterSingleton<MemoryDataService>();
         foreach (var module in new IModule[] { new ServiceModule(), new GrpcModule(), new TimeTaskModule(), new SysConfigProfile(),
                      new MediaProfile(), new ControlsProfile(), new RealTimeProfile(), new AlarmProfile() })
-            if (module is ServiceModule or GrpcModule or RealTimeProfile)
+            if (module is GrpcModule or RealTimeProfile)
                 module.RegisterTypes(container);
         ServiceLocator.SetServices(container);
-        container.Resolve<Context>().Database.EnsureCreated();
 
         BaseGRPC.SetIP("127.0.0.1");
         BaseGRPC.SetPort(ServerFixture.Instance.Port.ToString());
