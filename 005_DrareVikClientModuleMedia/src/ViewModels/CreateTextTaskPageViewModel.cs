@@ -228,6 +228,7 @@ namespace DrareVik.Client.Module.Media.ViewModels
 
         }
 
+        // Kept apart so that Save itself names no window type and runs without one.
         private static void Tip(string message) => ConfirmDialog.Confirm(message);
 
         [RelayCommand]
