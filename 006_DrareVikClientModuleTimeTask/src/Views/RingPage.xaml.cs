@@ -1,3 +1,4 @@
+using DrareVik.Client.Core.Utils;
 using System.Windows.Controls;
 
 namespace DrareVik.Client.Module.TimeTask.Views
@@ -10,6 +11,7 @@ namespace DrareVik.Client.Module.TimeTask.Views
         public RingPage()
         {
             InitializeComponent();
+            DataContext = ServiceLocator.GetService<ViewModels.RingPageViewModel>();
         }
 
         /// <summary>

@@ -39,26 +39,6 @@ namespace IPCasAPP.Views {
             DataContext = viewModel;
             Loaded += (s, e) => viewModel.Loaded.Execute();
             Unloaded += (s, e) => viewModel.Unloaded.Execute();
-            BindPages(containerProvider, MainMenu);
-        }
-
-        /// <summary>
-        /// Each page in the menus that has not set its own view model gets it from the container, named after the
-        /// page as Prism's view model locator names it (X.Views.Foo: X.ViewModels.FooViewModel, same assembly).
-        /// </summary>
-        private static void BindPages(IContainerProvider containerProvider, TabControl menu) {
-            foreach (TabItem item in menu.Items) {
-                if (item.Content is TabControl subMenu) {
-                    BindPages(containerProvider, subMenu);
-                }
-                else if (item.Content is FrameworkElement page && page.ReadLocalValue(DataContextProperty) == DependencyProperty.UnsetValue) {
-                    Type pageType = page.GetType();
-                    Type viewModelType = pageType.Assembly.GetType(pageType.FullName.Replace(".Views.", ".ViewModels.") + "ViewModel");
-                    if (viewModelType != null) {
-                        page.DataContext = containerProvider.Resolve(viewModelType);
-                    }
-                }
-            }
         }
 
         //切换顶栏颜色

@@ -1,3 +1,4 @@
+using DrareVik.Client.Core.Utils;
 using System.Windows;
 using System.Windows.Controls;
 
@@ -11,6 +12,7 @@ namespace DrareVik.Client.Module.SysConfig.Views
         public GroupConfPage()
         {
             InitializeComponent();
+            DataContext = ServiceLocator.GetService<ViewModels.GroupConfPageViewModel>();
         }
 
         /// <summary>

@@ -1,3 +1,4 @@
+using DrareVik.Client.Core.Utils;
 using System.Windows.Controls;
 
 namespace DrareVik.Client.Module.SysConfig.Views
@@ -8,11 +9,12 @@ namespace DrareVik.Client.Module.SysConfig.Views
     public partial class LinkConfigPage : UserControl
     {
         /// <summary>
-        /// Code-behind only loads the XAML; page behaviour lives in bindings and the view model.
+        /// Code-behind only loads the XAML and its view model; page behaviour lives in bindings and the view model.
         /// </summary>
         public LinkConfigPage()
         {
             InitializeComponent();
+            DataContext = ServiceLocator.GetService<ViewModels.LinkConfigPageViewModel>();
         }
     }
 }

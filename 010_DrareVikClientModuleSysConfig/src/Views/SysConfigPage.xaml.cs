@@ -1,3 +1,4 @@
+using DrareVik.Client.Core.Utils;
 using System.Windows.Controls;
 
 namespace DrareVik.Client.Module.SysConfig.Views
@@ -8,11 +9,12 @@ namespace DrareVik.Client.Module.SysConfig.Views
     public partial class SysConfigPage : UserControl
     {
         /// <summary>
-        /// Code-behind only loads the XAML; this page's markup is an empty grid.
+        /// Code-behind only loads the XAML and its view model.
         /// </summary>
         public SysConfigPage()
         {
             InitializeComponent();
+            DataContext = ServiceLocator.GetService<ViewModels.SysConfigPageViewModel>();
         }
     }
 }

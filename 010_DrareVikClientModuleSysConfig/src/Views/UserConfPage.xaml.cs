@@ -1,3 +1,4 @@
+using DrareVik.Client.Core.Utils;
 using System.Windows.Controls;
 
 namespace DrareVik.Client.Module.SysConfig.Views
@@ -8,12 +9,13 @@ namespace DrareVik.Client.Module.SysConfig.Views
     public partial class UserConfPage : UserControl
     {
         /// <summary>
-        /// Code-behind only loads the XAML and passes a new selection to the view model; user and terminal lists
+        /// Code-behind only loads the XAML and its view model, and passes a new selection to it; user and terminal lists
         /// come from bindings.
         /// </summary>
         public UserConfPage()
         {
             InitializeComponent();
+            DataContext = ServiceLocator.GetService<ViewModels.UserConfPageViewModel>();
         }
 
         private void UserListView_SelectionChanged(object sender, SelectionChangedEventArgs e)
