@@ -60,8 +60,9 @@ public class ServerState
     public List<SysConfig> SysConfigs;
     public List<AudioTask> AudioTasks = new();
     public List<RemoteTask> RemoteTasks = new();
-    private readonly List<ChannelWriter<UpdateStatusReply>> statusClients = new();
-    private readonly List<ChannelWriter<RemoteTaskReply>> controlClients = new();
+    /// <summary>The clients on the status stream, and those on the play-control stream.</summary>
+    public readonly Subscribers<UpdateStatusReply> Status = new();
+    public readonly Subscribers<RemoteTaskReply> Control = new();
     private int lastId = 1000;
 
     public ServerState(IConfiguration configuration)
@@ -140,43 +141,46 @@ public class ServerState
     };
 
     /// <summary>Sends a change to every client on the status stream.</summary>
-    public void Push(ReplyType type, IMessage item)
+    public void Push(ReplyType type, IMessage item) =>
+        Status.Send(new UpdateStatusReply { Type = type, UpdateItem = Any.Pack(item) });
+
+    /// <summary>One page (counted from 1) of the items, packed; called under Lock.</summary>
+    public static PagedListDto Page<T>(List<T> items, int pageIndex, int pageSize) where T : IMessage
     {
-        var reply = new UpdateStatusReply { Type = type, UpdateItem = Any.Pack(item) };
-        lock (statusClients)
-            foreach (var client in statusClients)
-                client.TryWrite(reply);
+        int size = Math.Max(1, pageSize), index = Math.Max(1, pageIndex);
+        var reply = new PagedListDto
+        {
+            PageIndex = index,
+            TotalCount = items.Count,
+            TotalPages = Math.Max(1, (items.Count + size - 1) / size)
+        };
+        reply.Items.AddRange(items.Skip((index - 1) * size).Take(size).Select(i => Any.Pack(i)));
+        return reply;
+    }
+}
+
+/// <summary>The clients of one server stream, each read from its own channel.</summary>
+public class Subscribers<T>
+{
+    private readonly List<ChannelWriter<T>> clients = new();
+
+    /// <summary>Sends the message to every client.</summary>
+    public void Send(T message)
+    {
+        lock (clients)
+            foreach (var client in clients)
+                client.TryWrite(message);
     }
 
-    public Channel<UpdateStatusReply> SubscribeStatus()
+    public Channel<T> Subscribe()
     {
-        var channel = Channel.CreateUnbounded<UpdateStatusReply>();
-        lock (statusClients) statusClients.Add(channel.Writer);
+        var channel = Channel.CreateUnbounded<T>();
+        lock (clients) clients.Add(channel.Writer);
         return channel;
     }
 
-    public void UnsubscribeStatus(Channel<UpdateStatusReply> channel)
+    public void Unsubscribe(Channel<T> channel)
     {
-        lock (statusClients) statusClients.Remove(channel.Writer);
-    }
-
-    /// <summary>Sends task states to every client on the play-control stream.</summary>
-    public void Broadcast(RemoteTaskReply reply)
-    {
-        lock (controlClients)
-            foreach (var client in controlClients)
-                client.TryWrite(reply);
-    }
-
-    public Channel<RemoteTaskReply> SubscribeControl()
-    {
-        var channel = Channel.CreateUnbounded<RemoteTaskReply>();
-        lock (controlClients) controlClients.Add(channel.Writer);
-        return channel;
-    }
-
-    public void UnsubscribeControl(Channel<RemoteTaskReply> channel)
-    {
-        lock (controlClients) controlClients.Remove(channel.Writer);
+        lock (clients) clients.Remove(channel.Writer);
     }
 }

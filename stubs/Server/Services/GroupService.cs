@@ -30,7 +30,7 @@ public class GroupService(ServerState state) : GroupRpc.GroupRpcBase
     /// (the client counts a terminal online for 10 s after each beat).</summary>
     public override async Task UpdateStatusStream(GetRequest request, IServerStreamWriter<UpdateStatusReply> responseStream, ServerCallContext context)
     {
-        var channel = state.SubscribeStatus();
+        var channel = state.Status.Subscribe();
         var token = context.CancellationToken;
         try
         {
@@ -40,21 +40,16 @@ public class GroupService(ServerState state) : GroupRpc.GroupRpcBase
                 lock (state.Lock)
                     online.UpdateId.AddRange(state.Terms.Where(t => t.OnlineStatus == OnlineStatus.Online).Select(t => t.Id));
                 await responseStream.WriteAsync(online);
-                var beat = DateTime.UtcNow.AddSeconds(3);
-                while (DateTime.UtcNow < beat)
+                using var wait = CancellationTokenSource.CreateLinkedTokenSource(token);
+                wait.CancelAfter(TimeSpan.FromSeconds(3));
+                try
                 {
-                    using var wait = CancellationTokenSource.CreateLinkedTokenSource(token);
-                    wait.CancelAfter(beat - DateTime.UtcNow);
-                    try
-                    {
-                        await channel.Reader.WaitToReadAsync(wait.Token);
-                    }
-                    catch (OperationCanceledException) when (!token.IsCancellationRequested)
-                    {
-                        break;
-                    }
-                    while (channel.Reader.TryRead(out var reply))
-                        await responseStream.WriteAsync(reply);
+                    while (await channel.Reader.WaitToReadAsync(wait.Token))
+                        while (channel.Reader.TryRead(out var reply))
+                            await responseStream.WriteAsync(reply);
+                }
+                catch (OperationCanceledException) when (!token.IsCancellationRequested)
+                {
                 }
             }
         }
@@ -63,7 +58,7 @@ public class GroupService(ServerState state) : GroupRpc.GroupRpcBase
         }
         finally
         {
-            state.UnsubscribeStatus(channel);
+            state.Status.Unsubscribe(channel);
         }
     }
 

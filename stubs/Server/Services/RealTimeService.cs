@@ -91,7 +91,7 @@ public class RealTimeService(ServerState state) : RealTimeRpc.RealTimeRpcBase
     /// type Change, and a task that ends with type Error. TaskId 0 with Stop stops them all.</summary>
     public override async Task PlayControlStream(IAsyncStreamReader<RemoteTaskRequest> requestStream, IServerStreamWriter<RemoteTaskReply> responseStream, ServerCallContext context)
     {
-        var channel = state.SubscribeControl();
+        var channel = state.Control.Subscribe();
         var first = new RemoteTaskReply();
         lock (state.Lock)
             first.RemoteTaskStates.AddRange(state.RemoteTasks.Select(t => t.State.Clone()));
@@ -119,7 +119,7 @@ public class RealTimeService(ServerState state) : RealTimeRpc.RealTimeRpcBase
                 if (error)
                     channel.Writer.TryWrite(reply);
                 else
-                    state.Broadcast(reply);
+                    state.Control.Send(reply);
             }
         }
         catch (IOException)
@@ -130,7 +130,7 @@ public class RealTimeService(ServerState state) : RealTimeRpc.RealTimeRpcBase
         }
         finally
         {
-            state.UnsubscribeControl(channel);
+            state.Control.Unsubscribe(channel);
             channel.Writer.TryComplete();
             await writing;
         }

@@ -37,18 +37,8 @@ public class TaskService(ServerState state) : TaskRpc.TaskRpcBase
     /// <summary>One page (counted from 1); items are packed TriggerTaskInfo.</summary>
     public override Task<PagedListDto> GetTaskPages(PageRequest request, ServerCallContext context)
     {
-        int size = Math.Max(1, request.PageSize), index = Math.Max(1, request.PageIndex);
         lock (state.Lock)
-        {
-            var reply = new PagedListDto
-            {
-                PageIndex = index,
-                TotalCount = state.TriggerTasks.Count,
-                TotalPages = Math.Max(1, (state.TriggerTasks.Count + size - 1) / size)
-            };
-            reply.Items.AddRange(state.TriggerTasks.Skip((index - 1) * size).Take(size).Select(t => Any.Pack(t)));
-            return Task.FromResult(reply);
-        }
+            return Task.FromResult(ServerState.Page(state.TriggerTasks, request.PageIndex, request.PageSize));
     }
 
     public override Task<ResultDto> DeleteTask(TriggerTaskInfo request, ServerCallContext context)

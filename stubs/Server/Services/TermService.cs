@@ -85,60 +85,37 @@ public class TermService(ServerState state) : TermRpc.TermRpcBase
     }
 
     /// <summary>Replaces the intercom links of the source terminal.</summary>
-    public override Task<SuccessReply> SetIntercom(SetIntercomInfoRequest request, ServerCallContext context)
-    {
-        lock (state.Lock)
+    public override Task<SuccessReply> SetIntercom(SetIntercomInfoRequest request, ServerCallContext context) =>
+        ChangeTerm(request.SourceId, ReplyType.SetIntercom, term =>
         {
-            var term = state.Terms.FirstOrDefault(t => t.Id == request.SourceId);
-            if (term == null)
-                return Task.FromResult(new SuccessReply());
             term.Intercom.Clear();
             term.Intercom.AddRange(request.IntercomInfos);
-            state.Push(ReplyType.SetIntercom, state.TermView(term));
-            return Task.FromResult(new SuccessReply { IsSuccess = true });
-        }
-    }
+        });
 
     /// <summary>One page (counted from 1) of the alarm log: the alarms the terminals raised.</summary>
     public override Task<PagedListDto> GetLog(GetLogRequest request, ServerCallContext context)
     {
-        int size = Math.Max(1, request.PageSize), index = Math.Max(1, request.PageIndex);
         lock (state.Lock)
-        {
-            var reply = new PagedListDto
-            {
-                PageIndex = index,
-                TotalCount = state.AlarmLogs.Count,
-                TotalPages = Math.Max(1, (state.AlarmLogs.Count + size - 1) / size)
-            };
-            reply.Items.AddRange(state.AlarmLogs.Skip((index - 1) * size).Take(size).Select(Any.Pack));
-            return Task.FromResult(reply);
-        }
+            return Task.FromResult(ServerState.Page(state.AlarmLogs, request.PageIndex, request.PageSize));
     }
 
     /// <summary>Ends the terminal's alarm.</summary>
-    public override Task<SuccessReply> StopAlarm(AlarmRequest request, ServerCallContext context)
-    {
-        lock (state.Lock)
-        {
-            var term = state.Terms.FirstOrDefault(t => t.Id == request.TermInfo?.Id);
-            if (term == null)
-                return Task.FromResult(new SuccessReply());
-            term.IsAlarm = false;
-            state.Push(ReplyType.TermAlarm, state.TermView(term));
-            return Task.FromResult(new SuccessReply { IsSuccess = true });
-        }
-    }
+    public override Task<SuccessReply> StopAlarm(AlarmRequest request, ServerCallContext context) =>
+        ChangeTerm(request.TermInfo?.Id, ReplyType.TermAlarm, term => term.IsAlarm = false);
 
-    public override Task<SuccessReply> SetVolume(TermInfo request, ServerCallContext context)
+    public override Task<SuccessReply> SetVolume(TermInfo request, ServerCallContext context) =>
+        ChangeTerm(request.Id, ReplyType.SetVolume, term => term.Volume = request.Volume);
+
+    /// <summary>Changes the terminal with the Id and pushes it to the clients; fails if there is none.</summary>
+    private Task<SuccessReply> ChangeTerm(int? id, ReplyType type, Action<TermInfo> change)
     {
         lock (state.Lock)
         {
-            var term = state.Terms.FirstOrDefault(t => t.Id == request.Id);
+            var term = state.Terms.FirstOrDefault(t => t.Id == id);
             if (term == null)
                 return Task.FromResult(new SuccessReply());
-            term.Volume = request.Volume;
-            state.Push(ReplyType.SetVolume, state.TermView(term));
+            change(term);
+            state.Push(type, state.TermView(term));
             return Task.FromResult(new SuccessReply { IsSuccess = true });
         }
     }
