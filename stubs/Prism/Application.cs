@@ -27,7 +27,6 @@ namespace Prism.DryIoc
             _container.RegisterInstance(typeof(IModuleCatalog), _moduleCatalog);
             _container.RegisterSingleton(typeof(IEventAggregator), typeof(EventAggregator));
             _container.RegisterSingleton(typeof(IDialogService), typeof(DialogService));
-            _container.Register(typeof(IDialogWindow), typeof(DialogWindow));
             RegisterTypes(_container);
             ConfigureModuleCatalog(_moduleCatalog);
             var shell = CreateShell();

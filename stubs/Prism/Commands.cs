@@ -13,9 +13,7 @@ namespace Prism.Commands
 
         public void Execute() => _execute();
 
-        public bool CanExecute() => true;
-
-        bool ICommand.CanExecute(object parameter) => CanExecute();
+        bool ICommand.CanExecute(object parameter) => true;
 
         void ICommand.Execute(object parameter) => Execute();
     }
@@ -29,8 +27,6 @@ namespace Prism.Commands
         public event EventHandler CanExecuteChanged;
 
         public void Execute(T parameter) => _execute(parameter);
-
-        public bool CanExecute(T parameter) => true;
 
         bool ICommand.CanExecute(object parameter) => true;
 

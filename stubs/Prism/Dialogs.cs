@@ -115,20 +115,6 @@ namespace Prism.Services.Dialogs
         bool? ShowDialog();
     }
 
-    /// <summary>The default host: sized to its content, centred on its owner, titled by the view model.</summary>
-    public class DialogWindow : Window, IDialogWindow
-    {
-        public DialogWindow()
-        {
-            SizeToContent = SizeToContent.WidthAndHeight;
-            WindowStartupLocation = WindowStartupLocation.CenterOwner;
-            ShowInTaskbar = false;
-            SetBinding(TitleProperty, new System.Windows.Data.Binding(nameof(IDialogAware.Title)));
-        }
-
-        public IDialogResult Result { get; set; }
-    }
-
     /// <summary>A dialog view registered under a name (RegisterDialog).</summary>
     public record DialogRegistration(string Name, Type ViewType);
 

@@ -22,40 +22,29 @@ namespace Prism.Events
         }
     }
 
-    public class SubscriptionToken
-    {
-    }
-
     public abstract class EventBase
     {
-        private readonly List<(SubscriptionToken Token, Delegate Action)> _subscriptions = new();
+        private readonly List<Delegate> _subscriptions = new();
 
-        protected SubscriptionToken InternalSubscribe(Delegate action)
+        protected void InternalSubscribe(Delegate action)
         {
-            var token = new SubscriptionToken();
-            lock (_subscriptions) _subscriptions.Add((token, action));
-            return token;
+            lock (_subscriptions) _subscriptions.Add(action);
         }
 
         protected void InternalUnsubscribe(Delegate action)
         {
-            lock (_subscriptions) _subscriptions.RemoveAll(s => Equals(s.Action, action));
-        }
-
-        public void Unsubscribe(SubscriptionToken token)
-        {
-            lock (_subscriptions) _subscriptions.RemoveAll(s => s.Token == token);
+            lock (_subscriptions) _subscriptions.RemoveAll(s => Equals(s, action));
         }
 
         protected Delegate[] Subscribers()
         {
-            lock (_subscriptions) return _subscriptions.Select(s => s.Action).ToArray();
+            lock (_subscriptions) return _subscriptions.ToArray();
         }
     }
 
     public class PubSubEvent : EventBase
     {
-        public SubscriptionToken Subscribe(Action action) => InternalSubscribe(action);
+        public void Subscribe(Action action) => InternalSubscribe(action);
 
         public void Unsubscribe(Action action) => InternalUnsubscribe(action);
 
@@ -68,9 +57,7 @@ namespace Prism.Events
 
     public class PubSubEvent<TPayload> : EventBase
     {
-        public SubscriptionToken Subscribe(Action<TPayload> action) => InternalSubscribe(action);
-
-        public void Unsubscribe(Action<TPayload> action) => InternalUnsubscribe(action);
+        public void Subscribe(Action<TPayload> action) => InternalSubscribe(action);
 
         public void Publish(TPayload payload)
         {

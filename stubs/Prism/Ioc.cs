@@ -20,10 +20,6 @@ namespace Prism.Ioc
         IContainerRegistry RegisterServices(Action<IServiceCollection> registerServices);
     }
 
-    public interface IContainerExtension : IContainerProvider, IContainerRegistry
-    {
-    }
-
     public class ContainerResolutionException : Exception
     {
         public ContainerResolutionException(Type type, Exception inner = null)
@@ -54,7 +50,7 @@ namespace Prism.Ioc
     /// The container: keeps its registrations as service descriptors, so that what an
     /// <see cref="IServiceCollection"/> registers (factories, instances, open generics) resolves beside them.
     /// </summary>
-    public class Container : IContainerExtension, IServiceProvider, IServiceScopeFactory, IServiceScope, IServiceProviderIsService
+    public class Container : IContainerProvider, IContainerRegistry, IServiceProvider, IServiceScopeFactory, IServiceScope, IServiceProviderIsService
     {
         private readonly List<ServiceDescriptor> _descriptors = new();
         private readonly Dictionary<(ServiceDescriptor, Type), object> _instances = new();
@@ -107,7 +103,7 @@ namespace Prism.Ioc
         public void Dispose() { }
 
         private static bool IsSelf(Type type) => type == typeof(IServiceProvider) || type == typeof(IContainerProvider)
-            || type == typeof(IContainerRegistry) || type == typeof(IContainerExtension) || type == typeof(IServiceScopeFactory)
+            || type == typeof(IContainerRegistry) || type == typeof(IServiceScopeFactory)
             || type == typeof(IServiceProviderIsService);
 
         private ServiceDescriptor Find(Type type)
@@ -143,7 +139,8 @@ namespace Prism.Ioc
                         array.SetValue(Instance(matches[i], item), i);
                     return array;
                 }
-                if (unregistered && type.IsClass && !type.IsAbstract && type != typeof(string) && !type.IsGenericTypeDefinition)
+                if (unregistered && type.IsClass && !type.IsAbstract && type != typeof(string) && !type.IsArray && !type.IsGenericTypeDefinition
+                    && type.GetConstructors().Length > 0)
                     return Construct(type);
                 return null;
             }
@@ -183,7 +180,7 @@ namespace Prism.Ioc
                 for (int i = 0; i < parameters.Length && ok; i++)
                 {
                     var parameterType = parameters[i].ParameterType;
-                    arguments[i] = CanCreate(parameterType) ? Create(parameterType, true) : null;
+                    arguments[i] = Create(parameterType, true);
                     if (arguments[i] == null)
                     {
                         if (parameters[i].HasDefaultValue) arguments[i] = parameters[i].DefaultValue;
@@ -195,9 +192,5 @@ namespace Prism.Ioc
             }
             throw new ContainerResolutionException(type);
         }
-
-        private bool CanCreate(Type type) => IsSelf(type) || Find(type) != null
-            || type.IsGenericType && type.GetGenericTypeDefinition() == typeof(IEnumerable<>)
-            || type.IsClass && !type.IsAbstract && type != typeof(string) && !type.IsArray && type.GetConstructors().Length > 0;
     }
 }

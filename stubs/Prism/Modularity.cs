@@ -10,17 +10,11 @@ namespace Prism.Modularity
         void RegisterTypes(IContainerRegistry containerRegistry);
     }
 
-    public enum InitializationMode
-    {
-        WhenAvailable,
-        OnDemand
-    }
-
     public interface IModuleCatalog
     {
         IEnumerable<Type> Modules { get; }
 
-        IModuleCatalog AddModule(Type moduleType, InitializationMode mode = InitializationMode.WhenAvailable);
+        IModuleCatalog AddModule(Type moduleType);
     }
 
     /// <summary>The modules in the order they were added; they are initialized in that order.</summary>
@@ -30,7 +24,7 @@ namespace Prism.Modularity
 
         public IEnumerable<Type> Modules => _modules;
 
-        public IModuleCatalog AddModule(Type moduleType, InitializationMode mode = InitializationMode.WhenAvailable)
+        public IModuleCatalog AddModule(Type moduleType)
         {
             _modules.Add(moduleType);
             return this;
@@ -39,7 +33,7 @@ namespace Prism.Modularity
 
     public static class ModuleCatalogExtensions
     {
-        public static IModuleCatalog AddModule<T>(this IModuleCatalog catalog, InitializationMode mode = InitializationMode.WhenAvailable)
-            where T : IModule => catalog.AddModule(typeof(T), mode);
+        public static IModuleCatalog AddModule<T>(this IModuleCatalog catalog)
+            where T : IModule => catalog.AddModule(typeof(T));
     }
 }
