@@ -152,7 +152,7 @@ public class ControlsTests
         var container = Connected();
         var vm = container.Resolve<UserConfigNewViewModel>();
         var result = Open(vm);
-        var account = "guard-" + Guid.NewGuid().ToString("N")[..8];
+        var account = ServerFixture.Unique("guard");
         vm.UserAccount = account;
         vm.UserPassword = "guard123";
         Assert.False(vm.ConfirmCommand.CanExecute(null));     // the name is needed too

@@ -98,10 +98,7 @@ public class CoreTests
     public async Task CapturedBuffersGoToTheServerAsAudioPackagesOfTheLiveTask()
     {
         // a fresh client, whose audio stream is opened by the live task itself
-        var container = ServerFixture.Instance.NewContainer();
-        container.RegisterInstance(typeof(MemoryDataService), RuntimeHelpers.GetUninitializedObject(typeof(MemoryDataService)));
-        Assert.True(await container.Resolve<ILoginInfoService>().Login(ServerFixture.SubAdmin, ServerFixture.SubAdminPassword));
-        ServiceLocator.SetServices(container);
+        var container = ModulePrograms.Create(new AnsweringDialogs());
         var realTime = container.Resolve<IRealTimeGRPC>();
 
         // RecordTaskNode.Start as far as the device, with what its Init (a WPF dialog) fixes: one terminal, a priority, the format
@@ -130,11 +127,11 @@ public class CoreTests
         }
         bool Playing(server::StubServer.AudioTask t) => t.TaskId == node.Id && t.Playing && t.Bytes == 6400 && t.Priority == 3
             && (int)t.TargetType == (int)TargetType.Term && t.TargetIds.SequenceEqual(new[] { 101 });
-        await Until(() => ServerHas(Playing));
+        await ModulePrograms.Until(() => ServerHas(Playing));
 
         node.Stop();
         Assert.True(recorder.Disposed);
-        await Until(() => !ServerHas(Playing));
+        await ModulePrograms.Until(() => !ServerHas(Playing));
         realTime.AudioStreamCts.Cancel();
     }
 
@@ -142,12 +139,6 @@ public class CoreTests
     {
         lock (ServerFixture.Instance.State.Lock)
             return ServerFixture.Instance.State.AudioTasks.Any(match);
-    }
-
-    private static async Task Until(Func<bool> done)
-    {
-        for (var end = DateTime.Now.AddSeconds(10); !done(); await Task.Delay(20))
-            Assert.True(DateTime.Now < end, "timed out");
     }
 
     /// <summary>A capture device that hands out the buffers given to it.</summary>

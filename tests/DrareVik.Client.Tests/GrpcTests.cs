@@ -25,8 +25,6 @@ public class GrpcTests
         return container;
     }
 
-    private static string Unique(string name) => name + "-" + Guid.NewGuid().ToString("N")[..8];
-
     /// <summary>Takes items until one matches (the server pushes to every client, so others' changes pass by too).</summary>
     private static T Next<T>(BlockingCollection<T> items, Func<T, bool> match)
     {
@@ -34,15 +32,6 @@ public class GrpcTests
             if (match(item))
                 return item;
         throw new TimeoutException("Nothing matching came.");
-    }
-
-    private static async Task Until(Func<bool> condition)
-    {
-        for (int i = 0; !condition(); i++)
-        {
-            Assert.True(i < 500, "timed out");
-            await Task.Delay(20);
-        }
     }
 
     private BlockingCollection<UpdateStatusReply> StatusStream(IGroupGRPC groups, CancellationTokenSource cts)
@@ -118,7 +107,7 @@ public class GrpcTests
     public async Task ManagesUsers()
     {
         var users = Get<IUserGRPC>();
-        string account = Unique("clerk");
+        string account = ServerFixture.Unique("clerk");
         Assert.True((await users.AddUser(new UserProp { Account = account, Password = "p1", Name = "Clerk" })).IsSuccess);
         Assert.Equal(AddUserReply.Types.UserError.AccountExist, (await users.AddUser(new UserProp { Account = account, Password = "p1" })).Error);
         var user = (await users.All()).Single(u => u.Account == account);
@@ -157,7 +146,7 @@ public class GrpcTests
         var pushed = StatusStream(groups, cts);
         var term = (await GroupsAndTerms(groups)).Terms.Single(t => t.SNCode == "SN0103");
 
-        string name = Unique("Hall");
+        string name = ServerFixture.Unique("Hall");
         var group = new GroupData { Name = name, Channel = 9 };
         group.TermInfos.Add(term);
         await groups.SaveGroupData(group);
@@ -197,7 +186,7 @@ public class GrpcTests
         TermInfo Pushed(ReplyType type, int id) => Next(pushed, r => r.Type == type && r.UpdateItem.Unpack<TermInfo>().Id == id).UpdateItem.Unpack<TermInfo>();
         var term = (await GroupsAndTerms(groups)).Terms.Single(t => t.SNCode == "SN0102");
 
-        term.Name = Unique("Room");
+        term.Name = ServerFixture.Unique("Room");
         await terms.UpdateTermInfo(term);
         Assert.Equal(term.Name, Pushed(ReplyType.TermChange, term.Id).Name);
         term.Volume = 33;
@@ -248,7 +237,7 @@ public class GrpcTests
     public async Task ManagesMediaLibrariesAndMedia()
     {
         var media = Get<IMediaGRPC>();
-        string name = Unique("Lib");
+        string name = ServerFixture.Unique("Lib");
         await media.AddMediaLib(new MediaLibInfo { Name = name, Describe = "morning" });
         var lib = (await media.AllMediaLibs()).Single(l => l.Name == name);
         lib.Describe = "evening";
@@ -257,7 +246,7 @@ public class GrpcTests
 
         string file = Path.Combine(Directory.CreateTempSubdirectory().FullName, "bell.mp3");
         File.WriteAllBytes(file, new byte[] { 1, 2, 3 });
-        var upload = await Get<IFileTransferGrpc>().FileUpload(new List<MediaData> { new MediaData { FilePath = file, MediaName = "bell", MD5 = Unique("md5") } }, "m", null);
+        var upload = await Get<IFileTransferGrpc>().FileUpload(new List<MediaData> { new MediaData { FilePath = file, MediaName = "bell", MD5 = ServerFixture.Unique("md5") } }, "m", null);
         var bell = Assert.Single(upload.Tag);
         lib.MediaList.Add(new MediaLibMediaDto { MediaLibId = lib.Id, MediaId = bell.Id, Index = 0 });
         await media.EditMediaList(lib);
@@ -280,11 +269,11 @@ public class GrpcTests
         var transfer = (await LoggedIn()).Resolve<IFileTransferGrpc>();
         var bytes = new byte[2_500_000];
         new Random(4).NextBytes(bytes);
-        string file = Path.Combine(Directory.CreateTempSubdirectory().FullName, Unique("anthem") + ".wav");
+        string file = Path.Combine(Directory.CreateTempSubdirectory().FullName, ServerFixture.Unique("anthem") + ".wav");
         File.WriteAllBytes(file, bytes);
         var progress = new List<long>();
         transfer.ProgressEvent += args => progress.Add(args.progress);
-        var info = new MediaData { FilePath = file, MediaName = "anthem", MD5 = Unique("md5") };
+        var info = new MediaData { FilePath = file, MediaName = "anthem", MD5 = ServerFixture.Unique("md5") };
 
         var upload = await transfer.FileUpload(new List<MediaData> { info }, "up", null);
         Assert.True(upload.IsSuccessful);
@@ -308,7 +297,7 @@ public class GrpcTests
     {
         var media = Get<IMediaGRPC>();
         async Task<List<TextTask>> All() => (await media.TextControlAsync(new TextRequest { Request = "get" })).TextTasks.ToList();
-        string name = Unique("Notice");
+        string name = ServerFixture.Unique("Notice");
         var task = new TextTask { Name = name, Text = "Class begins", Voice = "zh", SampleRate = 16000 };
         Assert.True((await media.TextControlAsync(new TextRequest { Request = "insert", TextTask = task })).IsSuccess);
         Assert.False((await media.TextControlAsync(new TextRequest { Request = "insert", TextTask = task })).IsSuccess);   // the name is taken
@@ -357,19 +346,19 @@ public class GrpcTests
         }
         var audio = new AudioData { Data = ByteString.CopyFrom(new byte[100]), Count = 100 };
         await realTime.WritePackage(Package(first, 102, audio, audio, audio));
-        await Until(() => Has(first, 102, (_, bytes) => bytes == 300));
+        await ModulePrograms.Until(() => Has(first, 102, (_, bytes) => bytes == 300));
 
         // another task for the same terminal is refused while the first plays, and may start once it stops
         await realTime.WritePackage(Package(second, 102, Command(PlayControlCommand.Start)));
         Assert.Equal(PlayReplyType.Fail, Next(replies, r => r.TaskId == second).Type);
         await realTime.WritePackage(Package(first, 102, Command(PlayControlCommand.Stop)));
         await realTime.WritePackage(Package(second, 102, Command(PlayControlCommand.Start)));
-        await Until(() => Has(second, 102, (playing, _) => playing) && !Has(first, 102, (_, _) => true));
+        await ModulePrograms.Until(() => Has(second, 102, (playing, _) => playing) && !Has(first, 102, (_, _) => true));
 
         // a group is sent by its Id; one with an offline terminal plays without a reply (the client pauses a task on
         // any reply): the first reply after its start is that of the next task, refused as 102 is taken
         var groups = Get<IGroupGRPC>();
-        string yard = Unique("Yard");
+        string yard = ServerFixture.Unique("Yard");
         var group = new GroupData { Name = yard, Channel = 9 };
         group.TermInfos.Add(new TermInfo { Id = 3 });   // 103, offline
         await groups.SaveGroupData(group);
@@ -400,7 +389,7 @@ public class GrpcTests
         realTime.StartControlStream(cts);
         await connected.Task.WaitAsync(TimeSpan.FromSeconds(10));   // the server first sends the tasks it holds
 
-        string song = Unique("song");
+        string song = ServerFixture.Unique("song");
         var info = new RemoteTaskInfo { TaskType = TaskType.Regular, TargetType = TargetType.All };
         info.MediaDatas.Add(new MediaData { Id = 1, MediaName = song, Time = "00:03:00" });
         info.MediaDatas.Add(new MediaData { Id = 2, MediaName = "b", Time = "00:01:30" });
@@ -431,7 +420,7 @@ public class GrpcTests
     public async Task ManagesTimedTasks()
     {
         var rings = Get<IRingGRPC>();
-        string name = Unique("Morning bell");
+        string name = ServerFixture.Unique("Morning bell");
         var today = DateTime.Today;
         var task = new TimeTaskInfo { Name = name, TargetType = TargetType.All, StartDate = today.AddDays(-1).ToString("yyyy-MM-dd"), StopDate = today.AddDays(1).ToString("yyyy-MM-dd"), StartTime = "00:00:00", StopTime = 86400, RepeadWeekDays = 0x7F };
         Assert.True(await rings.SaveTask(task));
@@ -456,7 +445,7 @@ public class GrpcTests
     public async Task ManagesTriggerTasks()
     {
         var tasks = Get<ITaskGRPC>();
-        var task = new TriggerTaskInfo { Name = Unique("Fire alarm"), Alarm = true, DelayTime = 5 };
+        var task = new TriggerTaskInfo { Name = ServerFixture.Unique("Fire alarm"), Alarm = true, DelayTime = 5 };
         task.TaskTerms.Add(new TriggerTaskTerm { TermId = 1 });
         var saved = await tasks.InsertTriggerTaskAsync(task);
         Assert.Equal(saved.Id, Assert.Single(saved.TaskTerms).TaskId);

@@ -54,7 +54,7 @@ public class MediaTests
     {
         var dialogs = new AnsweringDialogs();
         var container = ModulePrograms.Create(dialogs);
-        var name = "pg-" + Guid.NewGuid().ToString("N")[..8];
+        var name = ServerFixture.Unique("pg");
         var state = ServerFixture.Instance.State;
         int a, b;
         lock (state.Lock)
@@ -108,7 +108,7 @@ public class MediaTests
     public async Task TextTaskIsNotSavedWithoutTextOrVoice()
     {
         var container = ModulePrograms.Create(new AnsweringDialogs());
-        var name = "tts-" + Guid.NewGuid().ToString("N")[..8];
+        var name = ServerFixture.Unique("tts");
         // opening the dialog lists this machine's voices (System.Speech, Windows only) and reads WPF resources
         var dialog = container.Resolve<CreateTextTaskPageViewModel>();
         bool closed = false;

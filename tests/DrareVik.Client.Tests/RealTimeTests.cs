@@ -28,7 +28,7 @@ public class RealTimeTests
         var dialogs = new AnsweringDialogs();
         var container = ModulePrograms.Create(dialogs);
         var media = container.Resolve<IMediaGRPC>();
-        var name = "rt-lib-" + Guid.NewGuid().ToString("N")[..8];
+        var name = ServerFixture.Unique("rt-lib");
         await media.AddMediaLib(new MediaLibInfo { Name = name });
 
         var page = container.Resolve<MediaPlayPageRemoteViewModel>();
@@ -51,7 +51,7 @@ public class RealTimeTests
         var dialogs = new AnsweringDialogs();
         var container = ModulePrograms.Create(dialogs);
         var media = container.Resolve<IMediaGRPC>();
-        var name = "rt-text-" + Guid.NewGuid().ToString("N")[..8];
+        var name = ServerFixture.Unique("rt-text");
         await media.TextControlAsync(new TextRequest { Request = "insert", TextTask = new TextTask { Name = name, Text = "Fire drill at ten." } });
 
         var page = container.Resolve<TextTaskPageViewModel>();

@@ -44,6 +44,9 @@ public sealed class ServerFixture
             Container.Resolve(type);
     }
 
+    /// <summary>The name with a random suffix, for what a test creates on the shared server.</summary>
+    public static string Unique(string name) => name + "-" + Guid.NewGuid().ToString("N")[..8];
+
     /// <summary>A new container with GrpcModule's registrations, not logged in (BaseGRPC pointed at the stand-in again).</summary>
     public Container NewContainer()
     {

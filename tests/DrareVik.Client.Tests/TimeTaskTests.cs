@@ -35,7 +35,7 @@ public class TimeTaskTests
         var container = Program(new AnsweringDialogs());
         Assert.True(await container.Resolve<ILoginInfoService>().Login(ServerFixture.User, ServerFixture.UserPassword));
         var ring = container.Resolve<IRingGRPC>();
-        var name = "tt-list-" + Guid.NewGuid().ToString("N")[..8];
+        var name = ServerFixture.Unique("tt-list");
         Assert.True(await ring.SaveTask(new TimeTaskInfo { Name = name + "-a", Freeze = true }));
         Assert.True(await ring.SaveTask(new TimeTaskInfo { Name = name + "-b" }));
 
@@ -102,7 +102,7 @@ public class TimeTaskTests
     public async Task RingPageListsTheServersTasks()
     {
         var container = Program(new AnsweringDialogs());
-        var name = "tt-ring-" + Guid.NewGuid().ToString("N")[..8];
+        var name = ServerFixture.Unique("tt-ring");
         Assert.True(await container.Resolve<IRingGRPC>().SaveTask(new TimeTaskInfo { Name = name }));
 
         var page = container.Resolve<RingPageViewModel>();
