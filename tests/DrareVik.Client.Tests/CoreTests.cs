@@ -110,14 +110,9 @@ public class CoreTests
         Set("targetIds", new List<int> { 101 });
         Set("priority", 3);
         Set("audioFomat", new WaveFormatInfo { SampleRate = 16000, BitDepth = 16, Channel = 1 });
+        // the start command is written right after the stream is made, on the first stream of this client
         realTime.CreateAudioStream();
         Call("CreatePackage");
-        // the stream opens in the background, and what is written before is dropped: the device starts once it is open
-        for (var end = DateTime.Now.AddSeconds(10); !ServerHas(t => t.TaskId == 0); await Task.Delay(20))
-        {
-            Assert.True(DateTime.Now < end, "the audio stream did not open");
-            await realTime.WritePackage(new AudioPackageRequest());
-        }
         Call("CreateSender");
 
         for (int i = 0; i < 2; i++)

@@ -44,7 +44,10 @@ public class DatabaseTests
     public void KeepsLocalMediaLibrariesAndCaptureFolders()
     {
         var libs = TestDatabase.Create().Resolve<IMediaLibService>();
+        // a new database holds the two default libraries, so the first one added gets Id 3
+        Assert.Equal(new[] { 1, 2 }, libs.GetAll().Select(l => l.Id));
         var music = libs.Add(new MediaLib { Name = "Music", Path = "/data/music", UserId = 1 });
+        Assert.Equal(3, music.Id);
         libs.Add(new MediaLib { Name = "CapturedDirectory", Path = "/data/rec1", UserId = 1 });
         libs.Add(new MediaLib { Name = "CapturedDirectory", Path = "/data/rec2", UserId = 2 });
 
@@ -61,7 +64,7 @@ public class DatabaseTests
         listed.Name = "Songs";
         libs.Update(listed);
         libs.Delete(libs.GetAll().Single(l => l.Path == "/data/rec2"));
-        Assert.Equal(new[] { "CapturedDirectory", "Songs" }, libs.GetAll().Select(l => l.Name).OrderBy(n => n));
+        Assert.Equal(new[] { "CapturedDirectory", "Songs" }, libs.GetAll().Where(l => l.Id > 2).Select(l => l.Name).OrderBy(n => n));
     }
 
     [Fact]

@@ -337,13 +337,8 @@ public class GrpcTests
                 return server.State.AudioTasks.Any(t => t.TaskId == taskId && t.TargetIds.SequenceEqual(new[] { targetId }) && match(t.Playing, t.Bytes));
         }
 
-        // the stream opens in the background and packages are dropped until then: Start goes until the task plays
-        for (int i = 0; !Has(first, 102, (playing, _) => playing); i++)
-        {
-            Assert.True(i < 200, "the audio stream did not open");
-            await realTime.WritePackage(Package(first, 102, Command(PlayControlCommand.Start)));
-            await Task.Delay(50);
-        }
+        await realTime.WritePackage(Package(first, 102, Command(PlayControlCommand.Start)));
+        await ModulePrograms.Until(() => Has(first, 102, (playing, _) => playing));
         var audio = new AudioData { Data = ByteString.CopyFrom(new byte[100]), Count = 100 };
         await realTime.WritePackage(Package(first, 102, audio, audio, audio));
         await ModulePrograms.Until(() => Has(first, 102, (_, bytes) => bytes == 300));

@@ -37,7 +37,7 @@ public class MediaTests
             container.Resolve<IMediaLibService>().Add(new MediaLib { Name = "Music", Path = root, UserId = 2 });
 
             var page = container.Resolve<LocalMediaPageViewModel>();
-            var lib = Assert.Single(page.MediaLibs);
+            var lib = page.MediaLibs.Single(l => l.Id == 3);   // after the two default libraries
             Assert.Equal("Music", lib.Name);
             // folders first, then files, each folder with its own tree
             Assert.Equal(new[] { "songs", "a.mp3" }, lib.FolderTreeItems.Select(i => i.Name));

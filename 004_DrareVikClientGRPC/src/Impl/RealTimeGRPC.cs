@@ -99,6 +99,9 @@ namespace DrareVik.Client.GRPC.Impl
         /// </summary>
         public void StartAudioStream(CancellationTokenSource playControl)
         {
+            // The first call is opened before this returns, so what is written right after it is not dropped.
+            var firstCall = client.AudioStream(cancellationToken: playControl.Token);
+            this.audioStream = firstCall.RequestStream;
             Task.Run(async () =>
             {
                 // Reconnects until cancelled: when the stream ends or fails, a new call is opened,
@@ -107,7 +110,8 @@ namespace DrareVik.Client.GRPC.Impl
                 {
                     try
                     {
-                        var streamResponse = client.AudioStream(cancellationToken: playControl.Token);
+                        var streamResponse = firstCall ?? client.AudioStream(cancellationToken: playControl.Token);
+                        firstCall = null;
                         // The writer is replaced on every reconnect, so WritePackage always sends
                         // on the latest stream.
                         this.audioStream = streamResponse.RequestStream;
@@ -133,7 +137,7 @@ namespace DrareVik.Client.GRPC.Impl
         /// <param name="audioPackage"></param>
         public async Task WritePackage(AudioPackageRequest audioPackage)
         {
-            // Packages are silently dropped until the first stream has been opened. A gRPC stream takes one
+            // Packages are silently dropped until CreateAudioStream has opened the first stream. A gRPC stream takes one
             // write at a time, so the writes of play tasks, the recorder and commands wait their turn.
             if (audioStream != null)
             {

@@ -25,5 +25,10 @@ public class ClientContext : Context
     {
         // text_play_file.text_play_id (BroadcastStudioId) holds the owning TextPlay's key.
         modelBuilder.Entity<TextPlay>().HasMany(t => t.Files).WithOne().HasForeignKey(f => f.BroadcastStudioId);
+        // Ids 1 and 2 are the default libraries (the local media page lets neither be edited nor deleted), made with the
+        // database file, so that what a user adds starts at Id 3.
+        modelBuilder.Entity<MediaLib>().HasData(
+            new MediaLib { Id = 1, Name = "Windows Media", Path = @"C:\Windows\Media" },
+            new MediaLib { Id = 2, Name = "Public Music", Path = @"C:\Users\Public\Music" });
     }
 }
