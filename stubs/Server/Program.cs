@@ -1,6 +1,8 @@
 // Stands in for the system's server, which commands the terminals over the network and is not rebuilt.
 // Start: dotnet run --project stubs/Server -- --urls http://127.0.0.1:50051 (HTTP/2 without TLS, set in appsettings.json).
 // The tests start it in the test process through Build.
+using System.Net;
+using System.Net.Sockets;
 using Grpc.Core;
 using Grpc.Core.Interceptors;
 using StubServer.Services;
@@ -32,7 +34,22 @@ public static class Program
         app.MapGrpcService<RingService>();
         app.MapGrpcService<BaseConfService>();
         app.MapGrpcService<TaskService>();
+        app.Lifetime.ApplicationStarted.Register(() => Announce(app));
         return app;
+    }
+
+    /// <summary>Every 3 s, tells the login windows where the server is, as CommandHandler (002) reads it: "HPBCP", command 1,
+    /// data length 3, a flag byte and the gRPC port, big-endian; sent to Server:MulticastGroup at Server:ListenPort (the
+    /// values of 009's App.config). A send that fails (no network) is tried again at the next beat; one after the stop is dropped.</summary>
+    private static void Announce(WebApplication app)
+    {
+        var settings = app.Configuration.GetSection("Server");
+        var target = new IPEndPoint(IPAddress.Parse(settings["MulticastGroup"]), settings.GetValue<int>("ListenPort"));
+        int port = new Uri(app.Urls.First()).Port;
+        byte[] packet = [.. "HPBCP"u8, 1, 0, 3, 1, (byte)(port >> 8), (byte)port];
+        var udp = new UdpClient();
+        var timer = new Timer(_ => { try { udp.Send(packet, target); } catch (Exception e) when (e is SocketException or ObjectDisposedException) { } }, null, 0, 3000);
+        app.Lifetime.ApplicationStopping.Register(() => { timer.Dispose(); udp.Dispose(); });
     }
 }
 

@@ -1,4 +1,6 @@
 extern alias server;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using DrareVik.Audio;
@@ -35,12 +37,22 @@ public class CoreTests
     }
 
     [Fact]
-    public void ReadsTheServersDiscoveryPacketAsTheLoginScreenDoes()
+    public async Task ReadsTheServersDiscoveryPacketAsTheLoginScreenDoes()
     {
-        byte[] packet = [.. "HPBCP"u8, 0x01, 0x00, 0x03, 0x01, 0xC3, 0x53];
+        // The stand-in announces itself to its MulticastGroup; a machine with only loopback (CI) has no route for
+        // multicast (joining and sending fail there), so this one is told to announce to 127.0.0.1.
+        using var login = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
+        var app = server::StubServer.Program.Build("--urls", "http://127.0.0.1:0", "--Server:MulticastGroup", "127.0.0.1",
+            "--Server:ListenPort", ((IPEndPoint)login.Client.LocalEndPoint).Port.ToString());
+        await app.StartAsync();
+        int port = new Uri(app.Urls.First()).Port;
+        var received = await login.ReceiveAsync(new CancellationTokenSource(TimeSpan.FromSeconds(10)).Token);
+        await app.StopAsync();
+        byte[] packet = received.Buffer;
         Assert.True(CommandHandler.IsHPBCP(packet));
         Assert.Equal(3, CommandHandler.GetDataLen(packet));
-        Assert.Equal(50003, CommandHandler.Convert2bitBack(CommandHandler.GetData(packet)[1..3]));
+        // the login window lists the sender's address with this port as a server found
+        Assert.Equal((IPAddress.Loopback, port), (received.RemoteEndPoint.Address, CommandHandler.Convert2bitBack(CommandHandler.GetData(packet)[1..3])));
 
         Assert.False(CommandHandler.IsHPBCP("M-SEARCH * HTTP/1.1"u8.ToArray()));
         Assert.False(CommandHandler.IsHPBCP(packet[..9]));   // cut short of its data
