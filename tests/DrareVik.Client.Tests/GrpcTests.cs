@@ -108,13 +108,14 @@ public class GrpcTests
     {
         var users = Get<IUserGRPC>();
         string account = ServerFixture.Unique("clerk");
-        Assert.True((await users.AddUser(new UserProp { Account = account, Password = "p1", Name = "Clerk" })).IsSuccess);
-        Assert.Equal(AddUserReply.Types.UserError.AccountExist, (await users.AddUser(new UserProp { Account = account, Password = "p1" })).Error);
+        Assert.Equal(AddUserReply.Types.UserError.PasswordError, (await users.AddUser(new UserProp { Account = account, Password = "p1234" })).Error);   // under 6
+        Assert.True((await users.AddUser(new UserProp { Account = account, Password = "p12345", Name = "Clerk" })).IsSuccess);
+        Assert.Equal(AddUserReply.Types.UserError.AccountExist, (await users.AddUser(new UserProp { Account = account, Password = "p12345" })).Error);
         var user = (await users.All()).Single(u => u.Account == account);
         Assert.Equal(UserType.Normal, user.UserType);
 
         Assert.False(await users.EditPassword(new EditPassRequest { User = user, OldPass = "bad", NewPass = "p2" }));
-        Assert.True(await users.EditPassword(new EditPassRequest { User = user, OldPass = "p1", NewPass = "p2" }));
+        Assert.True(await users.EditPassword(new EditPassRequest { User = user, OldPass = "p12345", NewPass = "p2" }));
         Assert.True(await users.EditPassword(new EditPassRequest { User = user, IsAdmin = true, AdminName = ServerFixture.SubAdmin, AdminPass = ServerFixture.SubAdminPassword, NewPass = "p3" }));
         var clerk = server.NewContainer();
         Assert.True(await clerk.Resolve<ILoginInfoService>().Login(account, "p3"));
@@ -185,8 +186,10 @@ public class GrpcTests
         var pushed = StatusStream(groups, cts);
         TermInfo Pushed(ReplyType type, int id) => Next(pushed, r => r.Type == type && r.UpdateItem.Unpack<TermInfo>().Id == id).UpdateItem.Unpack<TermInfo>();
         var term = (await GroupsAndTerms(groups)).Terms.Single(t => t.SNCode == "SN0102");
+        Assert.Equal(Enum.GetValues<EQName>(), term.EQ.Select(e => e.Name).Distinct());   // the bands the terminal dialog shows
 
         term.Name = ServerFixture.Unique("Room");
+        term.EQ[0].Value = 20;
         await terms.UpdateTermInfo(term);
         Assert.Equal(term.Name, Pushed(ReplyType.TermChange, term.Id).Name);
         term.Volume = 33;
@@ -197,7 +200,7 @@ public class GrpcTests
         Assert.True(await terms.SetIntercom(intercom));
         Assert.Equal(1, Assert.Single(Pushed(ReplyType.SetIntercom, term.Id).Intercom).TargetId);
         var listed = (await GroupsAndTerms(groups)).Terms.Single(t => t.Id == term.Id);
-        Assert.Equal((term.Name, 33, 1), (listed.Name, listed.Volume, listed.Intercom.Count));
+        Assert.Equal((term.Name, 33, 1, 20), (listed.Name, listed.Volume, listed.Intercom.Count, listed.EQ[0].Value));
 
         // the scan finds the devices on the network that the server did not know, and ends with IsEnd
         var scan = new List<ScanReply>();
@@ -303,16 +306,23 @@ public class GrpcTests
         Assert.False((await media.TextControlAsync(new TextRequest { Request = "insert", TextTask = task })).IsSuccess);   // the name is taken
         var listed = (await All()).Single(t => t.Name == name);
         Assert.Equal("text", listed.TextMedia.Media.Tag);
+        // a library holding the task's medium, then another task's: the client reads each entry's Media (lists, remote play)
+        await media.TextControlAsync(new TextRequest { Request = "insert", TextTask = new TextTask { Name = name + "b", Text = "Break" } });
+        var other = (await All()).Single(t => t.Name == name + "b").TextMedia.Media;
+        await media.AddMediaLib(new MediaLibInfo { Name = name, MediaList = { new MediaLibMediaDto { MediaId = listed.TextMedia.MediaId }, new MediaLibMediaDto { MediaId = other.Id, Index = 1 } } });
+        async Task<IEnumerable<MediaData>> Listed() => (await media.AllMediaLibs()).Single(l => l.Name == name).MediaList.Select(e => e.Media);
 
         task.Text = "Class ends";
         var update = new TextRequest { Request = "update", TextTask = task, IsUpdateMedia = true };
         update.Names.Add("Text");
         Assert.True((await media.TextControlAsync(update)).IsSuccess);
         Assert.Equal("Class ends", (await All()).Single(t => t.Name == name).Text);
+        Assert.Equal(new[] { name, other.MediaName }, (await Listed()).Select(m => m?.MediaName));   // the medium made anew kept its Id
 
         Assert.True((await media.TextControlAsync(new TextRequest { Request = "delete", TextTask = task })).IsSuccess);
         Assert.DoesNotContain(await All(), t => t.Name == name);
         Assert.DoesNotContain(await media.GetAllMedias(), m => m.Tag == "text" && m.MediaName == name);
+        Assert.Equal(new[] { other.MediaName }, (await Listed()).Select(m => m?.MediaName));
     }
 
     [Fact]

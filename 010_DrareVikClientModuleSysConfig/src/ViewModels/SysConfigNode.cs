@@ -87,7 +87,7 @@ namespace DrareVik.Client.Module.SysConfig.ViewModels
             // With a debugger attached the admin check is skipped and the value saves directly.
             if (Admin == true && !Debugger.IsAttached)
             {
-                var result = UserCheck.CheckAdmin();
+                var result = CheckAdmin();
                 if (result == null || result.Result != ButtonResult.Yes)
                 {
                     ResetValue();
@@ -101,6 +101,9 @@ namespace DrareVik.Client.Module.SysConfig.ViewModels
                 SaveValue();
             }
         }
+
+        // Kept apart so that AutoSave itself names no window type: a setting with Auto runs it as it is built.
+        private static IDialogResult CheckAdmin() => UserCheck.CheckAdmin();
 
 
         public Func<SysConfigNode, Task<bool>> SaveDelegate;

@@ -113,7 +113,7 @@ public class MediaService(ServerState state) : MediaRpc.MediaRpcBase
 
     /// <summary>Request "get", "insert", "update" or "delete"; tasks are known by Path (the client sets it to the first
     /// name, and a rename keeps it), or by Name when they have none. Inserting, or an update that
-    /// changes the speech, renders the text to a medium (Tag "text").</summary>
+    /// changes the speech, renders the text to a medium (Tag "text"); deleting removes the medium as Delete does.</summary>
     public override Task<TextReply> TextControl(TextRequest request, ServerCallContext context)
     {
         var reply = new TextReply();
@@ -143,7 +143,7 @@ public class MediaService(ServerState state) : MediaRpc.MediaRpcBase
                     break;
                 case "delete" when stored != null:
                     state.TextTasks.Remove(stored);
-                    state.Medias.RemoveAll(m => m.Id == stored.TextMedia?.MediaId);
+                    Delete(new DeleteMediaRequest { Medias = { new MediaData { Id = stored.TextMedia?.MediaId ?? 0 } } }, context);
                     reply.IsSuccess = true;
                     break;
                 default:
@@ -154,10 +154,12 @@ public class MediaService(ServerState state) : MediaRpc.MediaRpcBase
         return Task.FromResult(reply);
     }
 
+    /// <summary>A medium made anew keeps the old one's Id, so that the libraries holding it still do.</summary>
     private void Render(TextTask task)
     {
-        state.Medias.RemoveAll(m => m.Id == task.TextMedia?.MediaId);
-        var media = new MediaData { Id = state.NextId(), MediaName = task.Name, FilePath = task.Name + ".wav", Type = "wav", Tag = "text" };
+        int id = task.TextMedia?.MediaId ?? 0;
+        state.Medias.RemoveAll(m => m.Id == id);
+        var media = new MediaData { Id = id != 0 ? id : state.NextId(), MediaName = task.Name, FilePath = task.Name + ".wav", Type = "wav", Tag = "text" };
         state.Medias.Add(media);
         task.TextMedia = new MediaLibMediaDto { MediaId = media.Id, Media = media.Clone() };
     }

@@ -37,13 +37,14 @@ public class UserService(ServerState state) : UserRpc.UserRpcBase
         return Task.FromResult(reply);
     }
 
+    /// <summary>Refuses a password shorter than 6 characters, as the new-user dialog's message says.</summary>
     public override Task<AddUserReply> AddUser(AddUserRequest request, ServerCallContext context)
     {
         var given = request.User ?? new UserProp();
         lock (state.Lock)
         {
             var error = string.IsNullOrEmpty(given.Account) || state.Users.Any(u => u.Account == given.Account) ? AddUserReply.Types.UserError.AccountExist
-                : string.IsNullOrEmpty(given.Password) ? AddUserReply.Types.UserError.PasswordError
+                : given.Password.Length < 6 ? AddUserReply.Types.UserError.PasswordError
                 : state.Users.Count >= state.MaxUsers ? AddUserReply.Types.UserError.CountMax
                 : AddUserReply.Types.UserError.None;
             if (error != AddUserReply.Types.UserError.None)
