@@ -77,8 +77,12 @@ public class ServerState
         Network = Terms.Select(t => t.Clone()).Concat(section.GetSection("NewTerminals").Get<List<TermInfo>>() ?? new()).ToList();
         SysConfigs = section.GetSection("SysConfigs").Get<List<SysConfig>>() ?? new();
         foreach (var term in Terms.Where(t => t.IsAlarm))
-            AlarmLogs.Add(new AlarmLogDto());
+            LogAlarm(term, AlarmState.Raised);
     }
+
+    /// <summary>Adds an entry to the alarm log: the terminal's alarm raised or stopped, now; called under Lock.</summary>
+    public void LogAlarm(TermInfo term, AlarmState state) =>
+        AlarmLogs.Add(new AlarmLogDto { TermId = term.Id, TermName = term.Name, State = state, Time = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") });
 
     public int NextId() => Interlocked.Increment(ref lastId);
 
@@ -144,15 +148,15 @@ public class ServerState
     public void Push(ReplyType type, IMessage item) =>
         Status.Send(new UpdateStatusReply { Type = type, UpdateItem = Any.Pack(item) });
 
-    /// <summary>One page (counted from 1) of the items, packed; called under Lock.</summary>
+    /// <summary>One page (counted from 1) of the items, packed; a page past the last is the last; called under Lock.</summary>
     public static PagedListDto Page<T>(List<T> items, int pageIndex, int pageSize) where T : IMessage
     {
-        int size = Math.Max(1, pageSize), index = Math.Max(1, pageIndex);
+        int size = Math.Max(1, pageSize), pages = Math.Max(1, (items.Count + size - 1) / size), index = Math.Clamp(pageIndex, 1, pages);
         var reply = new PagedListDto
         {
             PageIndex = index,
             TotalCount = items.Count,
-            TotalPages = Math.Max(1, (items.Count + size - 1) / size)
+            TotalPages = pages
         };
         reply.Items.AddRange(items.Skip((index - 1) * size).Take(size).Select(i => Any.Pack(i)));
         return reply;

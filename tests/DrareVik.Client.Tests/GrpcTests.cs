@@ -228,11 +228,15 @@ public class GrpcTests
         Assert.True(await terms.SetImageAsync(new byte[] { 1, 2, 3 }, 1, 3, 101));
         Assert.False(await terms.SetImageAsync(new byte[] { 1 }, 1, 1, 999));   // no terminal there
 
-        var page = await terms.GetAlarmLogs(1, 1);   // the seeded alarming terminal logged one at least
-        Assert.True(page.TotalCount >= 1 && page.TotalPages == page.TotalCount);
-        Assert.IsType<AlarmLogDto>(Assert.Single(page.Items).Unpack<AlarmLogDto>());
+        var page = await terms.GetAlarmLogs(1, 1);   // the seeded alarming terminals logged one each
+        Assert.True(page.TotalCount >= 2 && page.TotalPages == page.TotalCount);
         Assert.True(await terms.StopAlarm(new TermInfo { Id = 3 }));
         Assert.False((await GroupsAndTerms(Get<IGroupGRPC>())).Terms.Single(t => t.Id == 3).IsAlarm);
+        page = await terms.GetAlarmLogs(99, 1000);   // past the last page: the last (and only) one
+        Assert.Equal(1, page.PageIndex);
+        var logs = page.Items.Select(i => i.Unpack<AlarmLogDto>()).Where(l => l.TermId == 3).ToList();
+        Assert.Equal(new[] { ("Playground", AlarmState.Raised), ("Playground", AlarmState.Stopped) }, logs.Select(l => (l.TermName, l.State)));
+        Assert.All(logs, l => Assert.True(DateTime.Now - DateTime.Parse(l.Time) < TimeSpan.FromHours(1)));
         Assert.False(await terms.StopAlarm(new TermInfo { Id = 999 }));
     }
 

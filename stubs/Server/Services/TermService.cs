@@ -8,7 +8,8 @@ namespace StubServer.Services;
 
 public class TermService(ServerState state) : TermRpc.TermRpcBase
 {
-    /// <summary>Replaces the stored terminal; a Group with an unknown Id (the client's empty placeholder) means no group.</summary>
+    /// <summary>Replaces the stored terminal; a Group with an unknown Id (the client's empty placeholder) means no group.
+    /// An alarm it sets is logged as raised.</summary>
     public override Task<SuccessReply> UpdateTermInfo(TermInfo request, ServerCallContext context)
     {
         lock (state.Lock)
@@ -18,6 +19,8 @@ public class TermService(ServerState state) : TermRpc.TermRpcBase
                 return Task.FromResult(new SuccessReply());
             var term = request.Clone();
             term.Group = state.Groups.Any(g => g.Id == request.Group?.Id) ? new GroupData { Id = request.Group.Id } : null;
+            if (term.IsAlarm && !state.Terms[index].IsAlarm)
+                state.LogAlarm(term, AlarmState.Raised);
             state.Terms[index] = term;
             state.Push(ReplyType.TermChange, state.TermView(term));
             return Task.FromResult(new SuccessReply { IsSuccess = true });
@@ -92,16 +95,21 @@ public class TermService(ServerState state) : TermRpc.TermRpcBase
             term.Intercom.AddRange(request.IntercomInfos);
         });
 
-    /// <summary>One page (counted from 1) of the alarm log: the alarms the terminals raised.</summary>
+    /// <summary>One page (counted from 1) of the alarm log: the alarms the terminals raised, and those stopped.</summary>
     public override Task<PagedListDto> GetLog(GetLogRequest request, ServerCallContext context)
     {
         lock (state.Lock)
             return Task.FromResult(ServerState.Page(state.AlarmLogs, request.PageIndex, request.PageSize));
     }
 
-    /// <summary>Ends the terminal's alarm.</summary>
+    /// <summary>Ends the terminal's alarm, logged as stopped if it had one.</summary>
     public override Task<SuccessReply> StopAlarm(AlarmRequest request, ServerCallContext context) =>
-        ChangeTerm(request.TermInfo?.Id, ReplyType.TermAlarm, term => term.IsAlarm = false);
+        ChangeTerm(request.TermInfo?.Id, ReplyType.TermAlarm, term =>
+        {
+            if (term.IsAlarm)
+                state.LogAlarm(term, AlarmState.Stopped);
+            term.IsAlarm = false;
+        });
 
     public override Task<SuccessReply> SetVolume(TermInfo request, ServerCallContext context) =>
         ChangeTerm(request.Id, ReplyType.SetVolume, term => term.Volume = request.Volume);
