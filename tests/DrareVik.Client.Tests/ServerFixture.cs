@@ -31,7 +31,8 @@ public sealed class ServerFixture
 
     private ServerFixture()
     {
-        var app = server::StubServer.Program.Build("--urls", "http://127.0.0.1:0");
+        // its announcement goes to this machine, not to the multicast group of its settings
+        var app = server::StubServer.Program.Build("--urls", "http://127.0.0.1:0", "--Server:MulticastGroup", "127.0.0.1");
         app.StartAsync().GetAwaiter().GetResult();
         Port = new Uri(app.Urls.First()).Port;
         State = (server::StubServer.ServerState)app.Services.GetService(typeof(server::StubServer.ServerState));
