@@ -105,37 +105,46 @@ internal partial class TextTaskPageViewModel : ObservableObject
             {
                 return;
             }
-            bool usePCM = false;
-
-            // UsePCM is false unless the first config value parses as a bool. A non-boolean value
-            // makes bool.Parse throw.
-            var configs = await configGRPC.GetSysConfigs("UsePCM");
-            if (configs?.Count > 0)
+            // The settings are read after the first await, where the caller's catch no longer
+            // reaches: a value that does not parse is caught here and shown as the caller shows it.
+            try
             {
-                usePCM = bool.Parse(configs[0].Value);
-            }
+                bool usePCM = false;
 
-            var waveFormat = await configGRPC.GetWaveFormat();
-            var request = new RemoteTaskRequest
-            {
-                Command = PlayControlCommand.Start,
-                PlayRequestInfo = new PlayRequestInfo
+                // UsePCM is false unless the first config value parses as a bool. A non-boolean value
+                // makes bool.Parse throw.
+                var configs = await configGRPC.GetSysConfigs("UsePCM");
+                if (configs?.Count > 0)
                 {
-                    UsePCM = usePCM,
-                    PlayMode = PlayMode.InOrder,
-                    Index = 0,
-                    WaveFormat = waveFormat
+                    usePCM = bool.Parse(configs[0].Value);
                 }
-            };
-            // This runs after the format lookups, so the selection check comes last. Returning
-            // null here skips publishing.
-            var remoteTaskInfo = await CreateRemoteTaskInfo(text.TextMedia.Media);
-            if (remoteTaskInfo == null)
-            {
-                return;
+
+                var waveFormat = await configGRPC.GetWaveFormat();
+                var request = new RemoteTaskRequest
+                {
+                    Command = PlayControlCommand.Start,
+                    PlayRequestInfo = new PlayRequestInfo
+                    {
+                        UsePCM = usePCM,
+                        PlayMode = PlayMode.InOrder,
+                        Index = 0,
+                        WaveFormat = waveFormat
+                    }
+                };
+                // This runs after the format lookups, so the selection check comes last. Returning
+                // null here skips publishing.
+                var remoteTaskInfo = await CreateRemoteTaskInfo(text.TextMedia.Media);
+                if (remoteTaskInfo == null)
+                {
+                    return;
+                }
+                request.RemoteTaskInfo = remoteTaskInfo;
+                eventAggregator.GetEvent<PlayMediaEvent>().Publish(request);
             }
-            request.RemoteTaskInfo = remoteTaskInfo;
-            eventAggregator.GetEvent<PlayMediaEvent>().Publish(request);
+            catch
+            {
+                ConfirmDialog.Confirm("未知错误，请尝试从新编辑文本。");
+            }
         }
     }
 
