@@ -37,6 +37,15 @@ public class CoreTests
     }
 
     [Fact]
+    public void AnIpAddressIsFourNumbersUnder256AndNothingMore()
+    {
+        Assert.True(ClientUtils.IsRightIP("192.168.1.20"));
+        Assert.False(ClientUtils.IsRightIP("192.168.1.256"));
+        Assert.False(ClientUtils.IsRightIP("192.168.1.20x"));       // a part that is not a number
+        Assert.False(ClientUtils.IsRightIP("192.168.1.20.1.2"));    // six parts
+    }
+
+    [Fact]
     public async Task ReadsTheServersDiscoveryPacketAsTheLoginScreenDoes()
     {
         // The stand-in announces itself to its MulticastGroup; a machine with only loopback (CI) has no route for

@@ -11,15 +11,13 @@ namespace DrareVik.Client.Core.Utils
         //ip验证
         public static bool IsRightIP(string ip)
         {
-            // The pattern is unanchored, so it also matches longer text that contains a dotted
-            // quad.
-            if (Regex.IsMatch(ip, @"[0-9]{1,3}\.[0-9]{1,3}\.[0-9]{1,3}\.[0-9]{1,3}"))
+            // The pattern is anchored, so the whole text must be four dot-separated numbers of up
+            // to three digits each.
+            if (Regex.IsMatch(ip, @"^[0-9]{1,3}\.[0-9]{1,3}\.[0-9]{1,3}\.[0-9]{1,3}$"))
             {
                 string[] items = ip.Split('.');
                 if (items.Length == 4 || items.Length == 6)
                 {
-                    // Any part that is not a number makes int.Parse throw instead of returning
-                    // false.
                     if (int.Parse(items[0]) < 256 && int.Parse(items[1]) < 256 & int.Parse(items[2]) < 256 & int.Parse(items[3]) < 256)
                         return true;
                     else
