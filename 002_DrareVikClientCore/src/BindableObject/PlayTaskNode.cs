@@ -409,9 +409,9 @@ namespace DrareVik.Client.Core.BindableObject
             }
             else if (selectedPlayMode.PlayMode == PlayMode.SingleCycle)//单曲循环
             {
-                // In single loop, a natural end keeps the same index so the file repeats; a
-                // negative index is reset to 0.
-                if (ExecuteNext)
+                // In single loop, a natural end keeps the same index so the file repeats; a file
+                // that could not be read is skipped as Next does; a negative index is reset to 0.
+                if (ExecuteNext || Files.ElementAtOrDefault(PlayingIndex)?.ReadError == true)
                 {
                     PlayingIndex++;
                     if (PlayingIndex >= Files.Count)
@@ -471,8 +471,9 @@ namespace DrareVik.Client.Core.BindableObject
             if (playHistory.Count > 0)
             {
                 var file = playHistory.Pop();
-                // IndexOf returns -1 if the file is no longer in the current list.
-                PlayingIndex = Files.IndexOf(file);
+                // IndexOf returns -1 if the file is no longer in the current list; the first file
+                // is taken then.
+                PlayingIndex = Math.Max(Files.IndexOf(file), 0);
             }
             else
             {
@@ -797,6 +798,7 @@ namespace DrareVik.Client.Core.BindableObject
             PlaybackState = PlaybackState.Playing;
             int overLoad = 0;
             overLoadCount = 0;
+            var token = PlayingControlToken;
             Task.Run(async () =>
             {
                 // The buffer is twice the chunk size, leaving room for the conversion provider to
@@ -804,7 +806,7 @@ namespace DrareVik.Client.Core.BindableObject
                 byte[] buffer = new byte[(int)(count * 2)];
                 // The first chunk is read and dropped before the loop starts.
                 audioFileReader.Read(buffer, 0, count);
-                while (!PlayingControlToken.IsCancellationRequested)
+                while (!token.IsCancellationRequested)
                 {
                     if (PlaybackState == PlaybackState.Playing)
                     {
@@ -841,7 +843,7 @@ namespace DrareVik.Client.Core.BindableObject
                         // playback-stopped handler then moves on.
                         if (len == 0)
                         {
-                            PlayingControlToken.Cancel();
+                            token.Cancel();
                         }
                         await Task.Delay(readDelay);
                     }
@@ -876,8 +878,10 @@ namespace DrareVik.Client.Core.BindableObject
         /// </summary>
         private async void ProgressUpdate()
         {
-            // Updates progress every 100 ms while AutoPlay plays the file, until cancelled.
-            while (!PlayingControlToken.IsCancellationRequested)
+            // Updates progress every 100 ms while AutoPlay plays the file, until the token of that
+            // file is cancelled.
+            var token = PlayingControlToken;
+            while (!token.IsCancellationRequested)
             {
                 var time = audioFileReader?.CurrentTime ?? TimeSpan.Zero;
                 var total = audioFileReader?.TotalTime ?? TimeSpan.Zero;
@@ -934,7 +938,7 @@ namespace DrareVik.Client.Core.BindableObject
             data.IsControlMessage = true;
             data.Command = cmd;
             data.CommandValue = value;
-            AudioDataQueue.Enqueue(data);
+            lock (AudioDataQueue) AudioDataQueue.Enqueue(data);
             SendAllData();
         }
 
@@ -963,12 +967,12 @@ namespace DrareVik.Client.Core.BindableObject
                 audioFileReader.OnMp3FrameReaded = null;
                 audioFileReader.OnMp3FrameReaded += OnAudioReaded;
             }
-            PlayingControlToken = new CancellationTokenSource();
+            var token = PlayingControlToken = new CancellationTokenSource();
             // Background loop that flushes the queue every 5 ms while data is waiting, until the
             // token for this file is cancelled.
             new Task(async () =>
             {
-                while (!PlayingControlToken.IsCancellationRequested)
+                while (!token.IsCancellationRequested)
                 {
                     if (AudioDataQueue.Count <= 0)
                     {
@@ -1007,12 +1011,17 @@ namespace DrareVik.Client.Core.BindableObject
             var request = new AudioPackageRequest() { WaveFormat = audioFomat, AudioFormat = (AudioFormat)Enum.Parse(typeof(AudioFormat), dataMode.ToString()), Priority = priority, TaskId = Id, TargetType = TargetType };
             request.TargetIds.AddRange(targetIds);
             AudioData data;
-            while (AudioDataQueue != null && AudioDataQueue.TryPeek(out data))
+            // Locked, as the reader's callback and the commands add to the queue from their own
+            // threads while the sender loop drains it.
+            lock (AudioDataQueue)
             {
-                AudioDataQueue.TryDequeue(out _);
-                if (data != null)
+                while (AudioDataQueue != null && AudioDataQueue.TryPeek(out data))
                 {
-                    request.Data.Add(data);
+                    AudioDataQueue.TryDequeue(out _);
+                    if (data != null)
+                    {
+                        request.Data.Add(data);
+                    }
                 }
             }
             try
