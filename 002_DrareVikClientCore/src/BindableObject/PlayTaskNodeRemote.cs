@@ -47,9 +47,8 @@ namespace DrareVik.Client.Core.BindableObject
         }
         private void InitMedias()
         {
-            // There is no bounds check here. A State.Index outside Files throws
-            // ArgumentOutOfRangeException.
-            PlayingFile = Files[State.Index];
+            // A State.Index outside Files leaves no playing file, as SetTarget does.
+            PlayingFile = Files.ElementAtOrDefault(State.Index);
         }
 
         private void DebugMode()
@@ -493,12 +492,11 @@ namespace DrareVik.Client.Core.BindableObject
 
             bool usePCM = false;
             // The UsePCM system setting is fetched again for every command. If no entry comes
-            // back, it counts as false. bool.Parse accepts only "True" or "False", ignoring case,
-            // and throws on anything else.
+            // back, or its value is not "True" or "False" (ignoring case), it counts as false.
             var configs = await ServiceLocator.GetService<ISysConfGRPC>().GetSysConfigs("UsePCM");
             if (configs?.Count > 0)
             {
-                usePCM = bool.Parse(configs[0].Value);
+                bool.TryParse(configs[0].Value, out usePCM);
             }
 
             // Only the fields for the given command are filled in. Start, Pause, Next, Prev and
@@ -555,8 +553,8 @@ namespace DrareVik.Client.Core.BindableObject
                 PauseBtnVisbility = Visibility.Collapsed;
                 StartBtnVisbility = Visibility.Visible;
             }
-            // This throws if the reported index is outside Files.
-            PlayingFile = Files[State.Index];
+            // A reported index outside Files leaves no playing file.
+            PlayingFile = Files.ElementAtOrDefault(State.Index);
             // If no mode matches, the previous selection stays; otherwise the matched item is
             // shown selected and the others not.
             var data = PlayModeData.FirstOrDefault(pm => pm.PlayMode == State.PlayMode);
