@@ -154,7 +154,9 @@ namespace DrareVik.Client.Core.BackGroupDatas
             if (configs != null && configs.Count > 0)
                 MaxVolume = int.Parse(configs[0].Value);
 
-            RefreshTerm();
+            // The user's lists are loaded before the status stream starts, since its group pushes
+            // change them.
+            await RefreshTerm();
             StartUpdateStatus(cts);
             StartRefreshTermStatus(cts);
             IsLogin = false;
@@ -323,7 +325,8 @@ namespace DrareVik.Client.Core.BackGroupDatas
         /// <summary>
         /// Only terminals already known are updated. If the terminal now has a group, it is
         /// detached from its old group node, added to the new one if that node exists, and taken
-        /// off the top level. Otherwise it goes back to the top level and becomes checkable.
+        /// off the top level. Otherwise it leaves its old group node, goes back to the top level
+        /// and becomes checkable.
         /// </summary>
         private void TermChange(UpdateStatusReply reply)
         {
@@ -352,6 +355,7 @@ namespace DrareVik.Client.Core.BackGroupDatas
                 }
                 else
                 {
+                    TreeGroupNodes.FirstOrDefault(g => g.Children.Contains(termNode))?.RemoveChild(termNode);
                     if (!TreeNodes.Contains(termNode))
                         TreeNodes.Add(termNode);
                     termNode.IsCheckAble = true;
@@ -480,7 +484,8 @@ namespace DrareVik.Client.Core.BackGroupDatas
         /// </summary>
         private void updateHandler(List<GroupData> groups, List<TermInfo> terms)
         {
-            Clear();
+            // The bound collections are cleared and sorted on the dispatcher, as they are built.
+            Application.Current.Dispatcher.Invoke(Clear);
             if (groups == null || terms == null)
             {
                 Application.Current.Dispatcher.Invoke(() =>
@@ -512,7 +517,7 @@ namespace DrareVik.Client.Core.BackGroupDatas
             TermCount = TreeTermNodes.Count;
             OnlineTerm = TreeTermNodes.Where(t => t.OnlineStatus == OnlineStatus.Online).Count();
             // Sorted by name only after the rebuild, so newly added top-level nodes are included.
-            TreeNodes.CustomSort("Name");
+            Application.Current.Dispatcher.Invoke(() => TreeNodes.CustomSort("Name"));
             OnPropertyChanged("TreeTermNodesNoGroup");
             eventAggregator.GetEvent<TermChangeEvent>().Publish();
         }
