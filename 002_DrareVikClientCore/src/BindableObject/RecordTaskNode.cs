@@ -113,7 +113,13 @@ namespace DrareVik.Client.Core.BindableObject
                 // fire as soon as data arrives and needs audioPackageRequest.
                 CreatePackage();
                 state = CreateRecorder(dataFlow);
-                if (state == false) return false;
+                if (state == false)
+                {
+                    // No recorder, e.g. no capture device: Stop releases the task id and ends the
+                    // task, as after any other failure here.
+                    Stop();
+                    return false;
+                }
                 // Runs last so the start command reaches the terminals only after the target,
                 // priority and format are fixed.
                 CreateSender();
@@ -293,8 +299,13 @@ namespace DrareVik.Client.Core.BindableObject
             AudioData data = new AudioData();
             data.IsControlMessage = true;
             data.Command = cmd;
-            dataQueue?.Enqueue(data);
-            SendAllData();
+            // Locked as DataHandler is, since the audio callback thread may be queueing and
+            // sending at the same time.
+            lock (dataQueue)
+            {
+                dataQueue?.Enqueue(data);
+                SendAllData();
+            }
         }
         /// <summary>
         /// 停止任务并回收资源
