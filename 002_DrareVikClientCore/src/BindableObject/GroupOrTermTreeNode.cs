@@ -692,9 +692,23 @@ public partial class GroupOrTermTreeNode : ObservableObject, IComparable<GroupOr
         {
             if (info.Length > 4 * 1024 * 1024) return;
         }
-        // Image.FromStream throws on data it cannot decode, and nothing here catches that, so a
-        // bad file ends this async void handler with an exception.
-        using (Image img = Image.FromStream(info.OpenRead()))
+        // A file that cannot be read or decoded as an image is reported and not uploaded. The
+        // file stays open while the image is read, and is closed after.
+        FileStream stream = null;
+        Image image;
+        try
+        {
+            stream = info.OpenRead();
+            image = Image.FromStream(stream);
+        }
+        catch (Exception e) when (e is IOException || e is UnauthorizedAccessException || e is ArgumentException)
+        {
+            stream?.Dispose();
+            ConfirmDialog.Confirm(Application.Current.FindResource("ReadFileErrorMsg") as string);
+            return;
+        }
+        using (stream)
+        using (Image img = image)
         {
             using (Bitmap bmp = new Bitmap(img))
             {
