@@ -53,7 +53,7 @@ public class FolderTreeItem : BindableBase
     private void Delete(FolderTreeItem folderTreeItem)
     {
         // Each branch returns early if the user does not confirm, so the tree is reloaded only
-        // after a confirmed delete or a failed directory delete.
+        // after a confirmed delete, whether it succeeded or failed.
         if (folderTreeItem.type == PathType.Directory)
         {
             DirectoryInfo dir = new(folderTreeItem.Path);
@@ -83,7 +83,16 @@ public class FolderTreeItem : BindableBase
                 return;
             }
             //删除文件
-            Microsoft.VisualBasic.FileIO.FileSystem.DeleteFile(f.FullName, Microsoft.VisualBasic.FileIO.UIOption.OnlyErrorDialogs, Microsoft.VisualBasic.FileIO.RecycleOption.SendToRecycleBin);
+            try
+            {
+                // As for a folder: a locked file, or a cancelled error dialog, still goes on to
+                // reload the tree.
+                Microsoft.VisualBasic.FileIO.FileSystem.DeleteFile(f.FullName, Microsoft.VisualBasic.FileIO.UIOption.OnlyErrorDialogs, Microsoft.VisualBasic.FileIO.RecycleOption.SendToRecycleBin);
+            }
+            catch
+            {
+
+            }
         }
         //刷新文件夹及文件树
         parent.LoadFolderTree();

@@ -38,7 +38,7 @@ public class MediaLibNode2 : BindableBase
         set
         {
             MediaLib.Id = value;
-            RaisePropertyChanged("Name");
+            RaisePropertyChanged("Id");
         }
     }
 

@@ -103,12 +103,12 @@ namespace DrareVik.Client.Core.Controls
             }
         }
         /// <summary>
-        /// This filter lets digits, '.' and '-' through. The text handler then reads anything that
-        /// is not a whole number as no value.
+        /// This filter lets only digits through, so a part never holds '.' or '-', which would
+        /// leave extra dots in the address.
         /// </summary>
         private void tb_PreviewTextInput(object sender, System.Windows.Input.TextCompositionEventArgs e)
         {
-            Regex re = new Regex("[^0-9.-]+");
+            Regex re = new Regex("[^0-9]+");
             e.Handled = re.IsMatch(e.Text);
         }
 

@@ -23,6 +23,7 @@ public class SliderExtension
     /// <summary>
     /// The thumb only exists once the template has loaded, so the hook waits for Loaded. The
     /// handler is removed before it is added so that setting both commands registers it only once.
+    /// A slider that has loaded already is hooked at once, unless an earlier command hooked it.
     /// </summary>
     private static void OnDragStartCommandChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
     {
@@ -30,6 +31,11 @@ public class SliderExtension
             return;
         if (e.NewValue is ICommand)
         {
+            if (slider.IsLoaded)
+            {
+                if (e.OldValue is null && GetDragCompletedCommand(slider) is null) SliderOnLoaded(slider, null);
+                return;
+            }
             slider.Loaded -= SliderOnLoaded;
             slider.Loaded += SliderOnLoaded;
         }
@@ -41,6 +47,11 @@ public class SliderExtension
             return;
         if (e.NewValue is ICommand)
         {
+            if (slider.IsLoaded)
+            {
+                if (e.OldValue is null && GetDragStartCommand(slider) is null) SliderOnLoaded(slider, null);
+                return;
+            }
             slider.Loaded -= SliderOnLoaded;
             slider.Loaded += SliderOnLoaded;
         }

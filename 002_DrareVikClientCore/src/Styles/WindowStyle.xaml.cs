@@ -8,9 +8,10 @@ namespace DrareVik.Client.Core.Styles
         private void BtnClose_Click(object sender, RoutedEventArgs e)
         {
             // The close button sits in the Window template, so TemplatedParent is the window.
-            // Setting DialogResult throws on a window not shown as a dialog.
+            // DialogResult can be set only on a window shown as a dialog; any other window is
+            // just closed.
             var window = (Window)(((Button)sender).TemplatedParent);
-            window.DialogResult = false;
+            try { window.DialogResult = false; } catch (InvalidOperationException) { }
             window.Close();
         }
 

@@ -19,8 +19,10 @@ namespace DrareVik.Client.Core.Utils
             {
                 textBox.Text = textBox.Text.Remove(offset, ttt[0].AddedLength);
                 textBox.Select(offset, 0);
+                int.TryParse(textBox.Text, out i);
             }
-            // If parsing fails, i stays 0, so the min and max checks compare 0.
+            // The checks compare the text left after the change is undone; if that is still not
+            // a number, i is 0.
             if (min.HasValue && i < min)
             {
                 textBox.Text = min.Value.ToString();
