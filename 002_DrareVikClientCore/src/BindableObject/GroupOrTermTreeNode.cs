@@ -615,27 +615,31 @@ public partial class GroupOrTermTreeNode : ObservableObject, IComparable<GroupOr
         // Alarm() again while alarmed does not start a second task.
         if (IsAlarm && (alarmCts == null || alarmCts.IsCancellationRequested))
         {
-            alarmCts = new CancellationTokenSource();
+            var cts = alarmCts = new CancellationTokenSource();
             string[] color = new[] { "blue", "red" };
             Task.Run(() =>
             {
                 var index = 0;
-                while (!alarmCts.IsCancellationRequested)
+                while (!cts.IsCancellationRequested)
                 {
                     // The index goes 1, 0, 1, ... so the colour switches between red and blue
-                    // every 400 ms until the token is cancelled.
+                    // every 400 ms until this task's own token is cancelled; the colour is written
+                    // under the token's lock, so a cancel cannot fall between the check and the write.
                     index = (index + 1) % color.Length;
                     // AlarmColor is set from a thread-pool thread, not the dispatcher; bindings
                     // must accept change notifications raised off the UI thread.
-                    AlarmColor = color[index];
+                    lock (cts) if (!cts.IsCancellationRequested) AlarmColor = color[index];
                     Task.Delay(400).Wait();
                 }
             });
         }
         else if (!IsAlarm && alarmCts != null && !alarmCts.IsCancellationRequested)
         {
-            alarmCts.Cancel();
-            AlarmColor = "Transparent";
+            lock (alarmCts)
+            {
+                alarmCts.Cancel();
+                AlarmColor = "Transparent";
+            }
         }
         // The service callback gets the current alarm flag on every call, whether the blinking
         // state changed or not.
