@@ -615,27 +615,31 @@ public partial class GroupOrTermTreeNode : ObservableObject, IComparable<GroupOr
         // Alarm() again while alarmed does not start a second task.
         if (IsAlarm && (alarmCts == null || alarmCts.IsCancellationRequested))
         {
-            alarmCts = new CancellationTokenSource();
+            var cts = alarmCts = new CancellationTokenSource();
             string[] color = new[] { "blue", "red" };
             Task.Run(() =>
             {
                 var index = 0;
-                while (!alarmCts.IsCancellationRequested)
+                while (!cts.IsCancellationRequested)
                 {
                     // The index goes 1, 0, 1, ... so the colour switches between red and blue
-                    // every 400 ms until the token is cancelled.
+                    // every 400 ms until this task's own token is cancelled; the colour is written
+                    // under the token's lock, so a cancel cannot fall between the check and the write.
                     index = (index + 1) % color.Length;
                     // AlarmColor is set from a thread-pool thread, not the dispatcher; bindings
                     // must accept change notifications raised off the UI thread.
-                    AlarmColor = color[index];
+                    lock (cts) if (!cts.IsCancellationRequested) AlarmColor = color[index];
                     Task.Delay(400).Wait();
                 }
             });
         }
         else if (!IsAlarm && alarmCts != null && !alarmCts.IsCancellationRequested)
         {
-            alarmCts.Cancel();
-            AlarmColor = "Transparent";
+            lock (alarmCts)
+            {
+                alarmCts.Cancel();
+                AlarmColor = "Transparent";
+            }
         }
         // The service callback gets the current alarm flag on every call, whether the blinking
         // state changed or not.
@@ -692,9 +696,23 @@ public partial class GroupOrTermTreeNode : ObservableObject, IComparable<GroupOr
         {
             if (info.Length > 4 * 1024 * 1024) return;
         }
-        // Image.FromStream throws on data it cannot decode, and nothing here catches that, so a
-        // bad file ends this async void handler with an exception.
-        using (Image img = Image.FromStream(info.OpenRead()))
+        // A file that cannot be read or decoded as an image is reported and not uploaded. The
+        // file stays open while the image is read, and is closed after.
+        FileStream stream = null;
+        Image image;
+        try
+        {
+            stream = info.OpenRead();
+            image = Image.FromStream(stream);
+        }
+        catch (Exception e) when (e is IOException || e is UnauthorizedAccessException || e is ArgumentException)
+        {
+            stream?.Dispose();
+            ConfirmDialog.Confirm(Application.Current.FindResource("ReadFileErrorMsg") as string);
+            return;
+        }
+        using (stream)
+        using (Image img = image)
         {
             using (Bitmap bmp = new Bitmap(img))
             {
