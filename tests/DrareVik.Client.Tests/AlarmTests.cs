@@ -3,6 +3,7 @@ using System.Collections.Specialized;
 using DrareVik.Client.Core.Events;
 using DrareVik.Client.Module.Alarm.ViewModels;
 using DrareVik.Protobuf;
+using DrareVik.Server.Core.Utils;
 using Prism.Events;
 using Prism.Ioc;
 using Prism.Services.Dialogs;
@@ -90,5 +91,15 @@ public class AlarmTests
 
         dialog.DeleteFileCommand.Execute(new List<object> { uploaded[0], "not a medium" });
         Assert.Equal(new[] { "exit.mp3" }, dialog.FileList.Select(m => m.MediaName));
+    }
+
+    [Fact]
+    public void TriggerTasksSortByNameWithFrozenOnesLast()
+    {
+        ModulePrograms.Create(new AnsweringDialogs());
+        var nodes = new System.Collections.ObjectModel.ObservableCollection<TriggerTaskNode>(new[] { ("b", true), ("c", false), ("a", true), ("d", false) }
+            .Select(t => new TriggerTaskNode(new TriggerTaskInfo { Name = t.Item1, Freeze = t.Item2 })));
+        nodes.CustomSort();
+        Assert.Equal(new[] { "c", "d", "a", "b" }, nodes.Select(n => n.Name));
     }
 }

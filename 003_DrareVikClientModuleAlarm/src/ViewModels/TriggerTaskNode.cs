@@ -234,15 +234,15 @@ public class TriggerTaskNode : BindableBase, IComparable<TriggerTaskNode>
     }
 
     /// <summary>
-    /// A null other sorts first. A frozen task always compares greater, so frozen tasks go after
-    /// the others. The remaining tasks order by culture-sensitive name comparison.
+    /// A null other sorts first. A frozen task compares greater than an unfrozen one, so frozen
+    /// tasks go after the others. Tasks alike in that order by culture-sensitive name comparison.
     /// </summary>
     public int CompareTo(TriggerTaskNode? other)
     {
        if (other == null)
             return 1;
-        if (TriggerTask.Freeze)
-            return 1;
+        if (TriggerTask.Freeze != other.TriggerTask.Freeze)
+            return TriggerTask.Freeze ? 1 : -1;
         return TriggerTask.Name.CompareTo(other.TriggerTask.Name);
     }
 }
