@@ -409,8 +409,14 @@ public partial class TimeSettingDialogViewModel : ObservableObject, IDialogAware
             return;
         }
 
-        // Subtracting two nullable DateTimes yields null if either is null, and a null comparison
-        // is false, so a missing date passes this check.
+        // A cleared date picker leaves its date null: the start date, and the stop date when the task
+        // has one (NotContinue), must be chosen again before the dialog closes.
+        if (StartDate == null || (NotContinue && StopDate == null))
+        {
+            ConfirmDialog.Confirm("请选择日期.");
+            return;
+        }
+
         if (NotContinue && (StopDate - StartDate) < TimeSpan.Zero)
         {
             ConfirmDialog.Confirm("结束日期必须大于开始日期.");
@@ -420,10 +426,9 @@ public partial class TimeSettingDialogViewModel : ObservableObject, IDialogAware
         // Stored as 24-hour text "HH:mm:ss", which OnDialogOpened reads back through
         // Convert.ToDateTime.
         TimeTaskInfo.StartTime = activeTime.ToString("HH:mm:ss");
-        // Value is read without a null check, so a confirm with StartDate or StopDate unset throws
-        // here.
+        // StartDate is set (checked above); an unused stop date left cleared keeps the stored one.
         TimeTaskInfo.StartDate = StartDate.Value.ToString("yyyy-MM-dd");
-        TimeTaskInfo.StopDate = StopDate.Value.ToString("yyyy-MM-dd");
+        TimeTaskInfo.StopDate = StopDate?.ToString("yyyy-MM-dd") ?? TimeTaskInfo.StopDate;
         TimeTaskInfo.TimeLimit = TimeLimit;
         TimeTaskInfo.StopTime = duration;
         TimeTaskInfo.NotContinue = NotContinue;
