@@ -72,7 +72,7 @@ namespace DrareVik.Client.Controls.ViewModels
                 if (string.IsNullOrEmpty(this.SearchKey))
                 {
                     Terms.Add(term);
-                } else if (Regex.IsMatch(term.Name.ToLower(), SearchKey.ToLower()))
+                } else if (Regex.IsMatch(term.Name.ToLower(), Regex.Escape(SearchKey.ToLower())))
                 {
                     Terms.Add(term);
                 }
@@ -127,14 +127,14 @@ namespace DrareVik.Client.Controls.ViewModels
         {
             foreach (var item in groupOrTerm)
             {
-                // A null or empty key passes every item. Otherwise the key is used as a regular
-                // expression, and both sides are lowercased to ignore case, so "^a" matches names
-                // that start with "a" or "A".
+                // A null or empty key passes every item. Otherwise the key is matched as plain
+                // text anywhere in the name (escaped, so "(" or "\" is searched for as typed), and
+                // both sides are lowercased to ignore case, so "a" matches names holding "a" or "A".
                 if (string.IsNullOrEmpty(key))
                 {
                     yield return item;
                 }
-                else if (Regex.IsMatch(item.Name.ToLower(), key.ToLower()))
+                else if (Regex.IsMatch(item.Name.ToLower(), Regex.Escape(key.ToLower())))
                 {
                     yield return item;
                 }
