@@ -2,6 +2,7 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using Prism.Services.Dialogs;
 using DrareVik.Client.Core.BackGroupDatas;
+using DrareVik.Client.Core.BaseControl;
 using DrareVik.Client.Core.BindableObject;
 using DrareVik.Client.GRPC;
 using DrareVik.Client.Controls.Views;
@@ -43,14 +44,19 @@ namespace DrareVik.Client.Controls.ViewModels
         [RelayCommand]
         private async void Confirm()
         {
-            // The user's local term list is emptied before the request is sent; the request
-            // carries only the selected terminal ids.
-            User?.UserProp?.Terms?.Clear();
+            // The request carries the selected terminal ids. A refused or failed request is told
+            // and keeps the dialog open; only on success is the user's local term list emptied
+            // and the dialog closed with OK.
             var grpc = Utils.ServiceLocator.GetService<IUserGRPC>();
             var request = new TermConifgRequset();
             request.Terms.AddRange(Terms.Select(t=>t.TermInfo.Id));
             request.User = User.UserProp;
-            await grpc.TermConfig(request);
+            if (!await grpc.TermConfig(request))
+            {
+                ConfirmDialog.Confirm(Application.Current.FindResource("SetTermFail") as string ?? "");
+                return;
+            }
+            User?.UserProp?.Terms?.Clear();
             RequestClose.Invoke(new DialogResult(ButtonResult.OK));
         }
 
