@@ -58,7 +58,7 @@ namespace DrareVik.Client.Controls.ViewModels
         private async void Submit()
         {
             // Guards against a second upload while one is running; loading is cleared on each
-            // early return and otherwise only by the final IsEnd reply.
+            // early return, by the final IsEnd reply, and when the call ends without one.
             if (loading) return;
             loading = true;
             if (string.IsNullOrWhiteSpace(FilePath))
@@ -86,6 +86,13 @@ namespace DrareVik.Client.Controls.ViewModels
             }
             catch { }
             stream.Close();
+            // No IsEnd reply came (the call failed or its stream broke off): told, and Submit may
+            // be pressed again.
+            if (loading)
+            {
+                loading = false;
+                ConfirmDialog.Confirm("升级失败.");
+            }
         }
 
         private void UpdateStatusHandler(UpdateSoftwaveReply obj)
