@@ -94,7 +94,9 @@ namespace DrareVik.Client.Controls.ViewModels
                 treeItem.Medias = new ObservableCollection<MediaPlayFile>();
                 Task.Run(() =>
                 {
-                    GetMedias(treeItem.Path, treeItem.Medias);
+                    // A folder that cannot be listed (e.g. access denied) stays empty, not loading.
+                    try { GetMedias(treeItem.Path, treeItem.Medias); }
+                    catch { LoadingUi = false; }
                 });
             }
             FileItems = treeItem.Medias;

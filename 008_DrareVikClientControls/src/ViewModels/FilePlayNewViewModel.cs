@@ -216,8 +216,8 @@ namespace DrareVik.Client.Controls.ViewModels
             if (ofd.ShowDialog() != true)
                 return;
             // The selection is checked against FileList and appended to it from a worker thread.
-            // Each add is marshalled through AddFileHandler, while the duplicate check reads the
-            // live list.
+            // Each add is marshalled through AddFileHandler, and the duplicate check reads the
+            // live list on the UI thread too, so edits made meanwhile cannot break it.
             Task.Run(() =>
             {
                 foreach (string p in ofd.FileNames)
@@ -225,7 +225,7 @@ namespace DrareVik.Client.Controls.ViewModels
                     // A path already in the list, compared exactly and case-sensitively, is
                     // skipped. Duplicates within a single selection are caught too, because each
                     // add completes before the next check.
-                    if (FileList.Any(f => f.FilePath.Equals(p)))
+                    if (Application.Current.Dispatcher.Invoke(() => FileList.Any(f => f.FilePath.Equals(p))))
                         continue;
                     FileInfo fileInfo = new FileInfo(p);
                     // Unlike the library browser, these entries get no duration or size, and no

@@ -33,8 +33,9 @@ public partial class UserCheck : UserControl
     public UserCheck()
     {
         InitializeComponent();
-        // Focus goes to the account box so the operator can type as soon as the dialog opens.
-        Text_UserAccount.Focus();
+        // Focus goes to the account box so the operator can type as soon as the dialog opens; it
+        // can take focus only once loaded.
+        Loaded += (s, e) => Text_UserAccount.Focus();
     }
 
 

@@ -22,8 +22,8 @@ public partial class UserConfig : UserControl
     {
         InitializeComponent();
         // Focus starts on the old password, not the account box, so the operator begins by typing
-        // the current password.
-        OldPass.Focus();
+        // the current password; it can take focus only once loaded.
+        Loaded += (s, e) => OldPass.Focus();
     }
 
     private void BtnClose_Click(object sender, RoutedEventArgs e)

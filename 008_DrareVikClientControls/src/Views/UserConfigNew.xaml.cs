@@ -27,7 +27,7 @@ public partial class UserConfigNew : UserControl
     public UserConfigNew()
     {
         InitializeComponent();
-        Text_UserAccount.Focus();
+        Loaded += (s, e) => Text_UserAccount.Focus();
     }
 
     private void BtnClose_Click(object sender, RoutedEventArgs e)
