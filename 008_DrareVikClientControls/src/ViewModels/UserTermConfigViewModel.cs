@@ -44,19 +44,21 @@ namespace DrareVik.Client.Controls.ViewModels
         [RelayCommand]
         private async void Confirm()
         {
-            // The request carries the selected terminal ids. A refused or failed request is told
-            // and keeps the dialog open; only on success is the user's local term list emptied
-            // and the dialog closed with OK.
+            // The user's local term list is emptied before the request is sent; the request
+            // carries only the selected terminal ids. A refused or failed request gets the list
+            // back, is told and keeps the dialog open.
+            var oldTerms = User?.UserProp?.Terms?.ToList();
+            User?.UserProp?.Terms?.Clear();
             var grpc = Utils.ServiceLocator.GetService<IUserGRPC>();
             var request = new TermConifgRequset();
             request.Terms.AddRange(Terms.Select(t=>t.TermInfo.Id));
             request.User = User.UserProp;
             if (!await grpc.TermConfig(request))
             {
+                User?.UserProp?.Terms?.AddRange(oldTerms);
                 ConfirmDialog.Confirm(Application.Current.FindResource("SetTermFail") as string ?? "");
                 return;
             }
-            User?.UserProp?.Terms?.Clear();
             RequestClose.Invoke(new DialogResult(ButtonResult.OK));
         }
 
