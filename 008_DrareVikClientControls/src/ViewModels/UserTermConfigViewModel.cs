@@ -2,6 +2,7 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using Prism.Services.Dialogs;
 using DrareVik.Client.Core.BackGroupDatas;
+using DrareVik.Client.Core.BaseControl;
 using DrareVik.Client.Core.BindableObject;
 using DrareVik.Client.GRPC;
 using DrareVik.Client.Controls.Views;
@@ -44,13 +45,20 @@ namespace DrareVik.Client.Controls.ViewModels
         private async void Confirm()
         {
             // The user's local term list is emptied before the request is sent; the request
-            // carries only the selected terminal ids.
+            // carries only the selected terminal ids. A refused or failed request gets the list
+            // back, is told and keeps the dialog open.
+            var oldTerms = User?.UserProp?.Terms?.ToList();
             User?.UserProp?.Terms?.Clear();
             var grpc = Utils.ServiceLocator.GetService<IUserGRPC>();
             var request = new TermConifgRequset();
             request.Terms.AddRange(Terms.Select(t=>t.TermInfo.Id));
             request.User = User.UserProp;
-            await grpc.TermConfig(request);
+            if (!await grpc.TermConfig(request))
+            {
+                User?.UserProp?.Terms?.AddRange(oldTerms);
+                ConfirmDialog.Confirm(Application.Current.FindResource("SetTermFail") as string ?? "");
+                return;
+            }
             RequestClose.Invoke(new DialogResult(ButtonResult.OK));
         }
 
