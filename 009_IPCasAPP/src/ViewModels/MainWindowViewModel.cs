@@ -59,17 +59,18 @@ public partial class MainWindowViewModel : ObservableObject
         // repeated true signals never stack loops.
         if (isAlarm && (alarmCts == null || alarmCts.IsCancellationRequested))
         {
-            alarmCts = new CancellationTokenSource();
+            var cts = alarmCts = new CancellationTokenSource();
             var color = new[] { "blue", "red" };
-            // The loop runs off the UI thread and alternates blue and red every 400 ms until the
-            // token is cancelled; i starts at 0 and is bumped first, so red shows first.
+            // The loop runs off the UI thread and alternates blue and red every 400 ms until its own
+            // token is cancelled; i starts at 0 and is bumped first, so red shows first. The colour is
+            // written under the token's lock, so a cancel cannot fall between the check and the write.
             Task.Run(() =>
             {
                 int i = 0;
-                while (!alarmCts.IsCancellationRequested)
+                while (!cts.IsCancellationRequested)
                 {
                     i = (i + 1) % color.Length;
-                    AlarmColor = color[i];
+                    lock (cts) if (!cts.IsCancellationRequested) AlarmColor = color[i];
                     Task.Delay(400).Wait();
                 }
             });
@@ -78,8 +79,11 @@ public partial class MainWindowViewModel : ObservableObject
         {
             // Cancelling only stops further toggles; the loop may still be inside its delay, after
             // which it checks the token and exits.
-            alarmCts.Cancel();
-            AlarmColor = "black";
+            lock (alarmCts)
+            {
+                alarmCts.Cancel();
+                AlarmColor = "black";
+            }
         }
     }
     /// <summary>
