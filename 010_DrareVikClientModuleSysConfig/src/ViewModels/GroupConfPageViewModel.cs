@@ -119,8 +119,8 @@ namespace DrareVik.Client.Module.SysConfig.ViewModels
         }
 
         /// <summary>
-        /// The search key is used as a regular expression, lowercased together with the name so
-        /// matching ignores case; an empty or null key yields every group.
+        /// The search key is matched as plain text within the name, both lowercased so matching
+        /// ignores case; an empty or null key yields every group.
         /// </summary>
         private IEnumerable<GroupOrTermTreeNode> Match(IList<GroupOrTermTreeNode> tersm, string key)
         {
@@ -130,7 +130,7 @@ namespace DrareVik.Client.Module.SysConfig.ViewModels
                 {
                     yield return term;
                 }
-                else if (Regex.IsMatch(term.Name.ToLower(), key.ToLower()))
+                else if (Regex.IsMatch(term.Name.ToLower(), Regex.Escape(key.ToLower())))
                     yield return term;
             }
         }

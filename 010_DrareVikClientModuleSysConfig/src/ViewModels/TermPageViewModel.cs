@@ -200,7 +200,7 @@ public partial class TermPageViewModel : ObservableObject
             {
                 yield return term;
             }
-            else if (System.Text.RegularExpressions.Regex.IsMatch(term.Name.ToLower(), key.ToLower()))
+            else if (System.Text.RegularExpressions.Regex.IsMatch(term.Name.ToLower(), System.Text.RegularExpressions.Regex.Escape(key.ToLower())))
                 yield return term;
         }
     }
