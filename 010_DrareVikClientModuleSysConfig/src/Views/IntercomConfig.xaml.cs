@@ -25,11 +25,12 @@ namespace DrareVik.Client.Module.SysConfig.Views
         }
 
         /// <summary>
-        /// Raises a new MouseWheel event on the sender so the scroll moves up to an outer scroll
-        /// host instead of stopping at an inner list.
+        /// Marks the wheel handled, so an inner list does not scroll, and raises a new MouseWheel
+        /// event on the sender, which bubbles from there up to an outer scroll host.
         /// </summary>
         private void StackPanel_PreviewMouseWheel(object sender, MouseWheelEventArgs e)
         {
+            e.Handled = true;
             var eventArg = new MouseWheelEventArgs(e.MouseDevice, e.Timestamp, e.Delta);
             eventArg.RoutedEvent = MouseWheelEvent;
             eventArg.Source = sender;
