@@ -214,7 +214,8 @@ namespace DrareVik.Client.Module.SysConfig.ViewModels
                 if (item.ItemType == TargetType.Group)
                     request.IntercomInfos.Add(new IntercomInfo() { TargetId = item.GroupData.Id, EncodeTermId = SourceTerm.Id , Index = i, IsTerm = false});
             }
-            await termGRPC.SetIntercom(request);
+            // A refused or failed save keeps the dialog open, so it is not shown as saved.
+            if (!await termGRPC.SetIntercom(request)) return;
             // Handlers are detached before the refresh, and the data service is reloaded so the
             // new intercom list is visible once the dialog closes with OK.
             Unloaded();
