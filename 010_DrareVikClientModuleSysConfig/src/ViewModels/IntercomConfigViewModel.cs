@@ -214,8 +214,12 @@ namespace DrareVik.Client.Module.SysConfig.ViewModels
                 if (item.ItemType == TargetType.Group)
                     request.IntercomInfos.Add(new IntercomInfo() { TargetId = item.GroupData.Id, EncodeTermId = SourceTerm.Id , Index = i, IsTerm = false});
             }
-            // A refused or failed save keeps the dialog open, so it is not shown as saved.
-            if (!await termGRPC.SetIntercom(request)) return;
+            // A refused or failed save is told and keeps the dialog open, so it is not shown as saved.
+            if (!await termGRPC.SetIntercom(request))
+            {
+                ConfirmDialog.Confirm(Application.Current.FindResource("SetTermFail") as string);
+                return;
+            }
             // Handlers are detached before the refresh, and the data service is reloaded so the
             // new intercom list is visible once the dialog closes with OK.
             Unloaded();
