@@ -1,10 +1,12 @@
 using DrareVik.Client.Database;
 using DrareVik.Client.Database.Entity;
 using DrareVik.Client.Database.Impl;
+using DrareVik.Client.Database.Repository;
 using DrareVik.Client.Database.Service;
 using Microsoft.Data.Sqlite;
 using Microsoft.EntityFrameworkCore;
 using Prism.Ioc;
+using System.Linq.Expressions;
 using Xunit;
 
 namespace DrareVik.Client.Tests;
@@ -65,6 +67,13 @@ public class DatabaseTests
         libs.Update(listed);
         libs.Delete(libs.GetAll().Single(l => l.Path == "/data/rec2"));
         Assert.Equal(new[] { "CapturedDirectory", "Songs" }, libs.GetAll().Where(l => l.Id > 2).Select(l => l.Name).OrderBy(n => n));
+
+        // a library deleted meanwhile: its update is refused, and the next write is not held up by it
+        libs.Delete(listed);
+        listed.Path = "/data/gone";
+        Assert.Throws<DbUpdateConcurrencyException>(() => libs.Update(listed));
+        libs.Add(new MediaLib { Name = "Talks", Path = "/data/talks", UserId = 1 });
+        Assert.Equal(new[] { "CapturedDirectory", "Talks" }, libs.GetAll().Where(l => l.Id > 2).Select(l => l.Name).OrderBy(n => n));
     }
 
     [Fact]
@@ -109,6 +118,29 @@ public class DatabaseTests
         // the list deleted meanwhile: the edit is rolled back, nothing is written
         plays.Update(new MediaPlayList { Id = morning.Id, Name = "Gone", Files = Files("e.mp3") });
         Assert.Equal("Evening", Assert.Single(plays.All()).Name);
+    }
+
+    [Fact]
+    public void RepositoryWritesQueuedUpdatesAndCountsFilteredPages()
+    {
+        var container = TestDatabase.Create();
+        var libs = container.Resolve<IRepositoryFactory>().CreateRepository<MediaLib>(container.Resolve<Context>());
+        foreach (var name in new[] { "a", "b", "c" })
+            libs.Add(new MediaLib { Name = name, Path = "/data/" + name, UserId = 1 });
+
+        // an update queued with isSave false is written by the next SaveChanges
+        var b = libs.FirstOrDefault(l => l.Name == "b");
+        b.Path = "/data/b2";
+        libs.Update(b, false);
+        libs.SaveChanges();
+        Assert.Equal("/data/b2", libs.FirstOrDefault(l => l.Name == "b").Path);
+
+        // a page of a filtered query counts the rows that match (3), not the whole table (with the 2 defaults)
+        Expression<Func<MediaLib, bool>> mine = l => l.UserId == 1;
+        Assert.Equal(new[] { "c" }, libs.Where(mine, l => l.Id, 2, 2, out int count).Select(l => l.Name));
+        Assert.Equal(3, count);
+        Assert.Equal(new[] { "c", "b" }, libs.Where(mine.Compile(), l => l.Id, 1, 2, out count, true).Select(l => l.Name));
+        Assert.Equal(3, count);
     }
 
     private static List<MediaPlayFile> Files(params string[] names)

@@ -163,12 +163,16 @@ namespace DrareVik.Client.Database.Repository.Impl
                 }
                 if (isSave)
                     SaveChanges();
-                // The entity is left untracked after this call, so another instance with the same
-                // key can be attached later.
-                odEntity.State = EntityState.Detached;
+                // After a save the entity is left untracked, so another instance with the same
+                // key can be attached later. With isSave false it stays Modified for the later SaveChanges.
+                if (isSave)
+                    odEntity.State = EntityState.Detached;
             }
             catch (Exception)
             {
+                // The failed change is not kept for the next save, and the caller sees the error.
+                _dbContext.Entry(entity).State = EntityState.Detached;
+                throw;
             }
         }
         public void Update(bool isSave = true, params T[] entities)
@@ -260,7 +264,7 @@ namespace DrareVik.Client.Database.Repository.Impl
         }
         public IEnumerable<T> Where<TOrder>(Func<T, bool> where, Func<T, TOrder> order, int pageIndex, int pageSize, out int count, bool isDesc = false)
         {
-            count = Count();
+            count = _dbSet.AsNoTracking().Count(where);
             if (isDesc)
                 return _dbSet.Where(where).OrderByDescending(order).Skip((pageIndex - 1) * pageSize).Take(pageSize);
             else return _dbSet.Where(where).OrderBy(order).Skip((pageIndex - 1) * pageSize).Take(pageSize);
@@ -281,7 +285,7 @@ namespace DrareVik.Client.Database.Repository.Impl
         {
             // Pages start at 1. For example, pageIndex 3 with pageSize 20 skips 40 rows and takes
             // the next 20.
-            Count = this.Count();
+            Count = this.Count(where);
             if (isDesc)
                 return _dbSet.Where(where).OrderByDescending(order).Skip((pageIndex - 1) * pageSize).Take(pageSize);
             else return _dbSet.Where(where).OrderBy(order).Skip((pageIndex - 1) * pageSize).Take(pageSize);
