@@ -17,7 +17,8 @@ public class DatabaseTests
     [Fact]
     public void RemembersLoginUsers()
     {
-        var users = TestDatabase.Create().Resolve<ILocalSavedUserService>();
+        var container = TestDatabase.Create();
+        var users = container.Resolve<ILocalSavedUserService>();
         users.SaveOrUpdate("admin", "ZW5jMQ==");
         users.SaveOrUpdate("guest", "ZW5jMg==");
         users.SaveOrUpdate("admin", "ZW5jMw==");   // remembered again with a new password: updated, not added
@@ -26,6 +27,10 @@ public class DatabaseTests
         users.Delete("guest");
         users.Delete("nobody");                    // not remembered: nothing happens
         Assert.Equal("admin", Assert.Single(users.All()).Name);
+
+        // the database gone: the caller is told, instead of a lookup retried without end
+        container.Resolve<Context>().Dispose();
+        Assert.Throws<ObjectDisposedException>(() => users.SaveOrUpdate("admin", "ZW5jNA=="));
     }
 
     [Fact]
@@ -40,6 +45,11 @@ public class DatabaseTests
         Assert.True(ips.Any("127.0.0.2"));
         Assert.False(ips.Any("127.0.0.9"));
         Assert.Null(ips.Update(null));
+
+        // a listed address edited in place clashes with the stored row: the error reaches the caller, tried once
+        var listed = ips.GetAll().Single(s => s.IpAddress == "127.0.0.2");
+        listed.IpAddress = "127.0.0.3";
+        Assert.Throws<InvalidOperationException>(() => ips.Update(listed));
     }
 
     [Fact]
@@ -89,6 +99,11 @@ public class DatabaseTests
         var all = plays.All();
         Assert.Equal(new[] { "Morning", "Evening" }, all.Select(p => p.Name));
         Assert.Equal(new[] { "a.mp3", "b.mp3" }, all[0].Files.Select(f => f.FileName));
+        // the lists reordered: the order is stored
+        plays.UpdateOrder(new List<MediaPlayList> { all[1], all[0] });
+        Assert.Equal(new[] { "Evening", "Morning" }, plays.All().Select(p => p.Name));
+        plays.UpdateOrder(all);
+        Assert.Equal(new[] { "Morning", "Evening" }, plays.All().Select(p => p.Name));
 
         // new play list dialog (edit): a fresh list carrying the Id, the listed files reordered plus a new one
         var morning = all[0];
@@ -115,8 +130,8 @@ public class DatabaseTests
         plays.Delete(all[0]);
         Assert.Equal("Evening", Assert.Single(plays.All()).Name);
         Assert.Empty(container.Resolve<IFilePlayFileService>().GetByTaskId(morning.Id));
-        // the list deleted meanwhile: the edit is rolled back, nothing is written
-        plays.Update(new MediaPlayList { Id = morning.Id, Name = "Gone", Files = Files("e.mp3") });
+        // the list deleted meanwhile: the edit is rolled back, nothing is written, and the caller is told
+        Assert.ThrowsAny<Exception>(() => plays.Update(new MediaPlayList { Id = morning.Id, Name = "Gone", Files = Files("e.mp3") }));
         Assert.Equal("Evening", Assert.Single(plays.All()).Name);
     }
 

@@ -41,6 +41,7 @@ public class FilePlayService : BaseService, IFilePlayService
         foreach (var play in filePlay)
         {
             play.Order = order++;
+            filePlayDao.Update(play, true);
         }
     }
 
@@ -66,6 +67,7 @@ public class FilePlayService : BaseService, IFilePlayService
         catch
         {
             filePlayDao.Rollback();
+            throw;
         }
     }
 
@@ -90,6 +92,7 @@ public class FilePlayService : BaseService, IFilePlayService
         catch
         {
             filePlayDao.Rollback();
+            throw;
         }
 
         filePlayFileDao.Commint();

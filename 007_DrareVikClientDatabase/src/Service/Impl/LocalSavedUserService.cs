@@ -57,7 +57,7 @@ public class LocalSavedUserService : BaseService, ILocalSavedUserService
     /// </summary>
     /// <param name="userName">User name</param>
     /// <param name="password">User password</param>
-    public async void SaveOrUpdate(string userName, string password)
+    public void SaveOrUpdate(string userName, string password)
     {
         try 
         {
@@ -91,8 +91,7 @@ public class LocalSavedUserService : BaseService, ILocalSavedUserService
         }
         catch
         {
-            await Task.Delay(10);
-            SaveOrUpdate(userName, password);
+            throw;
         }
     }
 }

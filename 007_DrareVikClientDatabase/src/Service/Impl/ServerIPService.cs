@@ -72,7 +72,7 @@ public class ServerIPService : BaseService, IServerIPService
         }
         catch
         {
-            return Update(serverIP);
+            throw;
         }
     }
 
