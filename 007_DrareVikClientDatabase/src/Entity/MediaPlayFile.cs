@@ -40,8 +40,8 @@ namespace DrareVik.Client.Database.Entity
                 if (string.IsNullOrWhiteSpace(_totalTimeString))
                 {
                     // The text is formatted once and cached, so later changes to TotalTime do not
-                    // show until it is cleared. Hours are dropped: 1:02:05 shows as "02:05".
-                    _totalTimeString = TotalTime.ToString("mm\\:ss");
+                    // show until it is cleared. An hour or more shows its hours: 1:02:05, else 02:05.
+                    _totalTimeString = TotalTime.ToString(TotalTime.TotalHours >= 1 ? "h\\:mm\\:ss" : "mm\\:ss");
                 }
                 return _totalTimeString;
             }
