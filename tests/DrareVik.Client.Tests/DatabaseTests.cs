@@ -1,10 +1,12 @@
 using DrareVik.Client.Database;
 using DrareVik.Client.Database.Entity;
 using DrareVik.Client.Database.Impl;
+using DrareVik.Client.Database.Repository;
 using DrareVik.Client.Database.Service;
 using Microsoft.Data.Sqlite;
 using Microsoft.EntityFrameworkCore;
 using Prism.Ioc;
+using System.Linq.Expressions;
 using Xunit;
 
 namespace DrareVik.Client.Tests;
@@ -15,7 +17,8 @@ public class DatabaseTests
     [Fact]
     public void RemembersLoginUsers()
     {
-        var users = TestDatabase.Create().Resolve<ILocalSavedUserService>();
+        var container = TestDatabase.Create();
+        var users = container.Resolve<ILocalSavedUserService>();
         users.SaveOrUpdate("admin", "ZW5jMQ==");
         users.SaveOrUpdate("guest", "ZW5jMg==");
         users.SaveOrUpdate("admin", "ZW5jMw==");   // remembered again with a new password: updated, not added
@@ -24,6 +27,10 @@ public class DatabaseTests
         users.Delete("guest");
         users.Delete("nobody");                    // not remembered: nothing happens
         Assert.Equal("admin", Assert.Single(users.All()).Name);
+
+        // the database gone: the caller is told, instead of a lookup retried without end
+        container.Resolve<Context>().Dispose();
+        Assert.Throws<ObjectDisposedException>(() => users.SaveOrUpdate("admin", "ZW5jNA=="));
     }
 
     [Fact]
@@ -38,6 +45,11 @@ public class DatabaseTests
         Assert.True(ips.Any("127.0.0.2"));
         Assert.False(ips.Any("127.0.0.9"));
         Assert.Null(ips.Update(null));
+
+        // a listed address edited in place clashes with the stored row: the error reaches the caller, tried once
+        var listed = ips.GetAll().Single(s => s.IpAddress == "127.0.0.2");
+        listed.IpAddress = "127.0.0.3";
+        Assert.Throws<InvalidOperationException>(() => ips.Update(listed));
     }
 
     [Fact]
@@ -65,6 +77,13 @@ public class DatabaseTests
         libs.Update(listed);
         libs.Delete(libs.GetAll().Single(l => l.Path == "/data/rec2"));
         Assert.Equal(new[] { "CapturedDirectory", "Songs" }, libs.GetAll().Where(l => l.Id > 2).Select(l => l.Name).OrderBy(n => n));
+
+        // a library deleted meanwhile: its update is refused, and the next write is not held up by it
+        libs.Delete(listed);
+        listed.Path = "/data/gone";
+        Assert.Throws<DbUpdateConcurrencyException>(() => libs.Update(listed));
+        libs.Add(new MediaLib { Name = "Talks", Path = "/data/talks", UserId = 1 });
+        Assert.Equal(new[] { "CapturedDirectory", "Talks" }, libs.GetAll().Where(l => l.Id > 2).Select(l => l.Name).OrderBy(n => n));
     }
 
     [Fact]
@@ -80,6 +99,11 @@ public class DatabaseTests
         var all = plays.All();
         Assert.Equal(new[] { "Morning", "Evening" }, all.Select(p => p.Name));
         Assert.Equal(new[] { "a.mp3", "b.mp3" }, all[0].Files.Select(f => f.FileName));
+        // the lists reordered: the order is stored
+        plays.UpdateOrder(new List<MediaPlayList> { all[1], all[0] });
+        Assert.Equal(new[] { "Evening", "Morning" }, plays.All().Select(p => p.Name));
+        plays.UpdateOrder(all);
+        Assert.Equal(new[] { "Morning", "Evening" }, plays.All().Select(p => p.Name));
 
         // new play list dialog (edit): a fresh list carrying the Id, the listed files reordered plus a new one
         var morning = all[0];
@@ -106,9 +130,32 @@ public class DatabaseTests
         plays.Delete(all[0]);
         Assert.Equal("Evening", Assert.Single(plays.All()).Name);
         Assert.Empty(container.Resolve<IFilePlayFileService>().GetByTaskId(morning.Id));
-        // the list deleted meanwhile: the edit is rolled back, nothing is written
-        plays.Update(new MediaPlayList { Id = morning.Id, Name = "Gone", Files = Files("e.mp3") });
+        // the list deleted meanwhile: the edit is rolled back, nothing is written, and the caller is told
+        Assert.ThrowsAny<Exception>(() => plays.Update(new MediaPlayList { Id = morning.Id, Name = "Gone", Files = Files("e.mp3") }));
         Assert.Equal("Evening", Assert.Single(plays.All()).Name);
+    }
+
+    [Fact]
+    public void RepositoryWritesQueuedUpdatesAndCountsFilteredPages()
+    {
+        var container = TestDatabase.Create();
+        var libs = container.Resolve<IRepositoryFactory>().CreateRepository<MediaLib>(container.Resolve<Context>());
+        foreach (var name in new[] { "a", "b", "c" })
+            libs.Add(new MediaLib { Name = name, Path = "/data/" + name, UserId = 1 });
+
+        // an update queued with isSave false is written by the next SaveChanges
+        var b = libs.FirstOrDefault(l => l.Name == "b");
+        b.Path = "/data/b2";
+        libs.Update(b, false);
+        libs.SaveChanges();
+        Assert.Equal("/data/b2", libs.FirstOrDefault(l => l.Name == "b").Path);
+
+        // a page of a filtered query counts the rows that match (3), not the whole table (with the 2 defaults)
+        Expression<Func<MediaLib, bool>> mine = l => l.UserId == 1;
+        Assert.Equal(new[] { "c" }, libs.Where(mine, l => l.Id, 2, 2, out int count).Select(l => l.Name));
+        Assert.Equal(3, count);
+        Assert.Equal(new[] { "c", "b" }, libs.Where(mine.Compile(), l => l.Id, 1, 2, out count, true).Select(l => l.Name));
+        Assert.Equal(3, count);
     }
 
     private static List<MediaPlayFile> Files(params string[] names)
