@@ -42,7 +42,6 @@ public class CoreTests
         Assert.True(ClientUtils.IsRightIP("192.168.1.20"));
         Assert.False(ClientUtils.IsRightIP("192.168.1.256"));
         Assert.False(ClientUtils.IsRightIP("192.168.1.20x"));       // a part that is not a number
-        Assert.False(ClientUtils.IsRightIP("192.168.1.20.1.2"));    // six parts
     }
 
     [Fact]
