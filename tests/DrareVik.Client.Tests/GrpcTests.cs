@@ -297,6 +297,18 @@ public class GrpcTests
         Assert.True(download.IsSuccessful);
         Assert.Equal(new[] { "missing.wav" }, download.Tag);
         Assert.Equal(bytes, File.ReadAllBytes(Path.Combine(back, stored.FilePath)));
+
+        // cancelled once the first blocks have opened the file: the partial copy is not left behind
+        string big = ServerFixture.Unique("big") + ".wav";
+        lock (server.State.Lock)
+            server.State.Files[big] = new byte[64 * 1048576];
+        string cut = Directory.CreateTempSubdirectory().FullName;
+        using var cts = new CancellationTokenSource();
+        var watch = Task.Run(async () => { while (!Directory.EnumerateFiles(cut).Any()) await Task.Delay(1); cts.Cancel(); });
+        var cancelled = await ((FileTransferGrpc)transfer).FileDownload(new List<string> { big }, "down", cut, cts.Token);
+        await watch;
+        Assert.False(cancelled.IsSuccessful);
+        Assert.Empty(Directory.EnumerateFiles(cut));
     }
 
     [Fact]

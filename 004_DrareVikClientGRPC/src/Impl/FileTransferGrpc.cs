@@ -68,7 +68,7 @@ public class FileTransferGrpc : BaseGRPC, IFileTransferGrpc
         DateTime startTime = DateTime.Now;
         try
         {
-            AsyncDuplexStreamingCall<FileData, FileReturn> stream = client.FileUpload(metadata, null, cancellationToken);
+            using AsyncDuplexStreamingCall<FileData, FileReturn> stream = client.FileUpload(metadata, null, cancellationToken);
             foreach (MediaData info in FileInfos)
             {
                 // Counts down remaining files, decremented before the skip checks so missing files
@@ -160,6 +160,7 @@ public class FileTransferGrpc : BaseGRPC, IFileTransferGrpc
                     Block = -2,
                     Mark = mark
                 });
+                await stream.RequestStream.CompleteAsync();
             }
         }
         catch (Exception ex)
@@ -295,6 +296,12 @@ public class FileTransferGrpc : BaseGRPC, IFileTransferGrpc
         }
         catch (Exception ex)
         {
+            // A stream that fails or is cancelled mid-file leaves an incomplete file, which is removed too.
+            fs?.Close();
+            if (!string.IsNullOrEmpty(savePath) && File.Exists(savePath))
+            {
+                File.Delete(savePath);
+            }
             if (cancellationToken.IsCancellationRequested)
             {
                 fs?.Close();
