@@ -102,10 +102,36 @@ public class MediaTests
         page.UploadCommand.Execute(null);
         await ModulePrograms.Until(() => page.MediaLibs.Any(l => l.Name == name + "-up"));
         Assert.Equal(new[] { "EditMediaDialog", "UploadFileDialog" }, dialogs.Shown);
+
+        // on the UI thread, as in the program: two changes pushed during the page's first load list each library once
+        using var ui = new UiThread();
+        var events = container.Resolve<IEventAggregator>().GetEvent<MediaChangeEvent>();
+        var second = await ui.Run(() => { var p = container.Resolve<ProgramPageViewModel>(); events.Publish(); events.Publish(); return p; });
+        await Task.Delay(500);
+        Assert.Equal(1, await ui.Run(() => second.MediaLibs.Count(l => l.Name == name)));
+    }
+
+    /// <summary>One thread that runs what is posted to it, as the program's UI thread runs the view models' awaits.</summary>
+    private sealed class UiThread : SynchronizationContext, IDisposable
+    {
+        private readonly System.Collections.Concurrent.BlockingCollection<Action> queue = new();
+
+        public UiThread() => new Thread(() => { SetSynchronizationContext(this); foreach (var action in queue.GetConsumingEnumerable()) action(); }) { IsBackground = true }.Start();
+
+        public override void Post(SendOrPostCallback d, object state) => queue.Add(() => d(state));
+
+        public Task<T> Run<T>(Func<T> func)
+        {
+            var done = new TaskCompletionSource<T>();
+            queue.Add(() => done.SetResult(func()));
+            return done.Task;
+        }
+
+        public void Dispose() => queue.CompleteAdding();
     }
 
     [Fact]
-    public async Task TextTaskIsNotSavedWithoutTextOrVoice()
+    public async Task TextTaskIsSavedWithTextAndAVoiceAnEditedOneKeepingItsOwn()
     {
         var container = ModulePrograms.Create(new AnsweringDialogs());
         var name = ServerFixture.Unique("tts");
@@ -121,5 +147,17 @@ public class MediaTests
         Assert.False(closed);
         var tasks = await container.Resolve<IMediaGRPC>().TextControlAsync(new TextRequest { Request = "get" });
         Assert.DoesNotContain(tasks.TextTasks, t => t.Name == name);
+
+        // an edited task whose voice is not installed here is saved with its stored voice
+        var media = container.Resolve<IMediaGRPC>();
+        await media.TextControlAsync(new TextRequest { Request = "insert", TextTask = new TextTask { Name = name, Path = name, Text = "Drill", Voice = "Absent Voice", SampleRate = 22050 } });
+        // what OnDialogOpened does for an edit, less the voices it cannot list here
+        typeof(CreateTextTaskPageViewModel).GetField("mediaGRPC", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(dialog, media);
+        dialog.TextTask = (await media.TextControlAsync(new TextRequest { Request = "get" })).TextTasks.Single(t => t.Name == name);
+        dialog.Name = name + " renamed";
+        await dialog.SaveCommand.ExecuteAsync(null);
+        Assert.True(closed);
+        var saved = (await media.TextControlAsync(new TextRequest { Request = "get" })).TextTasks.Single(t => t.Path == name);
+        Assert.Equal((name + " renamed", "Absent Voice"), (saved.Name, saved.Voice));
     }
 }

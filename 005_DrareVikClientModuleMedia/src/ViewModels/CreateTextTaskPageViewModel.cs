@@ -131,8 +131,9 @@ namespace DrareVik.Client.Module.Media.ViewModels
         private async Task Save()
         {
 
-            // No voice (none installed here, or the task's voice is not) leaves nothing to speak with.
-            if (string.IsNullOrEmpty(Name) || string.IsNullOrEmpty(Text) || SelectedVoice == null) return;
+            // A new task with no voice (none installed here) has nothing to speak with; an edited task
+            // whose voice is not installed here keeps its stored voice.
+            if (string.IsNullOrEmpty(Name) || string.IsNullOrEmpty(Text) || (SelectedVoice == null && TextTask == null)) return;
 
             IsSaving = true;
 
@@ -173,7 +174,7 @@ namespace DrareVik.Client.Module.Media.ViewModels
                     Ischange = true;
                 }
 
-                if (TextTask.Voice != SelectedVoice.VoiceInfo.Name)
+                if (SelectedVoice != null && TextTask.Voice != SelectedVoice.VoiceInfo.Name)
                 {
                     names.Add("Voice");
                     TextTask.Voice = SelectedVoice.VoiceInfo.Name;

@@ -130,9 +130,10 @@ namespace DrareVik.Client.Module.Media.ViewModels
         {
 			// The index is saved before the clear, because clearing the bound collection can reset
 			// the selection. It is restored after the reload, even if the new list is shorter.
+			// The clear follows the await, so loads that overlap do not each add their libraries.
 			var index = SelectedIndex;
-            MediaLibs.Clear();
             var libs = await mediaGRPC.AllMediaLibs();
+            MediaLibs.Clear();
             // On a null result the list stays empty and the saved index is not restored.
             if (libs == null)
                 return;

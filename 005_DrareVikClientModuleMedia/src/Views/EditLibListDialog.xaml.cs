@@ -78,9 +78,9 @@ namespace DrareVik.Client.Module.Media.Views
                     MediaNodes.Add(item);
                 }
             }
-            // The selected list is built from the library's own Media objects, so an entry whose
-            // Media is null is added here as null, while the filter above skips it.
-            SelectedMedias.AddRange(mediaLib.MediaList.Select(m => m.Media));
+            // The selected list is built from the library's own Media objects; an entry whose Media
+            // is null (removed on the server) is left out, as the filter above skips it.
+            SelectedMedias.AddRange(mediaLib.MediaList.Select(m => m.Media).Where(m => m != null));
 
 
         }
