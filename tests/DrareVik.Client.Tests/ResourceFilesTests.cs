@@ -14,7 +14,7 @@ public class ResourceFilesTests
     {
         var root = new DirectoryInfo(AppContext.BaseDirectory);
         while (!File.Exists(Path.Combine(root.FullName, "Program.slnx"))) root = root.Parent;
-        var sources = Directory.GetDirectories(root.FullName, "0*")
+        var sources = Directory.GetDirectories(root.FullName).Where(d => Directory.Exists(Path.Combine(d, "src")))
             .SelectMany(d => Directory.GetFiles(Path.Combine(d, "src"), "*", SearchOption.AllDirectories))
             .Where(f => !f.EndsWith("Resource.Designer.cs")).ToList();
         string Text(string ext) => string.Join("\n", sources.Where(f => f.EndsWith(ext)).Select(File.ReadAllText));
