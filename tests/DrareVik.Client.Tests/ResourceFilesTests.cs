@@ -37,7 +37,7 @@ public class ResourceFilesTests
         Assert.Equal(zh.Order(), Dictionary("en-US").Order());
 
         var wanted = Matches(code, @"(?:FindResource|TryFindResource|GetResource|TipSomething|GetBanner)\(\s*""(?<k>[^""]+)""|Resources\[\s*""(?<k>[^""]+)""\]");
-        var onlineStatus = Regex.Match(File.ReadAllText(Path.Combine(root.FullName, "004_DrareVikClientGRPC/src/Protos/common.proto")), @"enum OnlineStatus \{(?<k>[^}]*)\}").Groups["k"].Value;
+        var onlineStatus = Regex.Match(File.ReadAllText(Path.Combine(root.FullName, "DrareVik.Client.GRPC/src/Protos/common.proto")), @"enum OnlineStatus \{(?<k>[^}]*)\}").Groups["k"].Value;
         wanted.UnionWith(Matches(onlineStatus, @"ONLINE_STATUS_(?<k>\w+)\s*=").Select(n => string.Concat(n.Split('_').Select(w => w[0] + w[1..].ToLowerInvariant()))));
         wanted.UnionWith(Matches(xaml, @"\{(?:Dynamic|Static)Resource\s+(?:ResourceKey=)?(?<k>[\w.]+)\s*\}").Except(Matches(xaml, @"x:Key=""(?<k>[^""]+)""")));
         Assert.Empty(wanted.Except(zh));
