@@ -20,7 +20,7 @@ public class ResourceFilesTests
         string Text(string ext) => string.Join("\n", sources.Where(f => f.EndsWith(ext)).Select(File.ReadAllText));
         HashSet<string> Matches(string text, string pattern) => Regex.Matches(text, pattern).Select(m => m.Groups["k"].Value).ToHashSet();
         string code = Text(".cs"), xaml = Text(".xaml");
-        var app = Path.Combine(root.FullName, "009_IPCasAPP");
+        var app = Path.Combine(root.FullName, "IPCasAPP");
 
         // (a) every key ConfigHelper reads or sets, and the language key handed to XamlLanguageConfigHelper
         var settings = XDocument.Load(Path.Combine(app, "App.config")).Descendants("add").Select(a => (string)a.Attribute("key")).ToHashSet();
