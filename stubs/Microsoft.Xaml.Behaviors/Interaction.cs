@@ -1,5 +1,5 @@
 // Stand-in for Microsoft.Xaml.Behaviors.Wpf (Interaction.Triggers, EventTrigger, InvokeCommandAction), which is not
-// served. Written from its callers (005 EditLibListDialog.xaml on Loaded, 010's volume sliders on ValueChanged): a trigger
+// served. Written from its callers (the Media module's EditLibListDialog.xaml on Loaded, the SysConfig module's volume sliders on ValueChanged): a trigger
 // on an element's event that runs the command its action is bound to. The trigger, its actions and their collections are Freezables held in
 // dependency properties, so that a binding on an action finds the element's DataContext.
 using System.Reflection;

@@ -38,9 +38,9 @@ public static class Program
         return app;
     }
 
-    /// <summary>Every 3 s, tells the login windows where the server is, as CommandHandler (002) reads it: "HPBCP", command 1,
+    /// <summary>Every 3 s, tells the login windows where the server is, as CommandHandler (DrareVik.Client.Core) reads it: "HPBCP", command 1,
     /// data length 3, a flag byte and the gRPC port, big-endian; sent to Server:MulticastGroup at Server:ListenPort (the
-    /// values of 009's App.config). A send that fails (no network) is tried again at the next beat; one after the stop is dropped.</summary>
+    /// values of IPCasAPP's App.config). A send that fails (no network) is tried again at the next beat; one after the stop is dropped.</summary>
     private static void Announce(WebApplication app)
     {
         var settings = app.Configuration.GetSection("Server");

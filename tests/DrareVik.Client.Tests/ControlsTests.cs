@@ -12,7 +12,7 @@ using Xunit;
 namespace DrareVik.Client.Tests;
 
 /// <summary>
-/// The shared dialogs of 008, driven through their view models as their windows drive them.
+/// The shared dialogs of DrareVik.Client.Controls, driven through their view models as their windows drive them.
 /// </summary>
 [Collection("Database")]
 public class ControlsTests

@@ -11,7 +11,7 @@ using Xunit;
 
 namespace DrareVik.Client.Tests;
 
-/// <summary>The gRPC clients of 004, resolved through GrpcModule, against the stand-in server.</summary>
+/// <summary>The gRPC clients of DrareVik.Client.GRPC, resolved through GrpcModule, against the stand-in server.</summary>
 public class GrpcTests
 {
     private readonly ServerFixture server = ServerFixture.Instance;

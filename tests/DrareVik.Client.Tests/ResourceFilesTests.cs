@@ -5,7 +5,7 @@ using Xunit;
 namespace DrareVik.Client.Tests;
 
 /// <summary>
-/// 009's App.config and Language dictionaries hold every key the ten folders' code and XAML look up.
+/// IPCasAPP's App.config and Language dictionaries hold every key the ten projects' code and XAML look up.
 /// </summary>
 public class ResourceFilesTests
 {

@@ -16,7 +16,7 @@ using Xunit;
 namespace DrareVik.Client.Tests;
 
 /// <summary>
-/// The program's start as App (009) sets it out, on the Prism stand-in. Without WPF these cannot run here: the modules
+/// The program's start as App (IPCasAPP) sets it out, on the Prism stand-in. Without WPF these cannot run here: the modules
 /// whose RegisterTypes names its dialog views (TimeTask, SysConfig, Media, Controls, Alarm: RegisterDialog&lt;View&gt;
 /// loads the view, a UserControl), and the view models holding WPF values or MemoryDataService, whose tree nodes hold
 /// them: LoginViewModel, MainWindowViewModel, the RealTime pages, TaskPage, the Alarm pages and dialog, TermPage,

@@ -14,8 +14,8 @@ using Xunit;
 namespace DrareVik.Client.Tests;
 
 /// <summary>
-/// The system settings page (010) against the stand-in server, its view model resolved by name as the main window
-/// binds its pages. The other 010 pages (terminals, groups, users, links, alarm log, intercom) hold or build
+/// The system settings page (DrareVik.Client.Module.SysConfig) against the stand-in server, its view model resolved by name as the main window
+/// binds its pages. The other SysConfig pages (terminals, groups, users, links, alarm log, intercom) hold or build
 /// MemoryDataService, tree nodes with WPF values, or run through Application.Current, so they cannot be built here.
 /// </summary>
 public class SysConfigTests
