@@ -182,9 +182,9 @@ namespace DrareVik.Client.Module.RealTime.ViewModels
         #region 创建播放列表按钮
         private DelegateCommand createCmd;
         public DelegateCommand CreateCmd =>
-            createCmd ?? (createCmd = new DelegateCommand(ExecuteCommandName));
+            createCmd ?? (createCmd = new DelegateCommand(ExecuteCreateCmd));
 
-        void ExecuteCommandName()
+        void ExecuteCreateCmd()
         {
             if (FilePlayNew.CreatedPlayList())
                 RefreshMenuListAndFileListView();
