@@ -232,7 +232,7 @@ namespace DrareVik.Client.Module.RealTime.ViewModels
                         MenuList.Add(menu);
 
                         //界面显示
-                        MenuListPanel.Children.Add(new MenuListItem(menu));
+                        MenuListPanel.Children.Add(menuItem);
 
                     });
                 }
@@ -455,7 +455,6 @@ namespace DrareVik.Client.Module.RealTime.ViewModels
 
         void ExecuteItemSelectCmd(TreeView treeView)
         {
-            var obj = treeView.SelectedItem;
             if (treeView.SelectedItem is TreeViewItem selectedItem)
             {
                 // Every top-level item except the selected one is collapsed, so only one branch
@@ -591,8 +590,6 @@ namespace DrareVik.Client.Module.RealTime.ViewModels
             //创建数据流通道，防止上个有喇叭或终端任务未关，占用了通道，双重保险，前面CloseExistPlayer方法会关闭
             realTimeGRPC.CreateAudioStream();
 
-            //存放要关闭的播放器
-            List<PlayTaskNode> removedList = new List<PlayTaskNode>();
             PlayTaskNode flayTaskNode = null;
             TargetType targetType = TargetType.All;
 
