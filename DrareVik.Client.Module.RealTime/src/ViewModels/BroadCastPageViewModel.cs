@@ -117,8 +117,7 @@ public partial class BroadCastPageViewModel : ObservableObject
 
             // The scalar runs from 0 to 1 and is shown as 0 to 100. For example, 0.735 becomes 73,
             // because the cast truncates.
-            var volume = (int)(SelectedDevice.AudioEndpointVolume.MasterVolumeLevelScalar * 100);
-            return volume;
+            return (int)(SelectedDevice.AudioEndpointVolume.MasterVolumeLevelScalar * 100);
         }
         set
         {

@@ -66,8 +66,7 @@ public partial class MediaPlayPageRemoteViewModel : ObservableObject
         {
             // Each reload creates fresh nodes, so every ShowFiles value resets to the node's
             // initial state.
-            var mediaLibNode = new MediaLibNodeRemote(medialib);
-            MediaLibs.Add(mediaLibNode);
+            MediaLibs.Add(new MediaLibNodeRemote(medialib));
         }
     }
 

@@ -83,8 +83,7 @@ internal partial class TextTaskPageViewModel : ObservableObject
         {
             // Deletion only proceeds on an explicit true. Both cancel and a null result leave the
             // item.
-            bool? bl = ConfirmDialog.Confirm(Application.Current.FindResource("DelTaskTx").ToString());
-            if (bl != true) return;
+            if (ConfirmDialog.Confirm(Application.Current.FindResource("DelTaskTx").ToString()) != true) return;
 
             var reply = await mediaGRPC.TextControlAsync(new TextRequest { Request = "delete", TextTask = text });
 
@@ -201,8 +200,7 @@ internal partial class TextTaskPageViewModel : ObservableObject
         }
         else
         {
-            int priority = int.Parse(configs[0].Value);
-            remoteTaskInfo.Priority = priority;
+            remoteTaskInfo.Priority = int.Parse(configs[0].Value);
         }
         // Each pass clears the node at index 0 and steps back, so the loop only ends once
         // CheckedTreeNodes is empty. Targets were already copied into remoteTaskInfo, so clearing
