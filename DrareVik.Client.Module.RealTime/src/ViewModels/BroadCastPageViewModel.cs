@@ -501,13 +501,13 @@ public partial class BroadCastPageViewModel : ObservableObject
             RecardUIControl();
         }
 
-        var f = DateTime.Now - saveStartTime;
+        var elapsed = DateTime.Now - saveStartTime;
         writer?.Write(e.Buffer, 0, e.BytesRecorded);
 
         // TimeSpan.Minutes is only the minutes part (0–59), so a new file starts once 11 whole
         // minutes have passed. Hours never roll past 59 minutes here, because the file is split
         // first.
-        if (f.Minutes > 10)
+        if (elapsed.Minutes > 10)
         {
             saveStartTime = DateTime.Now;
             // The old writer must be disposed before CreateNewFile, because CreateNewFile moves
@@ -525,11 +525,11 @@ public partial class BroadCastPageViewModel : ObservableObject
         // user. Its last step hides the tag.
         while (IsSaveRecordFile)
         {
-            var s = DateTime.Now - saveStartTime;
+            var elapsed = DateTime.Now - saveStartTime;
             // This is true only in the first 100 ms of each second of elapsed time. With a 100 ms
             // poll, the indicator therefore blinks about once a second, and the tag shows the
             // elapsed time as minutes:seconds.
-            if (s.Milliseconds / 100 == 0)
+            if (elapsed.Milliseconds / 100 == 0)
             {
                 if (RecordStatus == Visibility.Visible)
                 {
@@ -540,7 +540,7 @@ public partial class BroadCastPageViewModel : ObservableObject
                     RecordStatus = Visibility.Visible;
                 }
 
-                RecordedTag = " ：" + s.ToString(@"mm\:ss");
+                RecordedTag = " ：" + elapsed.ToString(@"mm\:ss");
             }
 
             await Task.Delay(100);

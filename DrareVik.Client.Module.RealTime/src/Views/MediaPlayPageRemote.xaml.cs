@@ -36,7 +36,7 @@ public partial class MediaPlayPageRemote : UserControl
             Source = sender
         };
         // Assumes the sender is a FrameworkElement; any other sender throws here.
-        var parent = sender as FrameworkElement;
-        parent.RaiseEvent(eventArg);
+        var element = sender as FrameworkElement;
+        element.RaiseEvent(eventArg);
     }
 }
