@@ -123,12 +123,12 @@ internal partial class TaskListViewModel : ObservableObject
             // The node is removed locally right after the stop is sent, without waiting for a
             // server reply. ToList takes a copy so removing does not change the sequence being
             // looped over.
-            var errTasks = RemotePlayTaskNodes.Where(p => p.TaskId == obj.TaskId).ToList();
-            foreach (var err in errTasks)
+            var stoppedTasks = RemotePlayTaskNodes.Where(p => p.TaskId == obj.TaskId).ToList();
+            foreach (var stopped in stoppedTasks)
             {
                 try
                 {
-                    RemotePlayTaskNodes.Remove(err);
+                    RemotePlayTaskNodes.Remove(stopped);
                 }
                 catch { }
             }
