@@ -62,7 +62,7 @@ public partial class AlarmTaskPageViewModel : ObservableObject
         ServiceLocator.GetService<IEventAggregator>().GetEvent<LanguageChangeEvent>().Subscribe(() =>
         {
             if (SelectedTask is not null)
-                ControlDesc = SelectedTask.SetControlDesc();
+                ControlDesc = SelectedTask.GetControlDesc();
         });
 
         // Fire-and-forget first load; exceptions from it are not observed here.
@@ -77,7 +77,7 @@ public partial class AlarmTaskPageViewModel : ObservableObject
             SetProperty(ref _selectedTask, value);
             // A null selection keeps the previous control description and target list on screen.
             if (value is null) return;
-            ControlDesc = value.SetControlDesc();
+            ControlDesc = value.GetControlDesc();
             GroupOrTerm.Clear();
             GroupOrTerm.AddRange(value.GetTermList());
         }

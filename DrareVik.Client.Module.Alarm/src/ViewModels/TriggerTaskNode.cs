@@ -83,7 +83,7 @@ public class TriggerTaskNode : BindableBase, IComparable<TriggerTaskNode>
     /// Builds a multi-line localized summary, one "label: value" per line, each line ending in a
     /// newline. A null task gives an empty string.
     /// </summary>
-    public string SetControlDesc()
+    public string GetControlDesc()
     {
         if (TriggerTask == null)
             return "";
