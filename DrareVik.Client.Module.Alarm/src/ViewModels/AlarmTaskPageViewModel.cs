@@ -104,8 +104,7 @@ public partial class AlarmTaskPageViewModel : ObservableObject
     {
         // EditTask is called with null to create a new task and returns true only when something
         // was saved, so the list reloads only then.
-        var isedited = TiggerTaskCreate.EditTask(null);
-        if (isedited)
+        if (TiggerTaskCreate.EditTask(null))
             await ReadPage();
     }
 
