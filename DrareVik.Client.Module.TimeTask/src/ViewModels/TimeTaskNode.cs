@@ -25,11 +25,11 @@ public class TimeTaskNode : BindableBase, IComparable<TimeTaskNode>
 
     public string[] RunStatusCollection;
 
-    public TimeTaskNode(TimeTaskStatus ringTask, Action<TimeTaskCommand>? CommandDelgate)
+    public TimeTaskNode(TimeTaskStatus status, Action<TimeTaskCommand>? CommandDelgate)
     {
         try
         {
-            timeTaskStatus = ringTask;
+            timeTaskStatus = status;
             // A null delegate keeps the property null rather than overwriting it.
             if (CommandDelgate != null)
                 this.CommandDelgate = CommandDelgate;
