@@ -63,21 +63,21 @@ public class TimeTaskData : BindableBase
         await ringGRPC.UpdateTaskStatus(UpdateStatusHandler);
     }
 
-    private void UpdateStatusHandler(TimeTaskControlReply obj)
+    private void UpdateStatusHandler(TimeTaskControlReply reply)
     {
         // UI线程调用
-        Application.Current.Dispatcher.Invoke(() => MergeStatus(obj));
+        Application.Current.Dispatcher.Invoke(() => MergeStatus(reply));
     }
 
     /// <summary>
     /// Merges a status reply into TimeTaskNodes (on the UI thread): tasks gone from the reply are
     /// removed, known ones updated in place, new ones of this user added; then the list is sorted.
     /// </summary>
-    internal void MergeStatus(TimeTaskControlReply obj)
+    internal void MergeStatus(TimeTaskControlReply reply)
     {
         // 删除TimeTaskNodes中不存在于TimeTaskStatus中的任务
         // Matched by task Id, so a task whose status changed stays the same node (and stays selected).
-        var removedStatus = TimeTaskNodes.Select(ttn => ttn.TimeTaskStatus).Where(s => !obj.Status.Any(o => o.TimeTask.Id == s.TimeTask.Id)).ToList();
+        var removedStatus = TimeTaskNodes.Select(ttn => ttn.TimeTaskStatus).Where(s => !reply.Status.Any(o => o.TimeTask.Id == s.TimeTask.Id)).ToList();
         foreach (var item in removedStatus)
         {
             // A missing match yields null, and removing null from the collection removes
@@ -87,7 +87,7 @@ public class TimeTaskData : BindableBase
         }
 
         //更新TimeTaskNodes中已存在于TimeTaskStatus中的任务的Status
-        foreach (var item in obj.Status)
+        foreach (var item in reply.Status)
         {
             var TTN = TimeTaskNodes
                 .FirstOrDefault(TTN => TTN.TimeTask.Id == item.TimeTask.Id);
