@@ -105,8 +105,7 @@ namespace DrareVik.Client.Module.TimeTask.Views
             var e2 = new MouseWheelEventArgs(e.MouseDevice, e.Timestamp, e.Delta);
             e2.RoutedEvent = MouseWheelEvent;
             e2.Source = sender;
-            var parent = (sender as FrameworkElement);
-            parent.RaiseEvent(e2);
+            (sender as FrameworkElement).RaiseEvent(e2);
         }
         #endregion
     }
