@@ -136,9 +136,9 @@ public partial class TimeSettingDialogViewModel : ObservableObject, IDialogAware
             TimeLimit = TimeTaskInfo.TimeLimit;
             // StopTime holds seconds; dividing by 3600 and taking remainders splits it back into
             // parts. Example: 3725 gives 1 h, 2 min, 5 s.
-            DurationHour = (int)(TimeTaskInfo.StopTime / 3600);
-            DurationMinute = (int)(TimeTaskInfo.StopTime % 3600 / 60);
-            DurationSecond = (int)(TimeTaskInfo.StopTime % 3600 % 60);
+            DurationHour = TimeTaskInfo.StopTime / 3600;
+            DurationMinute = TimeTaskInfo.StopTime % 3600 / 60;
+            DurationSecond = TimeTaskInfo.StopTime % 3600 % 60;
             if ((TimeTaskInfo.RepeadWeekDays & 0x01) != 0) //星期一
                 Monday = true;
             if ((TimeTaskInfo.RepeadWeekDays & 0x02) != 0) //星期二
