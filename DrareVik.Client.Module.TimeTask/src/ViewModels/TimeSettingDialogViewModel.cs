@@ -4,6 +4,7 @@ using Prism.Services.Dialogs;
 using DrareVik.Client.Core.BaseControl;
 using DrareVik.Client.Core.Utils;
 using DrareVik.Client.GRPC;
+using DrareVik.Client.Module.TimeTask.Models;
 using DrareVik.Protobuf;
 using System;
 using System.Windows;
@@ -139,19 +140,19 @@ public partial class TimeSettingDialogViewModel : ObservableObject, IDialogAware
             DurationHour = TimeTaskInfo.StopTime / 3600;
             DurationMinute = TimeTaskInfo.StopTime % 3600 / 60;
             DurationSecond = TimeTaskInfo.StopTime % 3600 % 60;
-            if ((TimeTaskInfo.RepeadWeekDays & 0x01) != 0) //星期一
+            if ((TimeTaskInfo.RepeadWeekDays & (int)Day.Monday) != 0) //星期一
                 Monday = true;
-            if ((TimeTaskInfo.RepeadWeekDays & 0x02) != 0) //星期二
+            if ((TimeTaskInfo.RepeadWeekDays & (int)Day.Tuesday) != 0) //星期二
                 Tuesday = true;
-            if ((TimeTaskInfo.RepeadWeekDays & 0x04) != 0) //星期三
+            if ((TimeTaskInfo.RepeadWeekDays & (int)Day.Wednesday) != 0) //星期三
                 Wednesday = true;
-            if ((TimeTaskInfo.RepeadWeekDays & 0x08) != 0) //星期四
+            if ((TimeTaskInfo.RepeadWeekDays & (int)Day.Thursday) != 0) //星期四
                 Thursday = true;
-            if ((TimeTaskInfo.RepeadWeekDays & 0x10) != 0) //星期五
+            if ((TimeTaskInfo.RepeadWeekDays & (int)Day.Friday) != 0) //星期五
                 Friday = true;
-            if ((TimeTaskInfo.RepeadWeekDays & 0x20) != 0) //星期六
+            if ((TimeTaskInfo.RepeadWeekDays & (int)Day.Saturday) != 0) //星期六
                 Saturday = true;
-            if ((TimeTaskInfo.RepeadWeekDays & 0x40) != 0) //星期日
+            if ((TimeTaskInfo.RepeadWeekDays & (int)Day.Sunday) != 0) //星期日
                 Sunday = true;
             NotContinue = TimeTaskInfo.NotContinue;
             // A task with any weekday bit set opens in repeat mode. Assigning false here would
@@ -394,8 +395,8 @@ public partial class TimeSettingDialogViewModel : ObservableObject, IDialogAware
         // Weekday bitmask with Monday as bit 0 through Sunday as bit 6, the same layout
         // OnDialogOpened decodes. Example: Monday, Wednesday and Friday give 0x01 + 0x04 + 0x10 =
         // 0x15 (21).
-        int weekDay = (Monday ? 0x01 : 0x00) + (Tuesday ? 0x02 : 0x00) + (Wednesday ? 0x04 : 0x00) + (Thursday ? 0x08 : 0x00) +
-                      (Friday ? 0x10 : 0x00) + (Saturday ? 0x20 : 0x00) + (Sunday ? 0x40 : 0x00);
+        int weekDay = (Monday ? (int)Day.Monday : 0x00) + (Tuesday ? (int)Day.Tuesday : 0x00) + (Wednesday ? (int)Day.Wednesday : 0x00) + (Thursday ? (int)Day.Thursday : 0x00) +
+                      (Friday ? (int)Day.Friday : 0x00) + (Saturday ? (int)Day.Saturday : 0x00) + (Sunday ? (int)Day.Sunday : 0x00);
 
         var activeTime = Convert.ToDateTime($"{ActiveHour}:{ActiveMinute}:{ActiveSecond}");
         // Duration in whole seconds, the unit written to StopTime and split apart on open.
