@@ -401,15 +401,15 @@ namespace DrareVik.Client.Module.TimeTask.ViewModels
 
         public List<string> getWeeks()
         {
-            List<string> tem=new List<string>();
-            tem.Add(Application.Current.FindResource("WeekMonTx") as string);
-            tem.Add(Application.Current.FindResource("WeekTueTx") as string);
-            tem.Add(Application.Current.FindResource("WeekWedTx") as string);
-            tem.Add(Application.Current.FindResource("WeekThurTx") as string);
-            tem.Add(Application.Current.FindResource("WeekFirTx") as string);
-            tem.Add(Application.Current.FindResource("WeekSatTx") as string);
-            tem.Add(Application.Current.FindResource("WeekSunTx") as string);
-            return tem;
+            List<string> weeks=new List<string>();
+            weeks.Add(Application.Current.FindResource("WeekMonTx") as string);
+            weeks.Add(Application.Current.FindResource("WeekTueTx") as string);
+            weeks.Add(Application.Current.FindResource("WeekWedTx") as string);
+            weeks.Add(Application.Current.FindResource("WeekThurTx") as string);
+            weeks.Add(Application.Current.FindResource("WeekFirTx") as string);
+            weeks.Add(Application.Current.FindResource("WeekSatTx") as string);
+            weeks.Add(Application.Current.FindResource("WeekSunTx") as string);
+            return weeks;
         }
         public string getstartData()
         {
