@@ -89,9 +89,9 @@ namespace DrareVik.Client.Database.Entity
         /// <summary>
         /// Created on first use and then reused.
         /// </summary>
-        public DelegateCommand PlayFile => _playFile ?? (_playFile = new DelegateCommand(ExecuteCommandName));
+        public DelegateCommand PlayFile => _playFile ?? (_playFile = new DelegateCommand(ExecutePlayFile));
 
-        void ExecuteCommandName()
+        void ExecutePlayFile()
         {
             // Without a handler set, the command does nothing.
             PlayFileDelegate?.Invoke(this.MediaPlayList, this);
