@@ -4,5 +4,5 @@ namespace DrareVik.Client.Database.Service;
 
 public interface IBaseService
 {
-    IRepository<T> CreateService<T>() where T : class, new();
+    IRepository<T> CreateRepository<T>() where T : class, new();
 }

@@ -34,9 +34,9 @@ public class BaseService : IBaseService
     #region ʵķ
 
     /// <summary>
-    /// <see cref="IBaseService.CreateService{T}"/>
+    /// <see cref="IBaseService.CreateRepository{T}"/>
     /// </summary>
-    public IRepository<T> CreateService<T>() where T : class, new()
+    public IRepository<T> CreateRepository<T>() where T : class, new()
     {
         return _repositoryFactory.CreateRepository<T>(_myDbContext);
     }

@@ -19,7 +19,7 @@ public class BroadcastStudioFileService : BaseService, IBroadcastStudioFileServi
     /// <param name="ipcastContext">ݿ<</param>
     public BroadcastStudioFileService(IRepositoryFactory repositoryFactory, Context ipcastContext) : base(repositoryFactory, ipcastContext)
     {
-        broadcastStudioFileDao = CreateService<TextPlayFile>();
+        broadcastStudioFileDao = CreateRepository<TextPlayFile>();
     }
 
     #endregion ˷

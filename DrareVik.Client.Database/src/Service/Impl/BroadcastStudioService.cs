@@ -19,7 +19,7 @@ public class BroadcastStudioService : BaseService, IBroadcastStudioService
     /// <param name="ipcastContext">ݿ<</param>
     public BroadcastStudioService(IRepositoryFactory repositoryFactory, Context ipcastContext) : base(repositoryFactory, ipcastContext)
     {
-        broadcastStudioDao = CreateService<TextPlay>();
+        broadcastStudioDao = CreateRepository<TextPlay>();
     }
 
     #endregion ˷

@@ -19,7 +19,7 @@ public class BroadcastStudioTermService : BaseService, IBroadcastStudioTermServi
     /// <param name="ipcastContext">ݿ<</param>
     public BroadcastStudioTermService(IRepositoryFactory repositoryFactory, Context ipcastContext) : base(repositoryFactory, ipcastContext)
     {
-        broadcastStudioTermDao = CreateService<TextPlayTerm>();
+        broadcastStudioTermDao = CreateRepository<TextPlayTerm>();
     }
 
     #endregion ˷

@@ -20,7 +20,7 @@ public class FilePlayFileService : BaseService, IFilePlayFileService
     /// <param name="ipcastContext">ݿ<</param>
     public FilePlayFileService(IRepositoryFactory repositoryFactory, Context ipcastContext) : base(repositoryFactory, ipcastContext)
     {
-        filePlayFileDao = CreateService<MediaPlayFile>();
+        filePlayFileDao = CreateRepository<MediaPlayFile>();
     }
 
     #endregion ˷

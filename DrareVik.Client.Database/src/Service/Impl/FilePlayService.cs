@@ -23,8 +23,8 @@ public class FilePlayService : BaseService, IFilePlayService
     /// <param name="ipcasContext">ݿ<</param>
     public FilePlayService(IRepositoryFactory repositoryFactory, ClientContext ipcasContext) : base(repositoryFactory, ipcasContext)
     {
-        filePlayDao = CreateService<MediaPlayList>();
-        filePlayFileDao = CreateService<MediaPlayFile>();
+        filePlayDao = CreateRepository<MediaPlayList>();
+        filePlayFileDao = CreateRepository<MediaPlayFile>();
         IpcasContext = ipcasContext;
     }
 

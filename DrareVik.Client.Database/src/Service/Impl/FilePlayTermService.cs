@@ -20,7 +20,7 @@ public class FilePlayTermService : BaseService, IFilePlayTermService
     /// <param name="ipcastContext">ݿ<</param>
     public FilePlayTermService(IRepositoryFactory repositoryFactory, Context ipcastContext) : base(repositoryFactory, ipcastContext)
     {
-        filePlayTermDao = CreateService<MediaPlayTerm>();
+        filePlayTermDao = CreateRepository<MediaPlayTerm>();
     }
 
     #endregion ˷

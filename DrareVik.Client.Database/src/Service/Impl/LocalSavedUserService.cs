@@ -14,7 +14,7 @@ public class LocalSavedUserService : BaseService, ILocalSavedUserService
 
     public LocalSavedUserService(IRepositoryFactory repositoryFactory, Context context) : base(repositoryFactory, context) 
     {
-        localSavedUserDao = CreateService<LocalSavedUser>();
+        localSavedUserDao = CreateRepository<LocalSavedUser>();
     }
 
     public List<LocalSavedUser> All()

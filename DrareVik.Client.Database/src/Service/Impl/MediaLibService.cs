@@ -20,7 +20,7 @@ public class MediaLibService : BaseService, IMediaLibService
     /// <param name="ipcastContext">ݿ<</param>
     public MediaLibService(IRepositoryFactory repositoryFactory, Context ipcastContext) : base(repositoryFactory, ipcastContext)
     {
-        mediaLibDao = CreateService<MediaLib>();
+        mediaLibDao = CreateRepository<MediaLib>();
     }
 
     #endregion ˷

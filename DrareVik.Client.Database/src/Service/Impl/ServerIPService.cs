@@ -22,7 +22,7 @@ public class ServerIPService : BaseService, IServerIPService
     /// <param name="context">ݿ<</param>
     public ServerIPService(IRepositoryFactory repositoryFactory, Context context)  : base(repositoryFactory, context)
     {
-        serverIPDao = CreateService<ServerIP>();
+        serverIPDao = CreateRepository<ServerIP>();
     }
 
     #endregion ˷

@@ -25,7 +25,7 @@ public class TextService : BaseService, ITextService
     /// <param name="repositoryFactory">ݿ⹫</param>
     public TextService(IRepositoryFactory repositoryFactory, Context context) : base(repositoryFactory, context)
     {
-        service = CreateService<Text>();
+        service = CreateRepository<Text>();
         this.context = context;
     }
 
