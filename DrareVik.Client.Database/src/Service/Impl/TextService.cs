@@ -12,7 +12,7 @@ public class TextService : BaseService, ITextService
     /// <summary>
     /// IPCASݷ
     /// </summary>
-    private IRepository<Text> service;
+    private IRepository<Text> textDao;
 
     /// <summary>
     ///  ݿ
@@ -25,7 +25,7 @@ public class TextService : BaseService, ITextService
     /// <param name="repositoryFactory">ݿ⹫</param>
     public TextService(IRepositoryFactory repositoryFactory, Context context) : base(repositoryFactory, context)
     {
-        service = CreateRepository<Text>();
+        textDao = CreateRepository<Text>();
         this.context = context;
     }
 
@@ -41,7 +41,7 @@ public class TextService : BaseService, ITextService
         {
             text.CreateTime = DateTime.Now;
             text.UpdateTime = DateTime.Now;
-            return service.Add(text, true);
+            return textDao.Add(text, true);
         }
         catch
         {
@@ -58,7 +58,7 @@ public class TextService : BaseService, ITextService
     {
         try
         {
-            service.Delete(text, true);
+            textDao.Delete(text, true);
             return true;
         }
         catch
@@ -73,7 +73,7 @@ public class TextService : BaseService, ITextService
     /// <returns>ݿϢ</returns>
     public IQueryable<Text> GetAll()
     {
-        return service.GetAll();
+        return textDao.GetAll();
     }
 
     /// <summary>
@@ -82,14 +82,14 @@ public class TextService : BaseService, ITextService
     /// <param name="text">ݶ</param>
     public void Save(Text text)
     {
-        var current = service.TrackEntities.FirstOrDefault(t => t.Id == text.Id);
+        var current = textDao.TrackEntities.FirstOrDefault(t => t.Id == text.Id);
         if (current != null)
         {
             current.TextPart = text.TextPart;
             current.Rate = text.Rate;
             current.Voice = text.Voice;
             current.UpdateTime = DateTime.Now;
-            service.SaveChanges();
+            textDao.SaveChanges();
         }
     }
 
@@ -99,7 +99,7 @@ public class TextService : BaseService, ITextService
     /// <param name="text">ݶ</param>
     public void SaveChange(Text text)
     {
-        service.SaveChanges();
+        textDao.SaveChanges();
     }
 
     #endregion TextServiceʵʷ
