@@ -10,5 +10,5 @@ public interface IMediaLibService
     void Delete(MediaLib mediaLib);
     MediaLib GetById(int id);
     MediaLib GetByName(string name);
-    MediaLib GetCapturedDirectory(string libName, int id);
+    MediaLib GetCapturedDirectory(string libName, int userId);
 }

@@ -60,9 +60,9 @@ public class MediaLibService : BaseService, IMediaLibService
     }
 
     //ɼĿ¼
-    public MediaLib GetCapturedDirectory(string libName, int id)
+    public MediaLib GetCapturedDirectory(string libName, int userId)
     {
-        var fileLib = mediaLibDao.FirstOrDefault(l => l.Name == libName && l.UserId == id);
+        var fileLib = mediaLibDao.FirstOrDefault(l => l.Name == libName && l.UserId == userId);
         return fileLib;
     }
 }
