@@ -85,9 +85,8 @@ public class FilePlayService : BaseService, IFilePlayService
 
         try
         {
-            var count = filePlayDao.Entities.Count();
-            filePlay.Order = count + 1;
-            var mpl = filePlayDao.Add(filePlay, true);
+            filePlay.Order = filePlayDao.Entities.Count() + 1;
+            filePlayDao.Add(filePlay, true);
         }
         catch
         {
@@ -113,8 +112,6 @@ public class FilePlayService : BaseService, IFilePlayService
     /// <returns>Play list collection.</returns>
     public List<MediaPlayList> All()
     {
-        var all = filePlayDao.Entities.Include(play => play.Files.OrderBy(f => f.Order)).OrderBy(p => p.Order);
-
-        return all.ToList();
+        return filePlayDao.Entities.Include(play => play.Files.OrderBy(f => f.Order)).OrderBy(p => p.Order).ToList();
     }
 }

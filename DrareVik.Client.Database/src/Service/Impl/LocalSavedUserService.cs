@@ -48,8 +48,7 @@ public class LocalSavedUserService : BaseService, ILocalSavedUserService
     /// <returns>Login status</returns>
     public  bool Login(string userName, string password)
     {
-        var has = localSavedUserDao.Any(u => u.Name == userName && u.Password == password);
-        return has;
+        return localSavedUserDao.Any(u => u.Name == userName && u.Password == password);
     }
 
     /// <summary>
@@ -83,9 +82,8 @@ public class LocalSavedUserService : BaseService, ILocalSavedUserService
                     localSavedUserDao.Update(localSavedUser, true);
                 }
             }
-            catch (Exception e) 
+            catch (Exception) 
             {
-                _ = e;
                 localSavedUserDao.Rollback();
             }
         }

@@ -35,8 +35,7 @@ public class MediaLibService : BaseService, IMediaLibService
 
     public MediaLib Add(MediaLib item)
     {
-        var mediaLib = mediaLibDao.Add(item, true);
-        return mediaLib;
+        return mediaLibDao.Add(item, true);
     }
 
     public void Update(MediaLib mediaLib)
@@ -62,7 +61,6 @@ public class MediaLibService : BaseService, IMediaLibService
     //ɼĿ¼
     public MediaLib GetCapturedDirectory(string libName, int userId)
     {
-        var fileLib = mediaLibDao.FirstOrDefault(l => l.Name == libName && l.UserId == userId);
-        return fileLib;
+        return mediaLibDao.FirstOrDefault(l => l.Name == libName && l.UserId == userId);
     }
 }

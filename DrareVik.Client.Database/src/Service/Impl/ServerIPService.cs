@@ -45,8 +45,7 @@ public class ServerIPService : BaseService, IServerIPService
     {
         try
         {
-            var all = serverIPDao.GetAll();
-            return all.ToList();
+            return serverIPDao.GetAll().ToList();
         }
         catch
         {
