@@ -20,7 +20,7 @@ public class MediaLibService : BaseService, IMediaLibService
     /// <param name="ipcastContext">ݿ<</param>
     public MediaLibService(IRepositoryFactory repositoryFactory, Context ipcastContext) : base(repositoryFactory, ipcastContext)
     {
-        mediaLibDao = CreateService<MediaLib>();
+        mediaLibDao = CreateRepository<MediaLib>();
     }
 
     #endregion ˷
@@ -35,8 +35,7 @@ public class MediaLibService : BaseService, IMediaLibService
 
     public MediaLib Add(MediaLib item)
     {
-        var mediaLib = mediaLibDao.Add(item, true);
-        return mediaLib;
+        return mediaLibDao.Add(item, true);
     }
 
     public void Update(MediaLib mediaLib)
@@ -60,9 +59,8 @@ public class MediaLibService : BaseService, IMediaLibService
     }
 
     //ɼĿ¼
-    public MediaLib GetCapturedDirectory(string libName, int id)
+    public MediaLib GetCapturedDirectory(string libName, int userId)
     {
-        var fileLib = mediaLibDao.FirstOrDefault(l => l.Name == libName && l.UserId == id);
-        return fileLib;
+        return mediaLibDao.FirstOrDefault(l => l.Name == libName && l.UserId == userId);
     }
 }
