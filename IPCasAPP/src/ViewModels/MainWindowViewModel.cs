@@ -125,9 +125,9 @@ public partial class MainWindowViewModel : ObservableObject
     ///  窗体关闭事件命令
     /// </summary>
     public DelegateCommand Unloaded =>
-        unloaded ?? (unloaded = new DelegateCommand(ExecuteCommandName));
+        unloaded ?? (unloaded = new DelegateCommand(ExecuteUnloaded));
 
-    void ExecuteCommandName()
+    void ExecuteUnloaded()
     { 
     }
 
@@ -170,9 +170,9 @@ public partial class MainWindowViewModel : ObservableObject
 
     void ExecuteExitSystem()
     {
-        var t = ConfirmDialog.Confirm(DialogType.Exit);
+        var result = ConfirmDialog.Confirm(DialogType.Exit);
         // Only an explicit yes shuts down; a null or false result keeps the app running.
-        if (t == true)
+        if (result == true)
         {
             Application.Current.Shutdown();
         }
