@@ -36,10 +36,10 @@ namespace IPCasAPP.Views
             // move this borderless window.
             this.Loaded += (s, e) =>
             {
-                _backgroud.MouseDown += (x, y) =>
+                _backgroud.MouseDown += (sender, args) =>
                 {
                     // DragMove throws unless the left button is pressed, hence the check.
-                    if (y.LeftButton == System.Windows.Input.MouseButtonState.Pressed)
+                    if (args.LeftButton == System.Windows.Input.MouseButtonState.Pressed)
                     {
                         this.DragMove();
                     }
@@ -53,8 +53,8 @@ namespace IPCasAPP.Views
         {
             // Closes the whole application only when the user confirms; cancelling or closing the
             // dialog keeps the login open.
-            var r = DrareVik.Client.Core.BaseControl.ConfirmDialog.Confirm(type: DrareVik.Client.Core.BaseControl.ConfirmDialog.DialogType.Exit);
-            if (r != true) return;
+            var result = DrareVik.Client.Core.BaseControl.ConfirmDialog.Confirm(type: DrareVik.Client.Core.BaseControl.ConfirmDialog.DialogType.Exit);
+            if (result != true) return;
 
             Application.Current.Shutdown();
         }
@@ -89,11 +89,11 @@ namespace IPCasAPP.Views
         {
             Application.Current.Dispatcher.Invoke(() =>
             {
-                MainWindow login = containerProvider.Resolve<MainWindow>();
+                MainWindow mainWindow = containerProvider.Resolve<MainWindow>();
                 // The main window is set before closing the login so the application does not shut
                 // down on losing its last main window.
-                Application.Current.MainWindow = login;
-                login.Show();
+                Application.Current.MainWindow = mainWindow;
+                mainWindow.Show();
                 Close();
             });
         }
