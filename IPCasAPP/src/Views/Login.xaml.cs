@@ -20,8 +20,6 @@ namespace IPCasAPP.Views
 
         public Login(IContainerProvider containerProvider)
         {
-            string? t = Assembly.GetExecutingAssembly().GetName().Version.ToString();
-
             InitializeComponent();
 
             // The window's view model, and the events its commands answer (no behaviours library here).
