@@ -22,7 +22,7 @@ namespace IPCasAPP.Views
         {
             InitializeComponent();
 
-            // The window's view model, and the events its commands answer (no behaviours library here).
+            // The window's view model, and the events its commands answer.
             var viewModel = containerProvider.Resolve<LoginViewModel>();
             DataContext = viewModel;
             Loaded += (s, e) => viewModel.LoadedCommand.Execute(passwordBox);
