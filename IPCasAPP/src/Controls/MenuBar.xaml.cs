@@ -134,11 +134,11 @@ public partial class MenuBar : UserControl
         currentMenu.Background = MainMenuColor;
         if (currentMenu.HasItems)
         {
-            foreach (var temp in currentMenu.Items)
+            foreach (var child in currentMenu.Items)
             {
                 // Assumes every child is a MenuItem; a separator or other element would give null
                 // and throw.
-                var item = temp as MenuItem;
+                var item = child as MenuItem;
                 item.Background = MainMenuColor;
             }
         }
