@@ -33,7 +33,6 @@ public partial class MenuBar : UserControl
     }
     private void Exit_Click(object sender, RoutedEventArgs e)
     { 
-        var win = Window.GetWindow(this);
         var result = ConfirmDialog.Confirm(ConfirmDialog.DialogType.Exit);
         if (result != true) return;
         Application.Current.Shutdown();
