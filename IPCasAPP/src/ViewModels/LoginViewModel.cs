@@ -161,8 +161,7 @@ namespace IPCasAPP.ViewModels {
                                 int dataLen = CommandHandler.GetDataLen(recData);
                                 if (dataLen == 3) {
                                     byte[] data = CommandHandler.GetData(recData);
-                                    byte[] datas = data[1..3];
-                                    rpcPort = CommandHandler.Convert2bitBack(datas);
+                                    rpcPort = CommandHandler.Convert2bitBack(data[1..3]);
                                 }
 
                             } catch {
@@ -302,8 +301,7 @@ namespace IPCasAPP.ViewModels {
                 Users.Add(local);
             }
             //获取最后一次登录用户
-            string LastLogin = ConfigHelper.ReadKey("LastLogin");
-            int last = Convert.ToInt32(LastLogin);
+            int last = Convert.ToInt32(ConfigHelper.ReadKey("LastLogin"));
             if (Users != null && Users.Count > 0) {
                 this.passwordBox = passwordBox;
                 if (last < Users.Count) {
