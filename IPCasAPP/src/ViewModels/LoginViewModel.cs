@@ -343,8 +343,8 @@ namespace IPCasAPP.ViewModels {
         /// 输入密码框输入事件
         /// </summary>
         private void PasswordBox_PasswordChanged(object sender, RoutedEventArgs e) {
-            var b = sender as PasswordBox;
-            Password = b.Password;
+            var box = sender as PasswordBox;
+            Password = box.Password;
         }
 
         private PasswordBox passwordBox;
