@@ -59,7 +59,7 @@ namespace IPCasAPP
         /// </summary>
         protected override void OnStartup(StartupEventArgs e)
         {
-            var r = SingleInstanceHelper.ApplicationActivator.LaunchOrReturn(otherInstance =>
+            var isFirstInstance = SingleInstanceHelper.ApplicationActivator.LaunchOrReturn(otherInstance =>
             {
                 MainWindow.Show();
                 MainWindow.WindowState = WindowState.Normal;
@@ -68,7 +68,7 @@ namespace IPCasAPP
 
             }, e.Args);
 
-            if (r == false)
+            if (isFirstInstance == false)
             {
                 Shutdown();
                 return;
@@ -145,15 +145,15 @@ namespace IPCasAPP
             // The login window becomes the main window because CreateShell returns null.
             Current.MainWindow = login;
 
-            DirectoryInfo d = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory + "Database");
-            if (!d.Exists)
+            DirectoryInfo databaseDir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory + "Database");
+            if (!databaseDir.Exists)
             {
-                d.Create();
+                databaseDir.Create();
             }
             // The file name checked here must match the one the Context connects to, or the
             // database is never created.
-            FileInfo f = new FileInfo(AppDomain.CurrentDomain.BaseDirectory + "Database/Client-Database.db");
-            if (!f.Exists)
+            FileInfo databaseFile = new FileInfo(AppDomain.CurrentDomain.BaseDirectory + "Database/Client-Database.db");
+            if (!databaseFile.Exists)
             {
                 Context context = ServiceLocator.Services.Resolve<Context>();
                 // EnsureCreated builds the schema only when the database does not exist; it does
