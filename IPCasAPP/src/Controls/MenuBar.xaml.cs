@@ -33,7 +33,6 @@ public partial class MenuBar : UserControl
     }
     private void Exit_Click(object sender, RoutedEventArgs e)
     { 
-        var win = Window.GetWindow(this);
         var result = ConfirmDialog.Confirm(ConfirmDialog.DialogType.Exit);
         if (result != true) return;
         Application.Current.Shutdown();
@@ -134,11 +133,11 @@ public partial class MenuBar : UserControl
         currentMenu.Background = MainMenuColor;
         if (currentMenu.HasItems)
         {
-            foreach (var temp in currentMenu.Items)
+            foreach (var child in currentMenu.Items)
             {
                 // Assumes every child is a MenuItem; a separator or other element would give null
                 // and throw.
-                var item = temp as MenuItem;
+                var item = child as MenuItem;
                 item.Background = MainMenuColor;
             }
         }
