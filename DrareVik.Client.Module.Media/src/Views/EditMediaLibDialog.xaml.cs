@@ -29,8 +29,7 @@ namespace DrareVik.Client.Module.Media.Views
         {
             EditMediaLibDialog dialog = new EditMediaLibDialog();
             if (mediaLibInfo != null) dialog._mediaLib = mediaLibInfo;
-            var b = dialog.ShowDialog();
-            return b;
+            return dialog.ShowDialog();
         }
 
         public EditMediaLibDialog()
