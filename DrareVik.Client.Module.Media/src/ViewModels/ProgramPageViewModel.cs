@@ -157,7 +157,7 @@ namespace DrareVik.Client.Module.Media.ViewModels
 				{
 					// A refresh happens only when the dialog returns OK and includes a non-null
 					// "Medias" list.
-					if (result.Parameters.TryGetValue("Medias", out List<MediaData> medias1) && medias1 != null)
+					if (result.Parameters.TryGetValue("Medias", out List<MediaData> medias) && medias != null)
 					{
 						eventAggregator.GetEvent<MediaChangeEvent>().Publish();
 					}
