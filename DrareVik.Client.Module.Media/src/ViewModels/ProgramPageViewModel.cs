@@ -218,7 +218,7 @@ namespace DrareVik.Client.Module.Media.ViewModels
 				{
 					continue;
 				}
-				list.Add((MediaDataNode)item);
+				list.Add(selectedMedia);
 			}
 			// If nothing is left after filtering, no confirmation dialog is shown.
 			if (list.Count <= 0)
