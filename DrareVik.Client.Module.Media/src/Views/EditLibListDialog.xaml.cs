@@ -52,8 +52,8 @@ namespace DrareVik.Client.Module.Media.Views
             this.DataContext = this;
             // Drag is hooked after Loaded because the window has no system title bar to drag.
             base.Loaded += (r, s) => {
-                MenuBar.MouseDown += (x, y) => {
-                    if (y.LeftButton == MouseButtonState.Pressed) {
+                MenuBar.MouseDown += (sender, e) => {
+                    if (e.LeftButton == MouseButtonState.Pressed) {
                         DragMove();
                     }
                 };
