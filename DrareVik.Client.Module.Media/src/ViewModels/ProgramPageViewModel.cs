@@ -157,7 +157,7 @@ namespace DrareVik.Client.Module.Media.ViewModels
 				{
 					// A refresh happens only when the dialog returns OK and includes a non-null
 					// "Medias" list.
-					if (result.Parameters.TryGetValue("Medias", out List<MediaData> medias1) && medias1 != null)
+					if (result.Parameters.TryGetValue("Medias", out List<MediaData> medias) && medias != null)
 					{
 						eventAggregator.GetEvent<MediaChangeEvent>().Publish();
 					}
@@ -218,7 +218,7 @@ namespace DrareVik.Client.Module.Media.ViewModels
 				{
 					continue;
 				}
-				list.Add((MediaDataNode)item);
+				list.Add(selectedMedia);
 			}
 			// If nothing is left after filtering, no confirmation dialog is shown.
 			if (list.Count <= 0)
