@@ -37,7 +37,10 @@ public class StartTests
         container.RegisterSingleton(typeof(IEventAggregator), typeof(EventAggregator));
         container.RegisterSingleton(typeof(IDialogService), typeof(DialogService));
         container.RegisterServices(services => services.AddMemoryCache());
-        container.RegisterSingleton<MemoryDataService>();
+        // App registers MemoryDataService as a singleton; its constructor builds the terminal tree, whose nodes hold WPF
+        // values, so the one here is made without it, as in ModulePrograms: the Media page's first load, which the test
+        // waits for, builds its library nodes through it whenever the shared server holds a library.
+        container.RegisterInstance(typeof(MemoryDataService), System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(typeof(MemoryDataService)));
         new GrpcModule().RegisterTypes(container);
         new RealTimeProfile().RegisterTypes(container);
         ServiceLocator.SetServices(container);
