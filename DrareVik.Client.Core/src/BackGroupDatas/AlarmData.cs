@@ -43,15 +43,15 @@ namespace DrareVik.Client.Core.BackGroupDatas
         {
             // Only a TermInfo payload updates a node; other payload types skip straight to
             // AlarmAction.
-            var isTermInfo = reply.UpdateItem.TryUnpack(out TermInfo result);
+            var isTermInfo = reply.UpdateItem.TryUnpack(out TermInfo termInfo);
             if (isTermInfo)
             {
                 // Alarms for terminals missing from AlarmTerms are ignored, but AlarmAction still
                 // runs on every reply.
-                var termNode = AlarmTerms.FirstOrDefault(t => t.Id == result.Id);
+                var termNode = AlarmTerms.FirstOrDefault(t => t.Id == termInfo.Id);
                 if (termNode != null)
                 {
-                    termNode.IsAlarm=result.IsAlarm;
+                    termNode.IsAlarm=termInfo.IsAlarm;
                     termNode.Alarm();
                 }
             }

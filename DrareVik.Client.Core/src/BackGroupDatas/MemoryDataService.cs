@@ -693,9 +693,9 @@ namespace DrareVik.Client.Core.BackGroupDatas
         //只重构顶层节点一次性完成
         private void Rebuild()
         {
-            IEnumerable<GroupOrTermTreeNode> f = TreeGroupNodes.Except(TreeNodes);
+            IEnumerable<GroupOrTermTreeNode> groupNodes = TreeGroupNodes.Except(TreeNodes);
             List<GroupOrTermTreeNode> deleteGroup = TreeNodes.Where(t => t.ItemType == TargetType.Group).Except(TreeGroupNodes).ToList();//将已删除的从TreeNodes中删除
-            TreeNodes.AddRange(f);//先将未包含的group加入到TreeNodes
+            TreeNodes.AddRange(groupNodes);//先将未包含的group加入到TreeNodes
 
             foreach (var item in deleteGroup)
             {
@@ -747,8 +747,8 @@ namespace DrareVik.Client.Core.BackGroupDatas
         /// </summary>
         private void UnCheckHandler(GroupOrTermTreeNode treeNode)
         {
-            var f = CheckedTreeNodes.Where(n => n.ItemType == treeNode.ItemType && n.Id == treeNode.Id).ToList();
-            foreach (var item in f)
+            var sameNodes = CheckedTreeNodes.Where(n => n.ItemType == treeNode.ItemType && n.Id == treeNode.Id).ToList();
+            foreach (var item in sameNodes)
             {
                 CheckedTreeNodes.Remove(item);
             }

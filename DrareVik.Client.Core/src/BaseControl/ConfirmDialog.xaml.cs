@@ -55,11 +55,11 @@ public partial class ConfirmDialog : Window
         BtnClose.Click += Cancel;
         // The drag handler is attached on Loaded and only for the toolbar, because the window has
         // no system title bar to drag by.
-        Loaded += (r, s) =>
+        Loaded += (_, _) =>
         {
-            this.ToolBar.MouseDown += (x, y) =>
+            this.ToolBar.MouseDown += (_, e) =>
             {
-                if (y.LeftButton == MouseButtonState.Pressed)
+                if (e.LeftButton == MouseButtonState.Pressed)
                 {
                     // DragMove is called only while the left button is down, since it throws if no
                     // mouse button is pressed.
@@ -171,11 +171,11 @@ public partial class ConfirmDialog : Window
         //点击关闭按钮  
         BtnMin.Click += Cancel;
         BtnClose.Click += Cancel;
-        Loaded += (r, s) =>
+        Loaded += (_, _) =>
         {
-            this.ToolBar.MouseDown += (x, y) =>
+            this.ToolBar.MouseDown += (_, e) =>
             {
-                if (y.LeftButton == MouseButtonState.Pressed)
+                if (e.LeftButton == MouseButtonState.Pressed)
                 {
                     DragMove();
                 }

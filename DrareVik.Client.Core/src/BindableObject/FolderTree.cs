@@ -20,7 +20,7 @@ public class FolderTree
         // GetDirectories and GetFiles throw on folders that cannot be accessed, and nothing here
         // catches that.
         System.IO.DirectoryInfo[] dirs = directoryInfo.GetDirectories();
-        System.IO.FileInfo[] filesInSubDir1 = directoryInfo.GetFiles();
+        System.IO.FileInfo[] files = directoryInfo.GetFiles();
         foreach (System.IO.DirectoryInfo dir in dirs)
         {
             FolderTreeItem dirItem = new()
@@ -36,7 +36,7 @@ public class FolderTree
             dirItem.Children = GetFileAndDirTreeItem(dir.FullName, parentMediaLib);
 
         }
-        foreach (System.IO.FileInfo file in filesInSubDir1)
+        foreach (System.IO.FileInfo file in files)
         {
             FolderTreeItem fileItem = new()
             {

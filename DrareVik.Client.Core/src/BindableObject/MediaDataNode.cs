@@ -112,8 +112,8 @@ namespace DrareVik.Client.Core.BindableObject
             }
             // Only an explicit OK counts; a closed dialog returns false or null and nothing is
             // deleted.
-            bool? isTrue = ConfirmDialog.Confirm(Application.Current.FindResource("DeleteMediaTx") as string + MediaName + "?");
-            if (isTrue == true)
+            bool? confirmed = ConfirmDialog.Confirm(Application.Current.FindResource("DeleteMediaTx") as string + MediaName + "?");
+            if (confirmed == true)
             {
                 // The event carries an array so that one handler can serve both single and batch
                 // deletes.

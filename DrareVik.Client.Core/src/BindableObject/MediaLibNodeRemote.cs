@@ -79,8 +79,8 @@ namespace DrareVik.Client.Core.BindableObject
                 ConfirmDialog.Confirm($"{Application.Current.FindResource("DefaultMediaLibraryTip") as string}{" "}{MediaLibInfo?.Name}{" "}{Application.Current.FindResource("CannotDeleteTip") as string}");
                 return;
             }
-            bool? isTrue = ConfirmDialog.Confirm(Application.Current.FindResource("SureDeleteMediaTip") as string + MediaLibInfo?.Name);
-            if (isTrue == true)
+            bool? confirmed = ConfirmDialog.Confirm(Application.Current.FindResource("SureDeleteMediaTip") as string + MediaLibInfo?.Name);
+            if (confirmed == true)
             {
                 // async void means a failing server call is not observed here, and the refresh
                 // event below is skipped.

@@ -77,7 +77,7 @@ public class SliderExtension
             var command = GetDragCompletedCommand(slider);
             command?.Execute(null);
         };
-        track.Thumb.DragStarted += (dragCompletedSender, dragCompletedArgs) =>
+        track.Thumb.DragStarted += (dragStartedSender, dragStartedArgs) =>
         {
             var command = GetDragStartCommand(slider);
             command?.Execute(null);

@@ -75,20 +75,18 @@ namespace DrareVik.Client.Core.Utils
             foreach (var dp in dstPropertys)
             {
                 var sp = src.GetType().GetProperties().Where(p => p.Name == dp.Name).FirstOrDefault();
-                // Despite the names, spValue holds the destination value and dpValue the source
-                // value.
-                var spValue = dp.GetValue(dst);
-                var dpValue = sp?.GetValue(src);
+                var dstValue = dp.GetValue(dst);
+                var srcValue = sp?.GetValue(src);
 
                 // A null source value never overwrites the destination. That is what makes this a
                 // non-null update.
-                if (dpValue == null)
+                if (srcValue == null)
                 {
                     continue;
                 }
 
                 // Writes only when the source value differs from the current destination value.
-                if (sp != null && !Equals(spValue, dpValue))
+                if (sp != null && !Equals(dstValue, srcValue))
                 {
                     try
                     {

@@ -10,14 +10,14 @@ namespace DrareVik.Client.Core.Utils
         {
             var textBox = sender as TextBox;
             int i = 0;
-            TextChange[] ttt = new TextChange[e.Changes.Count];
-            e.Changes.CopyTo(ttt, 0);
+            TextChange[] changes = new TextChange[e.Changes.Count];
+            e.Changes.CopyTo(changes, 0);
             // Only the first change is undone when the text is not a number.
-            int offset = ttt[0].Offset;
+            int offset = changes[0].Offset;
             //验证是否为整数。
             if (!int.TryParse((sender as TextBox).Text, out i))//判断非数字
             {
-                textBox.Text = textBox.Text.Remove(offset, ttt[0].AddedLength);
+                textBox.Text = textBox.Text.Remove(offset, changes[0].AddedLength);
                 textBox.Select(offset, 0);
                 int.TryParse(textBox.Text, out i);
             }
