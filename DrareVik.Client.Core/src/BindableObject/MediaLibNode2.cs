@@ -99,9 +99,9 @@ public class MediaLibNode2 : BindableBase
     /// </summary>
     public Action<MediaLib> DeleteAction;
     DelegateCommand? _deleteCmd;
-    public DelegateCommand DeleteMediaLibCmd => _deleteCmd ?? (_deleteCmd = new DelegateCommand(ExecuteCommandName));
+    public DelegateCommand DeleteMediaLibCmd => _deleteCmd ?? (_deleteCmd = new DelegateCommand(ExecuteDeleteMediaLibCmd));
 
-    void ExecuteCommandName()
+    void ExecuteDeleteMediaLibCmd()
     {
         DeleteAction?.Invoke(MediaLib);
     }

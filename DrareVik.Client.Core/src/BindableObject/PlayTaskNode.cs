@@ -580,7 +580,7 @@ namespace DrareVik.Client.Core.BindableObject
 
         void ExecuteStartCmd()
         {
-            StartCmd2();
+            StartOrResume();
         }
 
         private DelegateCommand pauseCmd;
@@ -701,7 +701,7 @@ namespace DrareVik.Client.Core.BindableObject
         /// <summary>
         /// Resumes from pause by sending Run, or from stopped opens the current file.
         /// </summary>
-        private void StartCmd2()
+        private void StartOrResume()
         {
             StartBtnVisbility = Visibility.Collapsed;
             PauseBtnVisbility = Visibility.Visible;

@@ -19,9 +19,9 @@ namespace DrareVik.Client.Core.Controls
         /// </summary>
         public static readonly DependencyProperty FillColorProperty =
                      DependencyProperty.Register("FillColor", typeof(Color), typeof(Loading),
-                     new UIPropertyMetadata(Colors.DarkBlue, new PropertyChangedCallback(OnUriChanged)));
+                     new UIPropertyMetadata(Colors.DarkBlue, new PropertyChangedCallback(OnFillColorChanged)));
 
-        private static void OnUriChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        private static void OnFillColorChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
 
         }
