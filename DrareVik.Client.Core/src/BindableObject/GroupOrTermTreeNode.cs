@@ -413,13 +413,11 @@ public partial class GroupOrTermTreeNode : ObservableObject, IComparable<GroupOr
         // A group clone also gets no terminal count and no OnlineTime from the source node.
         if (ItemType == TargetType.Group)
         {
-            GroupOrTermTreeNode groupOrTerm = new GroupOrTermTreeNode(GroupData);
-            return groupOrTerm;
+            return new GroupOrTermTreeNode(GroupData);
         }
         else
         {
-            GroupOrTermTreeNode groupOrTerm = new GroupOrTermTreeNode(TermInfo);
-            return groupOrTerm;
+            return new GroupOrTermTreeNode(TermInfo);
         }
     }
 

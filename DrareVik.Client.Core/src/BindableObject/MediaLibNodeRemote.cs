@@ -226,8 +226,7 @@ namespace DrareVik.Client.Core.BindableObject
             }
             else
             {
-                int priority = int.Parse(configs[0].Value);
-                remoteTaskInfo.Priority = priority;
+                remoteTaskInfo.Priority = int.Parse(configs[0].Value);
             }
             // The selection in memoryDataService is cleared once the task is built, so the next
             // play needs a fresh selection.

@@ -152,8 +152,7 @@ namespace DrareVik.Client.Core.BindableObject
             var resource = Application.Current.Resources;
             try
             {
-                var st = $"{resource[Key]}";
-                return st;
+                return $"{resource[Key]}";
             }
             catch
             {

@@ -250,8 +250,7 @@ namespace DrareVik.Client.Core.BindableObject
         public static string GetResource(string Key)
         {
             var myResource = Application.Current.Resources;
-            var s = myResource[Key].ToString();
-            return s;
+            return myResource[Key].ToString();
         }
 
         private PlayModeItem selectedPlayMode;
@@ -502,8 +501,7 @@ namespace DrareVik.Client.Core.BindableObject
                 CreateInputStream(PlayingFile.FilePath);
                 CurrentTime = 0;
                 Files[PlayingIndex].ReadError = false;
-                var d = audioFileReader.TotalTime;
-                TotalTime = d.TotalMilliseconds;
+                TotalTime = audioFileReader.TotalTime.TotalMilliseconds;
                 StartSendAudio();
             }
             catch (Exception e)
@@ -803,7 +801,7 @@ namespace DrareVik.Client.Core.BindableObject
             {
                 // The buffer is twice the chunk size, leaving room for the conversion provider to
                 // write more than one chunk.
-                byte[] buffer = new byte[(int)(count * 2)];
+                byte[] buffer = new byte[count * 2];
                 // The first chunk is read and dropped before the loop starts.
                 audioFileReader.Read(buffer, 0, count);
                 while (!token.IsCancellationRequested)

@@ -15,7 +15,7 @@ namespace DrareVik.Client.Core.Utils
             // Only the first change is undone when the text is not a number.
             int offset = changes[0].Offset;
             //验证是否为整数。
-            if (!int.TryParse((sender as TextBox).Text, out i))//判断非数字
+            if (!int.TryParse(textBox.Text, out i))//判断非数字
             {
                 textBox.Text = textBox.Text.Remove(offset, changes[0].AddedLength);
                 textBox.Select(offset, 0);
