@@ -755,7 +755,7 @@ namespace DrareVik.Client.Core.BindableObject
                 // A format given by the caller wins; 44100 Hz, 16-bit stereo is used only when
                 // none was set. An MP3 file before this one replaces waveFormat with its own
                 // format.
-                if (waveFormat == null) waveFormat = new WaveFormat(sampleRate, bitDepth, channel); ;
+                if (waveFormat == null) waveFormat = new WaveFormat(sampleRate, bitDepth, channel);
                 conversionProvider = new MyWaveFormatConversionProvider(waveFormat, s2w16);
             }
         }

@@ -96,7 +96,7 @@ namespace DrareVik.Client.Core.BindableObject
             {
                 foreach (var group in Info.Groups)
                 {
-                    TreeNodes.Add(new GroupOrTermTreeNode(group)); ;
+                    TreeNodes.Add(new GroupOrTermTreeNode(group));
                 }
                 IsNotBroadcast = true;
             }
@@ -104,7 +104,7 @@ namespace DrareVik.Client.Core.BindableObject
             {
                 foreach (var term in Info.Terms)
                 {
-                    TreeNodes.Add(new GroupOrTermTreeNode(term)); ;
+                    TreeNodes.Add(new GroupOrTermTreeNode(term));
                 }
                 IsNotBroadcast = true;
             }
@@ -112,7 +112,7 @@ namespace DrareVik.Client.Core.BindableObject
             {
                 foreach (var term in Info.Terms)
                 {
-                    TreeNodes.Add(new GroupOrTermTreeNode(term)); ;
+                    TreeNodes.Add(new GroupOrTermTreeNode(term));
                 }
                 IsNotBroadcast = false;
             }
