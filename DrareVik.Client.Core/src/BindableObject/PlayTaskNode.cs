@@ -250,8 +250,7 @@ namespace DrareVik.Client.Core.BindableObject
         public static string GetResource(string Key)
         {
             var myResource = Application.Current.Resources;
-            var s = myResource[Key].ToString();
-            return s;
+            return myResource[Key].ToString();
         }
 
         private PlayModeItem selectedPlayMode;
@@ -502,8 +501,7 @@ namespace DrareVik.Client.Core.BindableObject
                 CreateInputStream(PlayingFile.FilePath);
                 CurrentTime = 0;
                 Files[PlayingIndex].ReadError = false;
-                var d = audioFileReader.TotalTime;
-                TotalTime = d.TotalMilliseconds;
+                TotalTime = audioFileReader.TotalTime.TotalMilliseconds;
                 StartSendAudio();
             }
             catch (Exception e)
@@ -580,7 +578,7 @@ namespace DrareVik.Client.Core.BindableObject
 
         void ExecuteStartCmd()
         {
-            StartCmd2();
+            StartOrResume();
         }
 
         private DelegateCommand pauseCmd;
@@ -701,7 +699,7 @@ namespace DrareVik.Client.Core.BindableObject
         /// <summary>
         /// Resumes from pause by sending Run, or from stopped opens the current file.
         /// </summary>
-        private void StartCmd2()
+        private void StartOrResume()
         {
             StartBtnVisbility = Visibility.Collapsed;
             PauseBtnVisbility = Visibility.Visible;
@@ -757,7 +755,7 @@ namespace DrareVik.Client.Core.BindableObject
                 // A format given by the caller wins; 44100 Hz, 16-bit stereo is used only when
                 // none was set. An MP3 file before this one replaces waveFormat with its own
                 // format.
-                if (waveFormat == null) waveFormat = new WaveFormat(sampleRate, bitDepth, channel); ;
+                if (waveFormat == null) waveFormat = new WaveFormat(sampleRate, bitDepth, channel);
                 conversionProvider = new MyWaveFormatConversionProvider(waveFormat, s2w16);
             }
         }
@@ -803,7 +801,7 @@ namespace DrareVik.Client.Core.BindableObject
             {
                 // The buffer is twice the chunk size, leaving room for the conversion provider to
                 // write more than one chunk.
-                byte[] buffer = new byte[(int)(count * 2)];
+                byte[] buffer = new byte[count * 2];
                 // The first chunk is read and dropped before the loop starts.
                 audioFileReader.Read(buffer, 0, count);
                 while (!token.IsCancellationRequested)
