@@ -30,7 +30,7 @@ public class FileTransferGrpc : BaseGRPC, IFileTransferGrpc
     {
         loginInfoService = containerProvider.Resolve<ILoginInfoService>();
         // Rebuilds the client after each login so it picks up the current server address.
-        loginInfoService.LoginDelegate = (Action)Delegate.Combine(loginInfoService.LoginDelegate, new Action(CreateClient));
+        loginInfoService.LoginDelegate += CreateClient;
         this.interceptor = interceptor;
         CreateClient();
     }

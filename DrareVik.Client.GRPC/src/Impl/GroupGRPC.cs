@@ -24,7 +24,7 @@ public class GroupGRPC : BaseGRPC, IGroupGRPC
     public GroupGRPC(IContainerProvider containerProvider, Interceptor interceptor)
     {
         loginInfoService = containerProvider.Resolve<ILoginInfoService>();
-        loginInfoService.LoginDelegate = (Action)Delegate.Combine(loginInfoService.LoginDelegate, new Action(CreateClient));
+        loginInfoService.LoginDelegate += CreateClient;
         this.interceptor = interceptor;
         CreateClient();
     }
