@@ -3,7 +3,6 @@ using Microsoft.Extensions.DependencyInjection;
 using Prism.Ioc;
 using Prism.Modularity;
 using DrareVik.Client.GRPC.Impl;
-using DrareVik.Client.GRPC;
 
 namespace DrareVik.Client.GRPC;
 
