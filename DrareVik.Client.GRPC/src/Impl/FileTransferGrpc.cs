@@ -217,7 +217,7 @@ public class FileTransferGrpc : BaseGRPC, IFileTransferGrpc
         DateTime startTime = DateTime.Now;
         try
         {
-            using AsyncServerStreamingCall<FileData> call = client.FileDownload(request, null, null, default(CancellationToken));
+            using AsyncServerStreamingCall<FileData> call = client.FileDownload(request);
             List<FileData> dataCache = new List<FileData>();
             IAsyncStreamReader<FileData> reaponseStream = call.ResponseStream;
             while (await reaponseStream.MoveNext(cancellationToken))
