@@ -26,7 +26,6 @@ public abstract class BaseGRPC
 
     protected GrpcChannel CreateChannel()
     {
-        GrpcChannel result = GrpcChannel.ForAddress(ServerIP);
-        return result;
+        return GrpcChannel.ForAddress(ServerIP);
     }
 }

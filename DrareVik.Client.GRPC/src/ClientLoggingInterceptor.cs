@@ -64,7 +64,6 @@ public class ClientLoggingInterceptor : Interceptor
         // caller's context, so that waiting cannot block the renewal's own continuation.
         Task.Run(() => loginInfoService?.GetToken(metadata)).Wait();
         // The context is immutable, so a new one is built carrying the updated headers.
-        context = new ClientInterceptorContext<TRequest, TResponse>(context.Method, context.Host, context.Options.WithHeaders(metadata));
-        return context;
+        return new ClientInterceptorContext<TRequest, TResponse>(context.Method, context.Host, context.Options.WithHeaders(metadata));
     }
 }

@@ -55,7 +55,7 @@ namespace DrareVik.Client.GRPC.Impl
             }
             try
             {
-                var successReply = await client.DeleteAsync(request);
+                await client.DeleteAsync(request);
             }
             catch
             {
@@ -69,7 +69,7 @@ namespace DrareVik.Client.GRPC.Impl
 
             try
             {
-                var successReply = await client.DeleteAsync(request);
+                await client.DeleteAsync(request);
             }
             catch
             {

@@ -38,8 +38,7 @@ namespace DrareVik.Client.GRPC.Impl
                 var rep = await client.InsertTaskAsync(triggerTaskInfo);
                 if(rep.Succeeded)
                 {
-                  var  res = rep.Data.Unpack<TriggerTaskInfo>();
-                    return res;
+                    return rep.Data.Unpack<TriggerTaskInfo>();
                 }
                 return null;
             }
@@ -56,12 +55,11 @@ namespace DrareVik.Client.GRPC.Impl
         {
             try
             {
-                var resp = await client.GetTaskPagesAsync(new PageRequest()
+                return await client.GetTaskPagesAsync(new PageRequest()
                 {
                     PageIndex = pageIndex,
                     PageSize = pageSize
                 });
-                return resp;
             }
             catch
             {

@@ -70,8 +70,7 @@ namespace DrareVik.Client.GRPC.Impl
                 var streamReader = client.ScanStream(new GetRequest()).ResponseStream;
                 while (await streamReader.MoveNext())
                 {
-                    var current = streamReader.Current;
-                    action.Invoke(current);
+                    action.Invoke(streamReader.Current);
                 }
             }
             catch 
@@ -124,9 +123,7 @@ namespace DrareVik.Client.GRPC.Impl
             try
             {
                 GetLogRequest getLogRequest = new GetLogRequest { PageIndex = PageIndex, PageSize = PageSize };
-                var logCall =  client.GetLogAsync(getLogRequest);
-                var log = await logCall;
-                return log;
+                return await client.GetLogAsync(getLogRequest);
             }
             catch { return null; }
         }

@@ -50,8 +50,7 @@ namespace DrareVik.Client.GRPC.Impl
             {
                 var request = new AddUserRequest();
                 request.User = userProp;
-                var isSuccess = await client.AddUserAsync(request);
-                return isSuccess;
+                return await client.AddUserAsync(request);
             }
             catch { return new AddUserReply { IsSuccess = false }; }
 
