@@ -15,7 +15,7 @@ namespace DrareVik.Client.GRPC
         Task AddMediaLib(MediaLibInfo MediaLibInfo);
         Task EditMediaLib(MediaLibInfo MediaLibInfo);
         Task DeleteMediaLib(MediaLibInfo MediaLibInfo);
-        Task EditMedia(MediaData obj);
+        Task EditMedia(MediaData media);
         Task EditMediaList(MediaLibInfo mediaLibInfo);
         /// <summary>
         /// Reads drive information from the server host, not the local machine.

@@ -143,12 +143,12 @@ namespace DrareVik.Client.GRPC.Impl
         /// <summary>
         /// 编辑媒体
         /// </summary>
-        /// <param name="obj"></param>
-        public async Task EditMedia(MediaData obj)
+        /// <param name="media"></param>
+        public async Task EditMedia(MediaData media)
         {
             try
             {
-                await client.EditMediaAsync(obj);
+                await client.EditMediaAsync(media);
             }
             catch (Exception)
             {
