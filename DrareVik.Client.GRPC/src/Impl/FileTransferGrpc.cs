@@ -30,7 +30,7 @@ public class FileTransferGrpc : BaseGRPC, IFileTransferGrpc
     {
         loginInfoService = containerProvider.Resolve<ILoginInfoService>();
         // Rebuilds the client after each login so it picks up the current server address.
-        loginInfoService.LoginDelegate = (Action)Delegate.Combine(loginInfoService.LoginDelegate, new Action(CreateClient));
+        loginInfoService.LoginDelegate += CreateClient;
         this.interceptor = interceptor;
         CreateClient();
     }
@@ -217,7 +217,7 @@ public class FileTransferGrpc : BaseGRPC, IFileTransferGrpc
         DateTime startTime = DateTime.Now;
         try
         {
-            using AsyncServerStreamingCall<FileData> call = client.FileDownload(request, null, null, default(CancellationToken));
+            using AsyncServerStreamingCall<FileData> call = client.FileDownload(request);
             List<FileData> dataCache = new List<FileData>();
             IAsyncStreamReader<FileData> reaponseStream = call.ResponseStream;
             while (await reaponseStream.MoveNext(cancellationToken))

@@ -55,7 +55,7 @@ namespace DrareVik.Client.GRPC.Impl
             }
             try
             {
-                var successReply = await client.DeleteAsync(request);
+                await client.DeleteAsync(request);
             }
             catch
             {
@@ -69,7 +69,7 @@ namespace DrareVik.Client.GRPC.Impl
 
             try
             {
-                var successReply = await client.DeleteAsync(request);
+                await client.DeleteAsync(request);
             }
             catch
             {
@@ -143,12 +143,12 @@ namespace DrareVik.Client.GRPC.Impl
         /// <summary>
         /// 编辑媒体
         /// </summary>
-        /// <param name="obj"></param>
-        public async Task EditMedia(MediaData obj)
+        /// <param name="media"></param>
+        public async Task EditMedia(MediaData media)
         {
             try
             {
-                await client.EditMediaAsync(obj);
+                await client.EditMediaAsync(media);
             }
             catch (Exception)
             {
