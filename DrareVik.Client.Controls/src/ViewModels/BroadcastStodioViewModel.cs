@@ -70,12 +70,12 @@ namespace DrareVik.Client.Controls.ViewModels
         /// more than once still share one instance and one CanExecute state.
         /// </summary>
         public DelegateCommand? AddAudioCmd =>
-             addAudioCmd ?? (addAudioCmd = new DelegateCommand(ExecuteCommandName));
+             addAudioCmd ?? (addAudioCmd = new DelegateCommand(ExecuteAddAudioCmd));
 
         /// <summary>
         /// 增加曲目执行
         /// </summary>
-        private void ExecuteCommandName()
+        private void ExecuteAddAudioCmd()
         {
 
         }
