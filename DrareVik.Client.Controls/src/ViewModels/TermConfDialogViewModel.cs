@@ -193,8 +193,8 @@ namespace DrareVik.Client.Controls.ViewModels
 
         public async void OnDialogOpened(IDialogParameters parameters)
         {
-            var r = parameters.TryGetValue("TermInfo", out TermInfo term);
-            if (!r || term == null)
+            var found = parameters.TryGetValue("TermInfo", out TermInfo term);
+            if (!found || term == null)
             {
                 RequestClose?.Invoke(new DialogResult(ButtonResult.Cancel));
                 return;

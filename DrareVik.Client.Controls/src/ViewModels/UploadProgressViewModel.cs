@@ -55,8 +55,8 @@ namespace DrareVik.Client.Controls.ViewModels
 
             // Without a "MediaDatas" list there is nothing to upload, so the dialog closes as
             // Cancel before any transfer starts.
-            var flag = parameters.TryGetValue("MediaDatas", out List<MediaData> mediaDatas);
-            if (!flag)
+            var found = parameters.TryGetValue("MediaDatas", out List<MediaData> mediaDatas);
+            if (!found)
             {
                 RequestClose.Invoke(new DialogResult(ButtonResult.Cancel));
                 return;

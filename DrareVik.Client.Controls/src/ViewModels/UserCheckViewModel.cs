@@ -53,8 +53,8 @@ namespace DrareVik.Client.Controls.ViewModels
         private async Task AdminCheck()
         {
             // The caller receives the entered name and password only when the server accepts them.
-            var flag = await userGRPC.AdminCheck(this.AdminName, this.Password);
-            if (flag)
+            var accepted = await userGRPC.AdminCheck(this.AdminName, this.Password);
+            if (accepted)
             {
                 RequestClose?.Invoke(new DialogResult(ButtonResult.Yes, new DialogParameters
                 {

@@ -56,23 +56,23 @@ namespace DrareVik.Client.Controls.Views
             {
                 return false;
             }
-            bool flag = false;
+            bool changed = false;
             if (!mediaLib.Name.Equals(editDialog.mediaLibName.Text))
             {
                 mediaLib.Name = editDialog.mediaLibName.Text;
-                flag = true;
+                changed = true;
             }
             if (!mediaLib.Path.Equals(editDialog.mediaLibPath.Text))
             {
                 mediaLib.Path = editDialog.mediaLibPath.Text;
-                flag = true;
+                changed = true;
             }
             if (!mediaLib.Description.Equals(editDialog.mediaLibPoint.Text))
             {
                 mediaLib.Description = editDialog.mediaLibPoint.Text;
-                flag = true;
+                changed = true;
             }
-            return flag;
+            return changed;
         }
 
         /// <summary>
@@ -202,12 +202,12 @@ namespace DrareVik.Client.Controls.Views
         private void BtnOFD_Click(object sender, RoutedEventArgs e)
         {
             var dialog = new System.Windows.Forms.FolderBrowserDialog();
-            System.Windows.Forms.DialogResult folder;
-            folder = dialog.ShowDialog();
+            System.Windows.Forms.DialogResult result;
+            result = dialog.ShowDialog();
 
             // The picked folder's last segment is used as the default library name, and it
             // overwrites any name already typed.
-            if (folder == System.Windows.Forms.DialogResult.OK || folder == System.Windows.Forms.DialogResult.Yes)
+            if (result == System.Windows.Forms.DialogResult.OK || result == System.Windows.Forms.DialogResult.Yes)
             {
                 mediaLibPath.Text = dialog.SelectedPath;
                 DirectoryInfo directory = new DirectoryInfo(dialog.SelectedPath);
@@ -260,17 +260,17 @@ namespace DrareVik.Client.Controls.Views
             editFileDialog.mediaLibPoint.Visibility = Visibility.Collapsed;
             // This window is never shown; closing it keeps it from holding the application open.
             editFileDialog.Close();
-            bool flag;
+            bool renamed;
             if (folderTreeItem.type == PathType.File)
             {
-                flag = EditFile(ref folderTreeItem);
+                renamed = EditFile(ref folderTreeItem);
             }
             else
             {
-                flag = EditDirectory(ref folderTreeItem);
+                renamed = EditDirectory(ref folderTreeItem);
             }
 
-            if (flag)
+            if (renamed)
             {
                 folderTreeItem.parent.LoadFolderTree();
             }

@@ -20,18 +20,18 @@ namespace DrareVik.Client.Controls.Views
     {
         private List<TermInfo> termList = new List<TermInfo>();
         /// <summary>
-        /// The callback runs before ShowDialog returns, so flag holds the dialog result when it is
-        /// returned.
+        /// The callback runs before ShowDialog returns, so confirmed holds the dialog result when
+        /// it is returned.
         /// </summary>
         public static bool EditOrCreateGroup(GroupOrTermTreeNode groupData)
         {
-            bool flag = false;
-            var box = ServiceLocator.GetService<IDialogService>();
-            box.ShowDialog("GroupConfDialog", new DialogParameters() { { "GroupOrTermTreeNode", groupData } }, (result) =>
+            bool confirmed = false;
+            var dialogService = ServiceLocator.GetService<IDialogService>();
+            dialogService.ShowDialog("GroupConfDialog", new DialogParameters() { { "GroupOrTermTreeNode", groupData } }, (result) =>
             {
-                flag = result.Result == ButtonResult.OK;
+                confirmed = result.Result == ButtonResult.OK;
             });
-            return flag;
+            return confirmed;
         }
 
         public GroupConfDialog()

@@ -35,13 +35,13 @@ namespace DrareVik.Client.Controls.Views
         {
 
             List<GroupOrTermTreeNode> resultTmp = new List<GroupOrTermTreeNode>();
-            bool DialogResult = false;
-            var _dialog = ServiceLocator.GetService<IDialogService>();
+            bool confirmed = false;
+            var dialogService = ServiceLocator.GetService<IDialogService>();
             // The callback writes into captured locals, which relies on ShowDialog being modal:
             // the callback has already run by the time the method reaches the return statement.
             // DevList.ToList() gives the dialog its own list, so edits made in the dialog stay out
             // of the caller's collection.
-            _dialog.ShowDialog("TermSelectDialog", new DialogParameters { { "TermList", DevList.ToList() } },
+            dialogService.ShowDialog("TermSelectDialog", new DialogParameters { { "TermList", DevList.ToList() } },
                  dialogResult =>
                  {
                      if (dialogResult.Result == ButtonResult.OK)
@@ -55,13 +55,13 @@ namespace DrareVik.Client.Controls.Views
                              if (resultList != null)
                              {
                                  resultTmp.AddRange(resultList);
-                                 DialogResult = true;
+                                 confirmed = true;
                              };
                          }
                      }
                  });
             result = resultTmp;
-            return DialogResult;
+            return confirmed;
 
         }
 

@@ -24,9 +24,9 @@ public partial class UserCheck : UserControl
     /// </summary>
     public static IDialogResult CheckAdmin()
     {
-        var _dialog = ServiceLocator.GetService<IDialogService>();
+        var dialogService = ServiceLocator.GetService<IDialogService>();
         IDialogResult? dialogResult = null;
-        _dialog.ShowDialog("UserCheck", result => dialogResult = result);
+        dialogService.ShowDialog("UserCheck", result => dialogResult = result);
         return dialogResult;
     }
 
