@@ -61,15 +61,15 @@ namespace DrareVik.Client.Controls.ViewModels
             if (DataService.TreeItems != null) return;
             DataService.TreeItems = new List<FolderTreeItem>();
             MediaLibs = service.GetAll();
-            foreach (MediaLib mend in MediaLibs)
+            foreach (MediaLib mediaLib in MediaLibs)
             {
                 FolderTreeItem folderTreeItem = new FolderTreeItem();
-                folderTreeItem.Name = mend.Name;
-                folderTreeItem.Path = mend.Path;
+                folderTreeItem.Name = mediaLib.Name;
+                folderTreeItem.Path = mediaLib.Path;
                 folderTreeItem.type = PathType.MediaLib;
                 // The whole directory tree under each library path is built synchronously here,
                 // inside the constructor.
-                folderTreeItem.Children = FolderTree.GetDirTreeItem(mend.Path);
+                folderTreeItem.Children = FolderTree.GetDirTreeItem(mediaLib.Path);
                 DataService.TreeItems.Add(folderTreeItem);
             }
         }
@@ -115,7 +115,7 @@ namespace DrareVik.Client.Controls.ViewModels
                 LoadingUi = false;
                 return;
             }
-            List<MediaPlayFile> temp = new List<MediaPlayFile>();
+            List<MediaPlayFile> files = new List<MediaPlayFile>();
             foreach (FileInfo f in dir.GetFiles()) //查找文件
             {
                 try
@@ -134,7 +134,7 @@ namespace DrareVik.Client.Controls.ViewModels
                     // shows as 00:01:30; anything of 24 hours or more wraps, so 25 hours shows as
                     // 01:00:00.
                     item.PlayTime = reader.TotalTime.ToString(@"hh\:mm\:ss");
-                    temp.Add(item);
+                    files.Add(item);
                     reader.Close();
                 }
                 catch
@@ -146,15 +146,15 @@ namespace DrareVik.Client.Controls.ViewModels
             // notifications in one batch.
             _dispatcher.Invoke(() =>
             {
-                medias.AddRange(temp);
+                medias.AddRange(files);
             });
             LoadingUi = false;
         }
         private void GetFiles()
         {
-            foreach(MediaLib mendLib in MediaLibs)
+            foreach(MediaLib mediaLib in MediaLibs)
             {
-                GetFileItems(mendLib.Path);
+                GetFileItems(mediaLib.Path);
             }
         }
         /// <summary>
@@ -175,15 +175,15 @@ namespace DrareVik.Client.Controls.ViewModels
                 try
                 {
                     var reader = new AudioFileReader(f.FullName);
-                    MediaPlayFile myFolderTreeItem = new MediaPlayFile();
-                    myFolderTreeItem.FileName = f.Name;
-                    myFolderTreeItem.FilePath = f.FullName;
-                    myFolderTreeItem.TotalTime = reader.TotalTime;
-                    myFolderTreeItem.Extension = f.Extension;
-                    myFolderTreeItem.Length = ClientUtils.ReadableFilesize(f.Length);
-                    myFolderTreeItem.PlayTime = reader.TotalTime.ToString(@"hh\:mm\:ss");
+                    MediaPlayFile item = new MediaPlayFile();
+                    item.FileName = f.Name;
+                    item.FilePath = f.FullName;
+                    item.TotalTime = reader.TotalTime;
+                    item.Extension = f.Extension;
+                    item.Length = ClientUtils.ReadableFilesize(f.Length);
+                    item.PlayTime = reader.TotalTime.ToString(@"hh\:mm\:ss");
                     _dispatcher.Invoke(() => {
-                        FileItems.Add(myFolderTreeItem);
+                        FileItems.Add(item);
                     });
                     reader.Close();
                 }

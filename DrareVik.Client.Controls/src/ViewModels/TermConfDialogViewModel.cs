@@ -133,10 +133,10 @@ namespace DrareVik.Client.Controls.ViewModels
                 ConfirmDialog.Confirm(Application.Current.FindResource("TipTermName")as string);
                 return;
             }
-            byte[] vs = Encoding.UTF8.GetBytes(TermInfo.Name);
+            byte[] bytes = Encoding.UTF8.GetBytes(TermInfo.Name);
             // The limit is 40 UTF-8 bytes, not 40 characters. For example, 14 Chinese characters
             // take 42 bytes and are rejected.
-            if (vs.Length > 40)
+            if (bytes.Length > 40)
             {
                 ConfirmDialog.Confirm("名称长度过长");
                 return;

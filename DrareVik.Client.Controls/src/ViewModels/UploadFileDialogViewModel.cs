@@ -78,21 +78,21 @@ namespace DrareVik.Client.Controls.ViewModels
         [RelayCommand(CanExecute = nameof(ReadyToDelete))]
         private void Delete(IList mediaDatas)
         {
-            List<MediaData> mediaDatas1 = new List<MediaData>();
+            // Copy the selected items first, because the passed list may be the view's live
+            // selection, which changes as items are removed from Medias.
+            List<MediaData> selectedMedias = new List<MediaData>();
             foreach (var mediaData in mediaDatas)
             {
                 if (mediaData is MediaData md)
                 {
-                    mediaDatas1.Add(md);
+                    selectedMedias.Add(md);
                 }
             }
 
-            foreach (var mediaData in mediaDatas1)
+            foreach (var mediaData in selectedMedias)
             {
                 Medias.Remove(mediaData);
             }
-            // Copy the selected items first, because the passed list may be the view's live
-            // selection, which changes as items are removed from Medias.
             SubmitCommand.NotifyCanExecuteChanged();
         }
         [RelayCommand]

@@ -161,9 +161,9 @@ namespace DrareVik.Client.Controls.Views
                 FileInfo file = new FileInfo(item);
                 try
                 {
-                    var temp = new NAudio.Wave.AudioFileReader(file.FullName);
-                    medias.Add(new MediaPlayFile { FilePath = file.FullName, FileName = file.Name, Extension = file.Extension, TotalTime = temp.TotalTime });
-                    temp.Dispose();
+                    var reader = new NAudio.Wave.AudioFileReader(file.FullName);
+                    medias.Add(new MediaPlayFile { FilePath = file.FullName, FileName = file.Name, Extension = file.Extension, TotalTime = reader.TotalTime });
+                    reader.Dispose();
                 }
                 catch
                 {
@@ -181,11 +181,11 @@ namespace DrareVik.Client.Controls.Views
 
                         // This read is outside any try, so a failed conversion propagates out of
                         // OpenFiles.
-                        var temp = new NAudio.Wave.AudioFileReader(file.FullName);
+                        var reader = new NAudio.Wave.AudioFileReader(file.FullName);
 
-                        var f = new MediaPlayFile { FileName = file.Name, FilePath = file.FullName, Extension = file.Extension, TotalTime = temp.TotalTime };
+                        var f = new MediaPlayFile { FileName = file.Name, FilePath = file.FullName, Extension = file.Extension, TotalTime = reader.TotalTime };
 
-                        temp.Dispose();
+                        reader.Dispose();
                         if (f != null) medias.Add(f);
                     }
                 }

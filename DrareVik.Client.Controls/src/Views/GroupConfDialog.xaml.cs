@@ -73,12 +73,12 @@ namespace DrareVik.Client.Controls.Views
                 }
                 // Text that does not parse, such as one too large for int, throws and is ignored
                 // by the catch below.
-                int a = int.Parse(ChannelTB.Text); //文本框内容无法转换为整数时触发异常并退出
+                int channel = int.Parse(ChannelTB.Text); //文本框内容无法转换为整数时触发异常并退出
                 // Rewriting the parsed value strips leading zeros, e.g. "007" becomes "7"; this
                 // re-enters the handler once with the same text.
-                ChannelTB.Text = a.ToString();
+                ChannelTB.Text = channel.ToString();
                 // Valid channels are 1 to 9999.
-                if (a < 10000 && a > 0)
+                if (channel < 10000 && channel > 0)
                 {
                     return;
                 }
