@@ -174,11 +174,11 @@ namespace DrareVik.Client.Controls.Views
             // exists.
             Loaded += (r, s) =>
             {
-                MenuBar.MouseDown += (x, y) =>
+                MenuBar.MouseDown += (sender, e) =>
                 {
                     // DragMove throws unless the left button is down, so other buttons are
                     // filtered out here.
-                    if (y.LeftButton == MouseButtonState.Pressed)
+                    if (e.LeftButton == MouseButtonState.Pressed)
                     {
                         DragMove();
                     }

@@ -20,9 +20,9 @@ namespace DrareVik.Client.Controls.Views
             this.ShowInTaskbar = false;//决定是否在Windows任务栏创建程序按钮
             Loaded += (r, s) =>
             {
-                MenuBar.MouseDown += (x, y) =>
+                MenuBar.MouseDown += (sender, e) =>
                 {
-                    if (y.LeftButton == MouseButtonState.Pressed)
+                    if (e.LeftButton == MouseButtonState.Pressed)
                     {
                         DragMove();
                     }

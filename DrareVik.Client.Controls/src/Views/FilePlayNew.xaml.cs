@@ -62,9 +62,9 @@ namespace DrareVik.Client.Controls.Views
                 // IsCreate and FilePlayTask are set by the caller after construction, so the view
                 // model reads them once the window loads.
                 (DataContext as FilePlayNewViewModel)?.LoadedCommand.Execute(this);
-                MenuBar.MouseDown += (x, y) =>
+                MenuBar.MouseDown += (sender, e) =>
                 {
-                    if (y.LeftButton == MouseButtonState.Pressed)
+                    if (e.LeftButton == MouseButtonState.Pressed)
                     {
                         DragMove();
                     }

@@ -35,9 +35,9 @@ namespace DrareVik.Client.Controls.Views
             DataContext = this;
             Loaded += (r, s) =>
             {
-                MenuBar.MouseDown += (x, y) =>
+                MenuBar.MouseDown += (sender, e) =>
                 {
-                    if (y.LeftButton == MouseButtonState.Pressed)
+                    if (e.LeftButton == MouseButtonState.Pressed)
                     {
                         DragMove();
                     }
