@@ -248,10 +248,10 @@ namespace DrareVik.Client.Controls.ViewModels
         }
         private void AddFileHandler(MediaPlayFile file)
         {
-            Application.Current.Dispatcher.Invoke((System.Action)(() =>
+            Application.Current.Dispatcher.Invoke(() =>
             {
                 FileList.Add(file);
-            }));
+            });
         }
 
         private DelegateCommand<IFilePlayNew> deleteCmd;

@@ -240,8 +240,7 @@ namespace DrareVik.Client.Controls.ViewModels
             // This placeholder lets the user clear the group. It is the selection whenever the
             // terminal has no group.
             Groups.Add(new GroupData() { Name = "" });
-            var GroupDatas = (from g in memoryDataService.TreeGroupNodes select g.GroupData);
-            Groups.AddRange(GroupDatas);
+            Groups.AddRange(from g in memoryDataService.TreeGroupNodes select g.GroupData);
             if (TermInfo.Group != null)
             {
                 // This matches by Id, because Groups holds the cached instances, not the

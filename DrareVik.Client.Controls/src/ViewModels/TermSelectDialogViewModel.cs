@@ -123,9 +123,7 @@ namespace DrareVik.Client.Controls.ViewModels
             var selectedItems=new List<GroupOrTermTreeNode>();
             foreach (var item in selectedView.SelectedItems)
             {
-                var node = item as GroupOrTermTreeNode;
-               
-                selectedItems.Add(node);
+                selectedItems.Add(item as GroupOrTermTreeNode);
             }
             foreach (var item in selectedItems)
             {

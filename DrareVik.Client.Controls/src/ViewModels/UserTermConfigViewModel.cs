@@ -85,8 +85,7 @@ namespace DrareVik.Client.Controls.ViewModels
                 // in-memory tree; assigned ids with no tree node are left out.
                 var termIds = User.UserProp.Terms.Select(t => t.TermId).ToList();
                 var data = Utils.ServiceLocator.GetService<MemoryDataService>();
-                var terms = data.TreeTermNodes.Where(t => termIds.Contains(t.Id)).ToList();
-                Terms.AddRange(terms);
+                Terms.AddRange(data.TreeTermNodes.Where(t => termIds.Contains(t.Id)).ToList());
             }
         }
     }

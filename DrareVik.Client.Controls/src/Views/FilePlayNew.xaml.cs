@@ -136,8 +136,7 @@ namespace DrareVik.Client.Controls.Views
 
             foreach (var item in dialog.FileList.SelectedItems)
             {
-                var file = item as MediaPlayFile;
-                result.Add(file);
+                result.Add(item as MediaPlayFile);
             }
             return result;
         }
