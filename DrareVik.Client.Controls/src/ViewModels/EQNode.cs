@@ -95,7 +95,7 @@ namespace DrareVik.Client.Controls.ViewModels
             {
                 eq.Value = 12;
                 eq.Current = false;
-                eq.BandWidth = 0;
+                eq.BandWidth = BandWidth.Normal;
             }
             EQ = Eqs[1];
             EQ.Current=true;
