@@ -133,10 +133,10 @@ namespace DrareVik.Client.Controls.ViewModels
                 ConfirmDialog.Confirm(Application.Current.FindResource("TipTermName")as string);
                 return;
             }
-            byte[] vs = Encoding.UTF8.GetBytes(TermInfo.Name);
+            byte[] bytes = Encoding.UTF8.GetBytes(TermInfo.Name);
             // The limit is 40 UTF-8 bytes, not 40 characters. For example, 14 Chinese characters
             // take 42 bytes and are rejected.
-            if (vs.Length > 40)
+            if (bytes.Length > 40)
             {
                 ConfirmDialog.Confirm("名称长度过长");
                 return;
@@ -193,8 +193,8 @@ namespace DrareVik.Client.Controls.ViewModels
 
         public async void OnDialogOpened(IDialogParameters parameters)
         {
-            var r = parameters.TryGetValue("TermInfo", out TermInfo term);
-            if (!r || term == null)
+            var found = parameters.TryGetValue("TermInfo", out TermInfo term);
+            if (!found || term == null)
             {
                 RequestClose?.Invoke(new DialogResult(ButtonResult.Cancel));
                 return;
@@ -240,8 +240,7 @@ namespace DrareVik.Client.Controls.ViewModels
             // This placeholder lets the user clear the group. It is the selection whenever the
             // terminal has no group.
             Groups.Add(new GroupData() { Name = "" });
-            var GroupDatas = (from g in memoryDataService.TreeGroupNodes select g.GroupData);
-            Groups.AddRange(GroupDatas);
+            Groups.AddRange(from g in memoryDataService.TreeGroupNodes select g.GroupData);
             if (TermInfo.Group != null)
             {
                 // This matches by Id, because Groups holds the cached instances, not the

@@ -62,9 +62,9 @@ namespace DrareVik.Client.Controls.Views
                 // IsCreate and FilePlayTask are set by the caller after construction, so the view
                 // model reads them once the window loads.
                 (DataContext as FilePlayNewViewModel)?.LoadedCommand.Execute(this);
-                MenuBar.MouseDown += (x, y) =>
+                MenuBar.MouseDown += (sender, e) =>
                 {
-                    if (y.LeftButton == MouseButtonState.Pressed)
+                    if (e.LeftButton == MouseButtonState.Pressed)
                     {
                         DragMove();
                     }
@@ -136,8 +136,7 @@ namespace DrareVik.Client.Controls.Views
 
             foreach (var item in dialog.FileList.SelectedItems)
             {
-                var file = item as MediaPlayFile;
-                result.Add(file);
+                result.Add(item as MediaPlayFile);
             }
             return result;
         }
@@ -161,9 +160,9 @@ namespace DrareVik.Client.Controls.Views
                 FileInfo file = new FileInfo(item);
                 try
                 {
-                    var temp = new NAudio.Wave.AudioFileReader(file.FullName);
-                    medias.Add(new MediaPlayFile { FilePath = file.FullName, FileName = file.Name, Extension = file.Extension, TotalTime = temp.TotalTime });
-                    temp.Dispose();
+                    var reader = new NAudio.Wave.AudioFileReader(file.FullName);
+                    medias.Add(new MediaPlayFile { FilePath = file.FullName, FileName = file.Name, Extension = file.Extension, TotalTime = reader.TotalTime });
+                    reader.Dispose();
                 }
                 catch
                 {
@@ -181,11 +180,11 @@ namespace DrareVik.Client.Controls.Views
 
                         // This read is outside any try, so a failed conversion propagates out of
                         // OpenFiles.
-                        var temp = new NAudio.Wave.AudioFileReader(file.FullName);
+                        var reader = new NAudio.Wave.AudioFileReader(file.FullName);
 
-                        var f = new MediaPlayFile { FileName = file.Name, FilePath = file.FullName, Extension = file.Extension, TotalTime = temp.TotalTime };
+                        var f = new MediaPlayFile { FileName = file.Name, FilePath = file.FullName, Extension = file.Extension, TotalTime = reader.TotalTime };
 
-                        temp.Dispose();
+                        reader.Dispose();
                         if (f != null) medias.Add(f);
                     }
                 }

@@ -20,18 +20,18 @@ namespace DrareVik.Client.Controls.Views
     {
         private List<TermInfo> termList = new List<TermInfo>();
         /// <summary>
-        /// The callback runs before ShowDialog returns, so flag holds the dialog result when it is
-        /// returned.
+        /// The callback runs before ShowDialog returns, so confirmed holds the dialog result when
+        /// it is returned.
         /// </summary>
         public static bool EditOrCreateGroup(GroupOrTermTreeNode groupData)
         {
-            bool flag = false;
-            var box = ServiceLocator.GetService<IDialogService>();
-            box.ShowDialog("GroupConfDialog", new DialogParameters() { { "GroupOrTermTreeNode", groupData } }, (result) =>
+            bool confirmed = false;
+            var dialogService = ServiceLocator.GetService<IDialogService>();
+            dialogService.ShowDialog("GroupConfDialog", new DialogParameters() { { "GroupOrTermTreeNode", groupData } }, (result) =>
             {
-                flag = result.Result == ButtonResult.OK;
+                confirmed = result.Result == ButtonResult.OK;
             });
-            return flag;
+            return confirmed;
         }
 
         public GroupConfDialog()
@@ -73,12 +73,12 @@ namespace DrareVik.Client.Controls.Views
                 }
                 // Text that does not parse, such as one too large for int, throws and is ignored
                 // by the catch below.
-                int a = int.Parse(ChannelTB.Text); //文本框内容无法转换为整数时触发异常并退出
+                int channel = int.Parse(ChannelTB.Text); //文本框内容无法转换为整数时触发异常并退出
                 // Rewriting the parsed value strips leading zeros, e.g. "007" becomes "7"; this
                 // re-enters the handler once with the same text.
-                ChannelTB.Text = a.ToString();
+                ChannelTB.Text = channel.ToString();
                 // Valid channels are 1 to 9999.
-                if (a < 10000 && a > 0)
+                if (channel < 10000 && channel > 0)
                 {
                     return;
                 }
