@@ -100,18 +100,15 @@ internal partial class SysConfigPageViewModel
     {
         // 发送配置修改通知
         WeakReferenceMessenger.Default.Send(new SysConfigChangeMessage(node.SysConfig));
-        bool success = await confGRPC.SaveSysConfig(new Protobuf.SysConfig[] { node.SysConfig });
-        return success;
+        return await confGRPC.SaveSysConfig(new Protobuf.SysConfig[] { node.SysConfig });
     }
     async Task<bool> SaveList(IList<SysConfigNode> nodes)
     {
-        bool success = await confGRPC.SaveSysConfig(nodes.Select(n => n.SysConfig).ToArray());
-        return success;
+        return await confGRPC.SaveSysConfig(nodes.Select(n => n.SysConfig).ToArray());
     }
 
     async Task<bool> SaveMediaPath(SysConfigNode node)
     {
-        bool success = await confGRPC.SaveMediaPathAsync(node.SysConfig);
-        return success;
+        return await confGRPC.SaveMediaPathAsync(node.SysConfig);
     }
 }
