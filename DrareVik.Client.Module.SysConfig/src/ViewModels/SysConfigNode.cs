@@ -204,7 +204,7 @@ namespace DrareVik.Client.Module.SysConfig.ViewModels
             _value = oldValue;
             OnPropertyChanged(nameof(Value));
             SelectedIndex = List?.IndexOf(oldValue) ?? 0;
-            SysConfig.Value = oldValue.ToString();
+            SysConfig.Value = oldValue;
         }
 
         [ObservableProperty]
@@ -277,8 +277,8 @@ namespace DrareVik.Client.Module.SysConfig.ViewModels
 
         public void SetTitle()
         {
-            var c = XamlLanguageConfigHelper.language;
-            Title = Comment?.Title[c];
+            var language = XamlLanguageConfigHelper.language;
+            Title = Comment?.Title[language];
         }
 
         #endregion
