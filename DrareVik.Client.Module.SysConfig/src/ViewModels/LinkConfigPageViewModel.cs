@@ -123,19 +123,19 @@ namespace DrareVik.Client.Module.SysConfig.ViewModels
                 Pages = new List<PagedList<GroupOrTermTreeNode>>();
             Pages.Clear();
 
-            var tranInfos = GetEncodeTerms();
+            var terms = GetEncodeTerms();
 
-            int tranCount = tranInfos.Count();
-            int mod = tranCount % PageSize;
+            int termCount = terms.Count();
+            int mod = termCount % PageSize;
             // Ceiling division: 45 terminals with PageSize 20 give mod 5, so 2 + 1 = 3 pages; 40
             // give exactly 2. Zero terminals give zero pages.
-            int temppagecount = mod > 0 ? tranCount / PageSize + 1 : tranCount / PageSize;
-            for (int i = 1; i <= temppagecount; i++)
+            int pageCount = mod > 0 ? termCount / PageSize + 1 : termCount / PageSize;
+            for (int i = 1; i <= pageCount; i++)
             {
                 // Each page is built once, up front, from the same filtered sequence, so paging
                 // never re-queries DataService; the list only changes when TermChangeEvent fires
                 // again.
-                Pages.Add(tranInfos.AsQueryable().ToPagedList(i, PageSize));
+                Pages.Add(terms.AsQueryable().ToPagedList(i, PageSize));
             }
             PageIndex = 1;
             TurnPage();
@@ -200,14 +200,14 @@ namespace DrareVik.Client.Module.SysConfig.ViewModels
             // and TotalPages keep their old values.
             if (Pages == null || Pages.Count < PageIndex)
                 return;
-            var tranInfos = Pages[PageIndex - 1];
+            var page = Pages[PageIndex - 1];
 
             // The count fields are taken from the paged result rather than computed here, so they
             // always match the page being shown.
-            this.PageIndex = tranInfos.PageIndex;
-            this.TotalCount = tranInfos.TotalCount;
-            this.TotalPages = tranInfos.TotalPages;
-            this.EncodeTerms.AddRange(tranInfos.Items);
+            this.PageIndex = page.PageIndex;
+            this.TotalCount = page.TotalCount;
+            this.TotalPages = page.TotalPages;
+            this.EncodeTerms.AddRange(page.Items);
         }
         #endregion
 
