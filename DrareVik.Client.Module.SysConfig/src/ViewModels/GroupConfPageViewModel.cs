@@ -72,16 +72,16 @@ namespace DrareVik.Client.Module.SysConfig.ViewModels
         {
             Pages.Clear();
             // Match is lazy; ToList evaluates it once so sorting and paging use the same snapshot.
-            var tersm = Match(DataService.TreeGroupNodes,  SearchKey).ToList();
+            var matches = Match(DataService.TreeGroupNodes,  SearchKey).ToList();
             // Sort before paging so pages follow the sorted order across page boundaries.
-            tersm.CustomSort();
-            var total = tersm.Count();
+            matches.CustomSort();
+            var total = matches.Count();
             // Ceiling division so a partial last page still counts: 45 groups at 20 per page give
             // 3 pages, 40 give 2, and 0 give 0 pages.
             var pagemax = total % PageSize > 0 ? total / PageSize + 1 : total / PageSize;
             for (int i = 1; i <= pagemax; ++i)
             {
-                Pages.Add(tersm.AsQueryable().ToPagedList(i, PageSize));
+                Pages.Add(matches.AsQueryable().ToPagedList(i, PageSize));
             }
 
             // Every reload, including a new search, starts again at the first page.
@@ -122,16 +122,16 @@ namespace DrareVik.Client.Module.SysConfig.ViewModels
         /// The search key is matched as plain text within the name, both lowercased so matching
         /// ignores case; an empty or null key yields every group.
         /// </summary>
-        private IEnumerable<GroupOrTermTreeNode> Match(IList<GroupOrTermTreeNode> tersm, string key)
+        private IEnumerable<GroupOrTermTreeNode> Match(IList<GroupOrTermTreeNode> groupNodes, string key)
         {
-            foreach (var term in tersm)
+            foreach (var group in groupNodes)
             {
                 if (string.IsNullOrEmpty(key))
                 {
-                    yield return term;
+                    yield return group;
                 }
-                else if (Regex.IsMatch(term.Name.ToLower(), Regex.Escape(key.ToLower())))
-                    yield return term;
+                else if (Regex.IsMatch(group.Name.ToLower(), Regex.Escape(key.ToLower())))
+                    yield return group;
             }
         }
 
