@@ -13,13 +13,13 @@ namespace DrareVik.Client.Module.SysConfig.Views
             InitializeComponent();
             // The MouseDown handler is attached only once the window has loaded, so MenuBar is in
             // place.
-            Loaded += (r, s) =>
+            Loaded += (s, e) =>
             {
-                MenuBar.MouseDown += (x, y) =>
+                MenuBar.MouseDown += (sender, args) =>
                 {
                     // DragMove runs only while the left button is down; any other button would
                     // make it throw.
-                    if (y.LeftButton == System.Windows.Input.MouseButtonState.Pressed)
+                    if (args.LeftButton == System.Windows.Input.MouseButtonState.Pressed)
                         DragMove();
                 };
             };
