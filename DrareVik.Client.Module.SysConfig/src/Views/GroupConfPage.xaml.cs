@@ -21,8 +21,7 @@ namespace DrareVik.Client.Module.SysConfig.Views
         /// </summary>
         private void ImgBtn_Click(object sender, RoutedEventArgs e)
         {
-            var btn = sender as Button;
-            btn.Focus();
+            (sender as Button).Focus();
         }
     }
 }

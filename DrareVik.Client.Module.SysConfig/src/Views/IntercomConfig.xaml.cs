@@ -34,8 +34,7 @@ namespace DrareVik.Client.Module.SysConfig.Views
             var eventArg = new MouseWheelEventArgs(e.MouseDevice, e.Timestamp, e.Delta);
             eventArg.RoutedEvent = MouseWheelEvent;
             eventArg.Source = sender;
-            var parent = sender as FrameworkElement;
-            parent.RaiseEvent(eventArg);
+            (sender as FrameworkElement).RaiseEvent(eventArg);
         }
     }
 }
