@@ -71,8 +71,7 @@ namespace DrareVik.Client.Module.SysConfig.ViewModels
                 {
                     // Items arrive as packed Any messages and must be unpacked to AlarmLogDto
                     // before display.
-                    var log= item.Unpack<AlarmLogDto>();
-                    alarmLogs.Add(log);
+                    alarmLogs.Add(item.Unpack<AlarmLogDto>());
                 }
                 // The server's page index replaces the requested one, so a clamped reply moves the
                 // pager.
